@@ -1,0 +1,62 @@
+using UnityEngine;
+
+/// <summary>
+/// Spreads the piece's total weight evenly over its blocks.
+/// </summary>
+public class EvenWeightDist : MonoBehaviour
+{
+	/// <summary>
+	/// Called when weight has been distributed.
+	/// </summary>
+	public void PostWeightDistribution(BlockPiece bp)
+	{
+		float _weight = 0.0f;
+		// Without a blocks array, scaffold children are used instead.
+		if (bp.m_blocks == null)
+		{
+			ScaffoldBlock[] _s = bp.gameObject.GetComponentsInChildren<ScaffoldBlock>();
+			int slen = _s.Length;
+			for (int s = 0; s < slen; ++s)
+			{
+				Block block = _s[s];
+				if (block != null)
+				{
+					_weight += block.m_gridInfo.m_weight;
+				}
+			}
+			
+			for (int s = 0; s < slen; ++s)
+			{
+				Block block = _s[s];
+				if (block != null)
+				{
+					// Dividing by the full count includes null entries. For example, weights 2 and
+					// 4 give 3 each. With no scaffold blocks the loop does not run.
+					block.m_gridInfo.m_weight = _weight / slen;
+				}
+			}
+		}
+		else
+		{
+			int len = bp.m_blocks.Length;
+			for (int i = 0; i < len; ++i)
+			{
+				Block block = bp.GetBlockAt(i);
+				if (block != null)
+				{
+					_weight += block.m_gridInfo.m_weight;
+				}
+			}
+			
+			for (int i = 0; i < len; ++i)
+			{
+				Block block = bp.GetBlockAt(i);
+				if (block != null)
+				{
+					// Every block gets the average, e.g. weights 1, 2 and 3 become 2 each.
+					block.m_gridInfo.m_weight = _weight / len;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using UnityEngine;
+using System.Collections;
+
+[AddComponentMenu("Backdoor/Tutorial/OnPieceRotatedTutorial")]
+public class OnPieceRotatedTutorial : TutorialBasic
+{
+	public GameObject m_objPos;
+
+	float rotation;
+
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		// The target angle is read from the marker on each enable.
+		rotation = m_objPos.transform.localRotation.eulerAngles.z;
+		StartCoroutine(WaitBlockManager());
+	}
+
+	IEnumerator WaitBlockManager()
+	{
+		while(!MonoSingleton<BlockManager>.Exists())
+			yield return 0;
+		MonoSingleton<BlockManager>.Instance.m_pieceRotatedCallback += OnPieceRotated;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		if(MonoSingleton<BlockManager>.Exists())
+			MonoSingleton<BlockManager>.Instance.m_pieceRotatedCallback -= OnPieceRotated;
+	}
+
+	public void OnPieceRotated(BlockPiece p)
+	{
+		if(p != null)
+		{
+			// Only the Z angle is checked, to within one degree, and the piece's position is
+			// ignored.
+			if(Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z) < 1f)
+				CompleteTutorial();
+		}
+	}
+}
