@@ -39,6 +39,9 @@ public partial class IndexedHashSet<TItem> : ICollection<TItem>
             Add(item);
     }
 
+    public IndexedHashSet(int capacity) : this(capacity, EqualityComparer<TItem>.Default, DEFAULT_KEEPORDER)
+    { }
+
     public IndexedHashSet(int capacity, IEqualityComparer<TItem> eqComp, bool keepOrder)
     {
         this.m_dict = new Dictionary<TItem, int>(capacity, eqComp);
