@@ -462,8 +462,7 @@ public class EvvolorNode
 
     public void SetValue(float val)
     {
-        // Formatted with the current culture, while AsFloat reads with the invariant one.
-        SetValue(val.ToString());
+        SetValue(val.ToString(CultureInfo.InvariantCulture));
     }
 
     public void SetValue(Dictionary<string, EvvolorNode> val)

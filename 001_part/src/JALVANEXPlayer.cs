@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 using JALVANEX_MiniJSON;
-using p31.xboxlive;
 
 /// <summary>
 /// Singleton holding the current player profile as a EvvolorNode tree; persisted as "&lt;pid&gt;.data"

@@ -7,6 +7,10 @@ using UnityEngine;
 /// </summary>
 public class AutoCreatedSingleton<T> : MonoBehaviour where T : MonoBehaviour
 {
+    public AutoCreatedSingleton() { }
+
+    public AutoCreatedSingleton(System.UIntPtr dummy) : base(dummy) { }
+
     public static T Instance
     {
         get

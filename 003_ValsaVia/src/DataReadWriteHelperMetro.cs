@@ -17,6 +17,7 @@ namespace ValsaVia
         Local,
         Roaming,
         Temp,
+        XBLive,
     }
     public delegate void OnReadComplete(string result);
     public delegate void OnReadDictionaryComplete(System.Object result);

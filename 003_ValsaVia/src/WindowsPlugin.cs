@@ -45,6 +45,11 @@ namespace ValsaVia
         FacebookPlugin       m_fb;
 
         public static WindowsPlugin Instance { get; private set; }
+
+        public static Microsoft.Phone.Controls.PhoneApplicationFrame RootFrame
+        {
+            get { return Application.Current.RootVisual as Microsoft.Phone.Controls.PhoneApplicationFrame; }
+        }
         public WindowsPlugin( bool bIsTrialGame )
         {
             Instance = this;

@@ -33,6 +33,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance(FrameTime);
+            UnityPlayer.UnityApp.RunPending();
             Application.LoadPendingLevel();
             foreach (Component c in GameObject.SceneObjects(false).SelectMany(go => go.Components).ToArray())
             {

@@ -162,10 +162,20 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T));
         }
 
-        /// <summary>Every live object of the type in the scene whose GameObject is active.</summary>
+        /// <summary>
+        /// Every live object of the type in the scene whose GameObject is active, in an array of that
+        /// type as Unity gives it, so "as T[]" works.
+        /// </summary>
         public static Object[] FindObjectsOfType(Type type)
         {
-            return GameObject.SceneObjects(false).SelectMany(go => go.AllOfType(type)).ToArray();
+            Object[] found = GameObject.SceneObjects(false).SelectMany(go => go.AllOfType(type)).ToArray();
+            if (!typeof(Object).IsAssignableFrom(type))
+            {
+                return found;
+            }
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -46,6 +46,14 @@ namespace ValsaVia.Pages
             NavigateToXAML( null );
         }
 
+        private static void HideWebView()
+        {
+            if (WindowsPlugin.RootFrame.Content is WebViewPage && WindowsPlugin.RootFrame.CanGoBack)
+            {
+                WindowsPlugin.RootFrame.GoBack();
+            }
+        }
+
         public WebViewPage()
         {
             InitializeComponent();

@@ -1,0 +1,179 @@
+// Stand-in for Silverlight's System.Windows.Controls: content and panel controls, Page and Frame
+// (navigation to a page's XAML by address, with a back stack).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Navigation;
+
+namespace System.Windows.Controls
+{
+    public class Control : FrameworkElement
+    {
+    }
+
+    public class ContentControl : Control
+    {
+        public object Content { get; set; }
+    }
+
+    public class UserControl : Control
+    {
+        public UIElement Content { get; set; }
+    }
+
+    public class Panel : FrameworkElement
+    {
+        private readonly List<UIElement> m_children = new List<UIElement>();
+
+        public IList<UIElement> Children
+        {
+            get { return m_children; }
+        }
+    }
+
+    public class Grid : Panel
+    {
+    }
+
+    public class Page : UserControl
+    {
+        public NavigationContext NavigationContext { get; internal set; }
+
+        protected virtual void OnNavigatedTo(NavigationEventArgs e)
+        {
+        }
+
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e)
+        {
+        }
+
+        internal void RaiseNavigatedTo(NavigationEventArgs e)
+        {
+            OnNavigatedTo(e);
+        }
+
+        internal void RaiseNavigatedFrom(NavigationEventArgs e)
+        {
+            OnNavigatedFrom(e);
+        }
+    }
+
+    /// <summary>
+    /// Navigates between pages by the address of their XAML. Navigation runs on the UI thread's
+    /// dispatcher, as on the phone: Navigate and GoBack queue it and return.
+    /// </summary>
+    public class Frame : ContentControl
+    {
+        internal readonly List<JournalEntry> m_backStack = new List<JournalEntry>();
+
+        public Uri Source { get; private set; }
+
+        public Uri CurrentSource
+        {
+            get { return Source; }
+        }
+
+        public bool CanGoBack
+        {
+            get { return m_backStack.Count > 0; }
+        }
+
+        public event NavigatedEventHandler Navigated;
+
+        public event NavigationFailedEventHandler NavigationFailed;
+
+        public bool Navigate(Uri source)
+        {
+            if (source == null)
+            {
+                throw new ArgumentNullException("source");
+            }
+            Dispatcher.BeginInvoke(delegate
+            {
+                Page page;
+                try
+                {
+                    page = CreatePage(source);
+                }
+                catch (Exception e)
+                {
+                    var failed = new NavigationFailedEventArgs(source, e);
+                    if (NavigationFailed != null)
+                    {
+                        NavigationFailed(this, failed);
+                    }
+                    if (!failed.Handled)
+                    {
+                        throw;
+                    }
+                    return;
+                }
+                Show(page, source, NavigationMode.New);
+            });
+            return true;
+        }
+
+        public void GoBack()
+        {
+            if (!CanGoBack)
+            {
+                throw new InvalidOperationException("There is no entry in the back stack to go back to.");
+            }
+            Dispatcher.BeginInvoke(delegate
+            {
+                if (m_backStack.Count > 0)
+                {
+                    JournalEntry entry = m_backStack[m_backStack.Count - 1];
+                    m_backStack.RemoveAt(m_backStack.Count - 1);
+                    Show(entry.m_page, entry.Source, NavigationMode.Back);
+                }
+            });
+        }
+
+        private void Show(Page page, Uri source, NavigationMode mode)
+        {
+            var e = new NavigationEventArgs(page, source, mode);
+            var old = Content as Page;
+            if (old != null)
+            {
+                old.RaiseNavigatedFrom(e);
+                if (mode == NavigationMode.New)
+                {
+                    m_backStack.Add(new JournalEntry(Source, old));
+                }
+            }
+            Content = page;
+            Source = source;
+            page.NavigationContext = new NavigationContext(source);
+            if (Navigated != null)
+            {
+                Navigated(this, e);
+            }
+            page.RaiseNavigatedTo(e);
+        }
+
+        private static Page CreatePage(Uri source)
+        {
+            string className = XamlLoader.ReadClassName(XamlLoader.ReadXaml(source));
+            if (className == null)
+            {
+                throw new InvalidOperationException("The XAML at " + source + " names no x:Class.");
+            }
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
+            if (type == null || !typeof(Page).IsAssignableFrom(type))
+            {
+                throw new InvalidOperationException("No page class " + className + " for " + source + ".");
+            }
+            try
+            {
+                return (Page)Activator.CreateInstance(type);
+            }
+            catch (TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+    }
+}

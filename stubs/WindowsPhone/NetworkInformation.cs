@@ -1,0 +1,72 @@
+// Stand-in for Microsoft.Phone.Net.NetworkInformation: the device's network state, read from this
+// machine's network interfaces.
+using System;
+using System.Linq;
+using SysNet = System.Net.NetworkInformation;
+
+namespace Microsoft.Phone.Net.NetworkInformation
+{
+    public enum NetworkInterfaceType
+    {
+        None = 0,
+        Ethernet = 6,
+        Wireless80211 = 71,
+        MobileBroadbandGsm = 145,
+        MobileBroadbandCdma = 146
+    }
+
+    public static class DeviceNetworkInformation
+    {
+        public static bool IsNetworkAvailable
+        {
+            get { return SysNet.NetworkInterface.GetIsNetworkAvailable(); }
+        }
+
+        public static bool IsWiFiEnabled
+        {
+            get { return Up().Any(n => n.NetworkInterfaceType == SysNet.NetworkInterfaceType.Wireless80211); }
+        }
+
+        public static bool IsCellularDataEnabled
+        {
+            get { return Up().Any(n => n.NetworkInterfaceType == SysNet.NetworkInterfaceType.Wwanpp || n.NetworkInterfaceType == SysNet.NetworkInterfaceType.Wwanpp2); }
+        }
+
+        internal static SysNet.NetworkInterface[] Up()
+        {
+            return SysNet.NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == SysNet.OperationalStatus.Up && n.NetworkInterfaceType != SysNet.NetworkInterfaceType.Loopback)
+                .ToArray();
+        }
+    }
+
+    public static class NetworkInterface
+    {
+        public static bool GetIsNetworkAvailable()
+        {
+            return SysNet.NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        /// <summary>The kind of the first working connection, or None when there is none.</summary>
+        public static NetworkInterfaceType NetworkInterfaceType
+        {
+            get
+            {
+                foreach (SysNet.NetworkInterface n in DeviceNetworkInformation.Up())
+                {
+                    switch (n.NetworkInterfaceType)
+                    {
+                        case SysNet.NetworkInterfaceType.Wireless80211:
+                            return NetworkInterfaceType.Wireless80211;
+                        case SysNet.NetworkInterfaceType.Wwanpp:
+                        case SysNet.NetworkInterfaceType.Wwanpp2:
+                            return NetworkInterfaceType.MobileBroadbandGsm;
+                        default:
+                            return NetworkInterfaceType.Ethernet;
+                    }
+                }
+                return NetworkInterfaceType.None;
+            }
+        }
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for XNA's FrameworkDispatcher and MediaPlayer on the phone: no other app plays music here, so
+// the game keeps control of the media player and its state never changes.
+using System;
+
+namespace Microsoft.Xna.Framework
+{
+    public static class FrameworkDispatcher
+    {
+        /// <summary>Runs XNA's pending framework events; with no media playing there are none.</summary>
+        public static void Update()
+        {
+        }
+    }
+}
+
+namespace Microsoft.Xna.Framework.Media
+{
+    public enum MediaState
+    {
+        Stopped,
+        Playing,
+        Paused
+    }
+
+    public static class MediaPlayer
+    {
+        public static MediaState State
+        {
+            get { return MediaState.Stopped; }
+        }
+
+        /// <summary>True while no other app's music is playing.</summary>
+        public static bool GameHasControl
+        {
+            get { return true; }
+        }
+
+#pragma warning disable CS0067 // raised when the media state changes, which it never does here
+        public static event EventHandler<EventArgs> MediaStateChanged;
+#pragma warning restore CS0067
+    }
+}
