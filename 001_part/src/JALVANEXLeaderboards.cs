@@ -69,6 +69,8 @@ public class JALVANEXLeaderboards : Singleton<JALVANEXLeaderboards>
 			Singleton<JALVANEXLeaderboards>.Instance.m_leaderboardProviders[lbname].Add(this);
 		}
 
+		public Provider(global::System.UIntPtr dummy) { }
+
         public abstract bool GetScores();
 		public abstract bool SubmitHighScore(int score);
 

@@ -39,7 +39,7 @@ public class RRGLB_Facebook : JALVANEXLeaderboards.Provider
         {
             // Posts the stored best score, not the score argument.
             JALVANEXFacebook.Instance.postScore(
-                Singleton<JALVANEXLeaderboards>.Instance.GetMyHighscore(), 
+                Singleton<JALVANEXLeaderboards>.Instance.GetMyHighscore(m_lbName), 
                 (errString) =>
                 {
 				    if (errString != null)

@@ -69,7 +69,7 @@ public class JALVANEXQualitySelector : AutoCreatedSingleton<JALVANEXQualitySelec
 			return;
 		}		
 		
-		float avgDT = m_frameCount > 0 ? dt : (m_totDT / m_frameCount);
+		float avgDT = m_frameCount > 0 ? (m_totDT / m_frameCount) : dt;
 		
 		// big jump, or a freeze of more than 1/12 of a second
 		if((dt > kThrowOutThreshold) || (dt > (avgDT * kBigDiffThreshold)))

@@ -153,7 +153,7 @@ public class UC_GameInfo
 
         // Creates the overall leaderboard with aggregated scoring. It is made after the
         // leaderboard singleton that it depends on.
-        new RRGLB_XBL(kLB_Overall, RRGXBoxLiveBridge.LeaderboardAggregation.Aggregate);
+        new RRGLB_XBL(kLB_Overall, RRGXBoxLiveBridge.LeaderboardAggregation.Add);
 
         // Set up IAP
         AutoCreatedSingleton<JALVANEXStoreKit>.Instance.Init("NEEDSGOOGLEPLAYKEY");

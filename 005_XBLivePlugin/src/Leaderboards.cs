@@ -54,7 +54,7 @@ namespace XBLivePlugin
             WindowsPlugin.RunOnUIThread(() => {
                 try
                 {
-                    IAsyncAction op = m_service.PostResultAsync(lbid, agg, score);
+                    IAsyncAction op = m_service.PostResultAsync(lbid, (LeaderboardAggregation)agg, score);
                     AsyncOpsManager.Instance.AddOp(op, (info) => {
                         if (info.Status != AsyncStatus.Completed)
                         {

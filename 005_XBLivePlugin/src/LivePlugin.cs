@@ -1,10 +1,8 @@
 using Microsoft.Xbox;
 using Microsoft.Xbox.Foundation;
 using Microsoft.Xbox.Marketplace;
-using Microsoft.Xbox.Storage;
 using ValsaVia;
 using System;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Runtime.InteropServices;
 
 namespace XBLivePlugin

@@ -62,7 +62,7 @@ namespace XBLivePlugin
                                     m_stringGuidMap[unityOffer.offerId] = offer.OfferId;
                                     unityOffer.offerName = offer.OfferName;
                                     unityOffer.sellText = offer.SellText;
-                                    unityOffer.offerType = offer.OfferType;
+                                    unityOffer.offerType = (RRGXBoxLiveBridge.MarketItemType)offer.OfferType;
 
                                     foreach (Receipt receipt in receipts.Items)
                                     {

@@ -1,5 +1,6 @@
-// Stand-in for Silverlight's System.Windows.Controls: content and panel controls, Page and Frame
-// (navigation to a page's XAML by address, with a back stack).
+// Stand-in for Silverlight's System.Windows.Controls: content and panel controls, Image, the phone's
+// DrawingSurfaceBackgroundGrid (which hands touches to the manipulation handler set on it), Page and
+// Frame (navigation to a page's XAML by address, with a back stack).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,10 +31,66 @@ namespace System.Windows.Controls
         {
             get { return m_children; }
         }
+
+        /// <summary>The background brush, by its XAML text (a colour name or #code).</summary>
+        public string Background { get; set; }
     }
 
     public class Grid : Panel
     {
+    }
+
+    public class Image : FrameworkElement
+    {
+        public Uri Source { get; set; }
+
+        public System.Windows.Media.Stretch Stretch { get; set; }
+    }
+
+    /// <summary>
+    /// The page's background surface that a native renderer (the Unity player) draws on. The renderer hands it
+    /// its content provider and a manipulation handler, which gets the surface's touches.
+    /// </summary>
+    public class DrawingSurfaceBackgroundGrid : Grid
+    {
+        private object m_contentProvider;
+        private object m_manipulationHandler;
+
+        public void SetBackgroundContentProvider(object contentProvider)
+        {
+            m_contentProvider = contentProvider;
+        }
+
+        /// <summary>Takes the handler of the surface's touches: here an Action(finger id, phase, x, y).</summary>
+        public void SetBackgroundManipulationHandler(object manipulationHandler)
+        {
+            if (manipulationHandler != null && !(manipulationHandler is Action<int, int, double, double>))
+            {
+                throw new ArgumentException("The manipulation handler must be an Action<int, int, double, double>.");
+            }
+            m_manipulationHandler = manipulationHandler;
+        }
+
+        /// <summary>Host hook: the content provider the renderer handed over, or null.</summary>
+        public object ContentProvider
+        {
+            get { return m_contentProvider; }
+        }
+
+        /// <summary>
+        /// Host hook: a finger touches the surface (phase 0 down, 1 move, 2 up; x, y in physical pixels from the
+        /// top left). Returns false when no manipulation handler is set yet, so the touch goes nowhere.
+        /// </summary>
+        public bool Touch(int fingerId, int phase, double x, double y)
+        {
+            var handler = (Action<int, int, double, double>)m_manipulationHandler;
+            if (handler == null)
+            {
+                return false;
+            }
+            handler(fingerId, phase, x, y);
+            return true;
+        }
     }
 
     public class Page : UserControl
@@ -175,5 +232,16 @@ namespace System.Windows.Controls
                 throw;
             }
         }
+    }
+}
+
+namespace System.Windows.Media
+{
+    public enum Stretch
+    {
+        None,
+        Fill,
+        Uniform,
+        UniformToFill
     }
 }

@@ -1,20 +1,151 @@
-// Stand-in for Microsoft.Phone.Controls: the phone's page and frame, and the WebBrowser control (which
-// raises Navigated and LoadCompleted for each address it is sent to; the stand-in sites behind it may
-// send it on).
+// Stand-in for Microsoft.Phone.Controls: the phone's page (its orientations, Back key and orientation
+// events) and frame (which the host hands the Back key, turns and overlays such as a call or the lock
+// screen), and the WebBrowser control (which raises Navigated and LoadCompleted for each address it is
+// sent to; the stand-in sites behind it may send it on).
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 
 namespace Microsoft.Phone.Controls
 {
+    public enum PageOrientation
+    {
+        None = 0,
+        Portrait = 1,
+        Landscape = 2,
+        PortraitUp = 5,
+        PortraitDown = 9,
+        LandscapeLeft = 18,
+        LandscapeRight = 34
+    }
+
+    public enum SupportedPageOrientation
+    {
+        Portrait = 1,
+        Landscape = 2,
+        PortraitOrLandscape = 3
+    }
+
+    public class OrientationChangedEventArgs : EventArgs
+    {
+        public OrientationChangedEventArgs(PageOrientation orientation)
+        {
+            Orientation = orientation;
+        }
+
+        public PageOrientation Orientation { get; private set; }
+    }
+
+    public class ObscuredEventArgs : EventArgs
+    {
+        internal ObscuredEventArgs(bool isLocked)
+        {
+            IsLocked = isLocked;
+        }
+
+        /// <summary>True when the cover is the lock screen, false for another overlay (a call, a reminder).</summary>
+        public bool IsLocked { get; private set; }
+    }
+
     public class PhoneApplicationPage : Page
     {
+        public PhoneApplicationPage()
+        {
+            SupportedOrientations = SupportedPageOrientation.Portrait;
+            Orientation = PageOrientation.Portrait;
+        }
+
+        public SupportedPageOrientation SupportedOrientations { get; set; }
+
+        public PageOrientation Orientation { get; set; }
+
+        public event EventHandler<CancelEventArgs> BackKeyPress;
+
+        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
+
+        protected virtual void OnBackKeyPress(CancelEventArgs e)
+        {
+            if (BackKeyPress != null)
+            {
+                BackKeyPress(this, e);
+            }
+        }
+
+        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
+        {
+            if (OrientationChanged != null)
+            {
+                OrientationChanged(this, e);
+            }
+        }
+
+        /// <summary>Host hook: the Back key while this page is shown. Raises BackKeyPress; returns whether a handler cancelled it.</summary>
+        public bool RaiseBackKeyPress()
+        {
+            var e = new CancelEventArgs();
+            OnBackKeyPress(e);
+            return e.Cancel;
+        }
+
+        /// <summary>
+        /// Host hook: the device turns to the orientation. The page takes it if its SupportedOrientations allow
+        /// it and raises OrientationChanged; returns whether it did.
+        /// </summary>
+        public bool RaiseOrientationChanged(PageOrientation orientation)
+        {
+            if (((int)orientation & (int)SupportedOrientations) == 0 || orientation == Orientation)
+            {
+                return false;
+            }
+            Orientation = orientation;
+            OnOrientationChanged(new OrientationChangedEventArgs(orientation));
+            return true;
+        }
     }
 
     public class PhoneApplicationFrame : Frame
     {
+        public event EventHandler<ObscuredEventArgs> Obscured;
+
+        public event EventHandler Unobscured;
+
+        /// <summary>
+        /// Host hook: the Back key, as the phone hands it to the frame. Raises the current page's BackKeyPress
+        /// and returns whether a handler cancelled it. When not cancelled the frame goes back if its back stack
+        /// has an entry; with none, the phone closes the app (the host's part: PhoneApplicationService.RaiseClosing).
+        /// </summary>
+        public bool RaiseBackKeyPress()
+        {
+            var page = Content as PhoneApplicationPage;
+            bool cancelled = page != null && page.RaiseBackKeyPress();
+            if (!cancelled && CanGoBack)
+            {
+                GoBack();
+            }
+            return cancelled;
+        }
+
+        /// <summary>Host hook: a call, a reminder or the lock screen (isLocked) covers the app, which keeps running.</summary>
+        public void RaiseObscured(bool isLocked)
+        {
+            if (Obscured != null)
+            {
+                Obscured(this, new ObscuredEventArgs(isLocked));
+            }
+        }
+
+        /// <summary>Host hook: the overlay raised by RaiseObscured is gone.</summary>
+        public void RaiseUnobscured()
+        {
+            if (Unobscured != null)
+            {
+                Unobscured(this, EventArgs.Empty);
+            }
+        }
+
         /// <summary>The back stack, most recent entry first.</summary>
         public IEnumerable<JournalEntry> BackStack
         {

@@ -1,7 +1,9 @@
 // Stand-in for Microsoft.Phone.Shell: the app's start-screen tile (whose Count is the badge) and the system
-// tray's progress indicator; what they show is printed and kept.
+// tray's progress indicator; what they show is printed and kept. A page's tray visibility (the attached
+// SystemTray.IsVisible) is kept with the page.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace Microsoft.Phone.Shell
@@ -145,7 +147,21 @@ namespace Microsoft.Phone.Shell
 
     public static class SystemTray
     {
+        private static readonly ConditionalWeakTable<DependencyObject, object> ms_pageVisible = new ConditionalWeakTable<DependencyObject, object>();
+
         public static bool IsVisible { get; set; }
+
+        /// <summary>The attached IsVisible of a page: whether the tray shows over it (true unless its XAML says otherwise).</summary>
+        public static void SetIsVisible(DependencyObject element, bool isVisible)
+        {
+            ms_pageVisible.AddOrUpdate(element, isVisible);
+        }
+
+        public static bool GetIsVisible(DependencyObject element)
+        {
+            object visible;
+            return !ms_pageVisible.TryGetValue(element, out visible) || (bool)visible;
+        }
 
         /// <summary>The indicator shown in the tray of the current page.</summary>
         public static ProgressIndicator ProgressIndicator { get; set; }

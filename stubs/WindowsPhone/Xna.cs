@@ -1,5 +1,5 @@
-// Stand-in for XNA's FrameworkDispatcher and MediaPlayer on the phone: no other app plays music here, so
-// the game keeps control of the media player and its state never changes.
+// Stand-in for XNA's FrameworkDispatcher and MediaPlayer on the phone: no other app plays music here
+// unless the host says so, and the media state never changes.
 using System;
 
 namespace Microsoft.Xna.Framework
@@ -29,10 +29,13 @@ namespace Microsoft.Xna.Framework.Media
             get { return MediaState.Stopped; }
         }
 
+        /// <summary>The host's part: set while another app's music plays.</summary>
+        public static bool OtherMusicPlaying;
+
         /// <summary>True while no other app's music is playing.</summary>
         public static bool GameHasControl
         {
-            get { return true; }
+            get { return !OtherMusicPlaying; }
         }
 
 #pragma warning disable CS0067 // raised when the media state changes, which it never does here

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Threading;
+using UnityEngine;
+using Windows.ApplicationModel.Store;
+using Xunit;
+
+public class AdManagerTests : PluginTest
+{
+    private readonly List<string> m_log = new List<string>();
+    private readonly JALVANEXAdManager m_ads;
+
+    public AdManagerTests()
+    {
+        CurrentApp.ResetForTest();
+        JALVANEXStoreKitManager.purchaseSucceededEvent += OnBought;
+        JALVANEXPlayer.Instance.CreateNewPlayer("42", false);
+        RRGABTestManager.Instance.ToString();
+        m_ads = JALVANEXAdManager.Instance;
+        // As UC_AdsCfg sets them up: the end-of-game location shows an ad every third time.
+        m_ads.SetLocations(new[] { "Pause", "EOG" }, new[] { 0, 2 });
+        Unit("Pause", "house", 1f);
+        Unit("Pause", "pubc", 3f);
+        Unit("Pause", "video", 0f);
+        Unit("EOG", "eog", 1f);
+        EngineLoop.Frame();
+    }
+
+    public override void Dispose()
+    {
+        JALVANEXStoreKitManager.purchaseSucceededEvent -= OnBought;
+        CurrentApp.ResetForTest();
+        base.Dispose();
+    }
+
+    /// <summary>What the No Ads store item does once bought.</summary>
+    private void OnBought(string sku, JALVANEXStoreKit.ReceiptBase receipt, bool suspicious)
+    {
+        if (sku == "uc.noads")
+        {
+            m_ads.DisableAds();
+        }
+    }
+
+    private JALVANEXAdManager.AdUnit Unit(string location, string name, float weight, Action<JALVANEXAdManager.AdUnit> preload = null)
+    {
+        return m_ads.AddUnit(location, name, preload, u => m_log.Add("show " + name), u => m_log.Add("hide " + name), weight);
+    }
+
+    /// <summary>A screen that asks for an ad at the location while it is up.</summary>
+    private static GameObject Screen(string location)
+    {
+        GameObject screen = new GameObject(location);
+        screen.SetActive(false);
+        screen.AddComponent<JALVANEXAdRequester>().m_adLocation = location;
+        screen.SetActive(true);
+        return screen;
+    }
+
+    private int Shown(string name)
+    {
+        return m_log.Count(l => l == "show " + name);
+    }
+
+    [Fact]
+    public void ScreensShowUnitsInProportionToTheirWeights()
+    {
+        UnityEngine.Random.seed = 7;
+        GameObject pause = Screen("Pause");
+        for (int i = 1; i < 400; i++)
+        {
+            pause.SetActive(false);
+            pause.SetActive(true);
+        }
+        Assert.InRange(Shown("house"), 70, 130);
+        Assert.Equal(400, Shown("house") + Shown("pubc"));
+        Assert.Equal(0, Shown("video"));
+        Assert.Equal(399, m_log.Count(l => l == "hide video"));
+    }
+
+    [Fact]
+    public void NoAdsPurchaseHidesTheAdAndBlocksAdsForGood()
+    {
+        GameObject pause = Screen("Pause");
+        JALVANEXMetroBridge._BuyProduct("uc.noads");
+        Dispatcher.Pump();
+        CurrentApp.MarkBoughtForTest("uc.noads");
+        Pump();
+        Assert.Contains("hide pubc", m_log);
+        Assert.Contains("hide eog", m_log);
+
+        m_log.Clear();
+        JALVANEXPlayer.Instance.LoadPlayer("42", null);
+        pause.SetActive(false);
+        pause.SetActive(true);
+        Assert.DoesNotContain(m_log, l => l.StartsWith("show"));
+        m_ads.ShowAd("Pause", true, true);
+        Assert.Single(m_log, l => l.StartsWith("show"));
+    }
+
+    [Fact]
+    public void SkipCountShowsOneAdInEveryThreeRequests()
+    {
+        for (int i = 0; i < 6; i++)
+        {
+            m_ads.ShowAd("EOG", true);
+        }
+        Assert.Equal(new[] { "show eog", "show eog" }, m_log);
+    }
+
+    [Fact]
+    public void UnitIsShownOnlyOncePreloaded()
+    {
+        m_ads.SetLocations(new[] { "Video" }, null);
+        int preloads = 0;
+        JALVANEXAdManager.AdUnit video = Unit("Video", "rewarded", 1f, u => preloads++);
+        m_ads.ShowAd("Video", true);
+        Assert.Empty(m_log);
+        Assert.Equal(1, preloads);
+        video.MarkPreloaded();
+        m_ads.ShowAd("Video", true);
+        Assert.Equal(new[] { "show rewarded" }, m_log);
+    }
+
+    [Fact]
+    public void ABTestDataSetsWeightsAndSkips()
+    {
+        RRGABTestManager.Instance.ReceiveABTestData(new Dictionary<string, Dictionary<string, string>>
+        {
+            { "AdCfg.wp8", new Dictionary<string, string> { { "house", "0" }, { "pubc", "0" }, { "video", "2" }, { "Pause_skip", "1" } } }
+        });
+        m_ads.ShowAd("Pause", true);
+        m_ads.ShowAd("Pause", true);
+        Assert.Equal(new[] { "show video" }, m_log);
+    }
+}

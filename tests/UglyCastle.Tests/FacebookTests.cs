@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using Microsoft.Phone.Controls;
+using ValsaVia.Pages;
+using WindowsPhone.Web;
+using Xunit;
+
+public class FacebookTests : PluginTest
+{
+    private readonly object m_home;
+    private readonly JALVANEXFacebook m_fb;
+    private bool? m_signedIn;
+    private string m_token;
+
+    public FacebookTests()
+    {
+        Forget();
+        // The game's own page stands first in the frame; a bare web view page takes its place here.
+        Frame.Navigate(new Uri("/Pages/WebViewPage.xaml", UriKind.Relative));
+        Pump();
+        m_home = Frame.Content;
+        m_fb = JALVANEXFacebook.Instance;
+        m_fb.Init("123456789");
+    }
+
+    public override void Dispose()
+    {
+        Forget();
+        base.Dispose();
+    }
+
+    /// <summary>The Unity side's static callbacks and the user's answers outlive a test.</summary>
+    private static void Forget()
+    {
+        JALVANEXFacebook._metroOnSignInSucessDelegate = null;
+        JALVANEXFacebook._metroOnSignInFailDelegate = null;
+        JALVANEXFacebook.m_onChangedLoginEvent = null;
+        JALVANEXFacebook.m_onDialogResult = null;
+        FacebookSignInPage.Answers.Clear();
+    }
+
+    private void SignIn()
+    {
+        Assert.True(m_fb.LoginWithRequestedPermissions((ok, token) => { m_signedIn = ok; m_token = token; }, "email,user_friends"));
+        Pump();
+    }
+
+    private string Sessions()
+    {
+        string file = Path.Combine(DataPath, "facebook_sessions.txt");
+        return File.Exists(file) ? File.ReadAllText(file) : "";
+    }
+
+    [Fact]
+    public void SignsInInTheWebViewAndHandsTheTokenToTheGame()
+    {
+        SignIn();
+        Assert.True(m_signedIn);
+        Assert.StartsWith("EAAStandIn", m_token);
+        Assert.Equal(m_token, m_fb.DebugAuthToken);
+        Assert.Contains(m_token + "\t100000000000001\tTest User\t123456789\temail,user_friends\t", Sessions());
+        Assert.Same(m_home, Frame.Content);
+    }
+
+    [Fact]
+    public void DeclinedSignInIsReportedAsAFailure()
+    {
+        FacebookSignInPage.Answers.Enqueue(false);
+        SignIn();
+        Assert.False(m_signedIn);
+        Assert.Equal("Failed", m_token);
+        Assert.Same(m_home, Frame.Content);
+    }
+
+    [Fact]
+    public void SignOutEndsTheSessionInTheWebView()
+    {
+        SignIn();
+        int changed = 0;
+        JALVANEXFacebook.m_onChangedLoginEvent = () => changed++;
+        m_fb.Logout();
+        Pump();
+        Assert.Equal(1, changed);
+        Assert.DoesNotContain(m_token, Sessions());
+        Assert.Same(m_home, Frame.Content);
+    }
+
+    [Fact]
+    public void DialogResultIsTheAddressFacebookRedirectsTo()
+    {
+        bool? sent = null;
+        string result = null;
+        JALVANEXFacebook.m_onDialogResult = (ok, url) => { sent = ok; result = url; };
+        m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
+        Pump();
+        WebBrowser browser = (WebBrowser)Assert.IsType<WebViewPage>(Frame.Content).FindName("webBrowser1");
+        Assert.StartsWith("https://www.facebook.com/dialog/apprequests?app_id=123456789&redirect_uri=https://www.facebook.com/connect/blank.html&", browser.Source.OriginalString);
+        Assert.Contains("&to=100000000000002", browser.Source.OriginalString);
+        Assert.Null(sent);
+
+        // The user sends the request: Facebook's dialog page goes on to the redirect address.
+        Uri done = new Uri("https://www.facebook.com/connect/blank.html?request=42&to%5B0%5D=100000000000002");
+        browser.Navigate(done);
+        Pump();
+        Assert.True(sent);
+        Assert.Equal(done.AbsoluteUri, result);
+        Assert.Same(m_home, Frame.Content);
+    }
+}
