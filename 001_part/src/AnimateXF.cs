@@ -74,7 +74,7 @@ public class AnimateXF : MonoBehaviour, JALVANEXNotifyReset
                 if (m_translateSpace == Space.World)
                     translateAmt = m_translateSpeeds;
                 else
-                    translateAmt = m_myTransform.worldToLocalMatrix.MultiplyVector(m_translateSpeeds);
+                    translateAmt = m_myTransform.TransformDirection(m_translateSpeeds);
                 m_rb.MovePosition(m_myTransform.position + translateAmt * Time.deltaTime);
             }
             if (m_rotationSpeed != 0)

@@ -16,7 +16,8 @@ public class AdManagerTests : PluginTest
         CurrentApp.ResetForTest();
         JALVANEXStoreKitManager.purchaseSucceededEvent += OnBought;
         JALVANEXPlayer.Instance.CreateNewPlayer("42", false);
-        RRGABTestManager.Instance.ToString();
+        // The A/B manager is up before the ad manager starts, as in the game.
+        RRGABTestManager.CreateInstance();
         m_ads = JALVANEXAdManager.Instance;
         // As UC_AdsCfg sets them up: the end-of-game location shows an ad every third time.
         m_ads.SetLocations(new[] { "Pause", "EOG" }, new[] { 0, 2 });

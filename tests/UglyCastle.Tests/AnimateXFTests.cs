@@ -23,12 +23,17 @@ public class AnimateXFTests : EngineTest
     }
 
     [Theory]
-    [InlineData(Space.World, 0f, 3f)]
-    [InlineData(Space.Self, 3f, 0f)]
-    public void TranslatesAlongWorldOrOwnAxes(Space space, float x, float z)
+    [InlineData(Space.World, 0f, 3f, false)]
+    [InlineData(Space.Self, 3f, 0f, false)]
+    [InlineData(Space.Self, 3f, 0f, true)]
+    public void TranslatesAlongWorldOrOwnAxes(Space space, float x, float z, bool withBody)
     {
         AnimateXF anim = Make(new Vector3(0f, 0f, 3f));
         anim.m_translateSpace = space;
+        if (withBody)
+        {
+            anim.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        }
         anim.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         RunSeconds(1f);
         Assert.True(Vector3.Distance(new Vector3(x, 0f, z), anim.transform.position) < 0.01f, anim.transform.position.ToString());

@@ -18,9 +18,8 @@ public class DebugInstantiateTests : EngineTest
         EngineLoop.Frame();
         Assert.Equal(0, spawner.transform.childCount);
         Input.PressKey(KeyCode.D);
-        EngineLoop.Frame();
+        EngineLoop.Frames(2);
         Input.ReleaseKey(KeyCode.D);
-        EngineLoop.Frame();
         Assert.Equal(1, spawner.transform.childCount);
         Transform copy = spawner.transform.GetChild(0);
         Assert.True(copy.position == spawner.transform.position);

@@ -75,12 +75,11 @@ public class SFXCountCapTests : EngineTest
     {
         GameObject prefab = Prefab(SFXCountCap.eCapGroups.FX);
         GameObject first = Spawn(prefab);
-        Object.Destroy(first);
+        GameObject second = Spawn(prefab);
+        first.SetActive(false);
+        Object.Destroy(second);
         EngineLoop.Frame();
-        GameObject next = Spawn(prefab);
-        Assert.True(next != null);
-        Assert.NotSame(first, next);
-        Assert.True(next.GetComponent<SFXCountCap>().HasPermission);
+        Assert.Same(first, Spawn(prefab));
     }
 
     [Fact]

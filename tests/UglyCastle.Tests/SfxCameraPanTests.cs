@@ -3,7 +3,7 @@ using Xunit;
 
 public class SfxCameraPanTests : EngineTest
 {
-    private static float m_halfScreenX;
+    private static float ms_halfScreenX;
 
     private static SfxCameraPan Make(bool moves, float factor)
     {
@@ -11,9 +11,9 @@ public class SfxCameraPanTests : EngineTest
         cameraObject.tag = "MainCamera";
         Camera cam = cameraObject.AddComponent<Camera>();
         cam.orthographic = true;
-        m_halfScreenX = 0.5f * cam.orthographicSize * cam.aspect;
+        ms_halfScreenX = 0.5f * cam.orthographicSize * cam.aspect;
         GameObject go = new GameObject("sound");
-        go.transform.position = new Vector3(m_halfScreenX, 0f, 10f);
+        go.transform.position = new Vector3(ms_halfScreenX, 0f, 10f);
         go.AddComponent<AudioSource>();
         SfxCameraPan pan = go.AddComponent<SfxCameraPan>();
         pan.m_bMoves = moves;
@@ -27,7 +27,7 @@ public class SfxCameraPanTests : EngineTest
         SfxCameraPan pan = Make(true, 1f);
         EngineLoop.Frame();
         Assert.Equal(0.5f, pan.audio.pan, 3);
-        pan.transform.position = new Vector3(-m_halfScreenX, 0f, 10f);
+        pan.transform.position = new Vector3(-ms_halfScreenX, 0f, 10f);
         EngineLoop.Frame();
         Assert.Equal(-0.5f, pan.audio.pan, 3);
     }
@@ -39,7 +39,7 @@ public class SfxCameraPanTests : EngineTest
         EngineLoop.Frame();
         Assert.Equal(1f, pan.audio.pan, 3);
         Assert.False(pan.enabled);
-        pan.transform.position = new Vector3(-m_halfScreenX, 0f, 10f);
+        pan.transform.position = new Vector3(-ms_halfScreenX, 0f, 10f);
         EngineLoop.Frame();
         Assert.Equal(1f, pan.audio.pan, 3);
     }

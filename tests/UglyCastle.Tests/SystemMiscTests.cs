@@ -59,9 +59,12 @@ public class SystemMiscTests : PluginTest
     public void PopupTellsTheGameOnItsOwnThreadWhenClosed()
     {
         bool closed = false;
+        MessageBox.Answers.Enqueue(MessageBoxResult.OK);
+        MessageBox.Answers.Enqueue(MessageBoxResult.OK);
         Bridge.ShowPopup("Offline", "No connection.", () => closed = true);
         Bridge.ShowPopup("Facebook", "Signed out.");
         Dispatcher.Pump();
+        Assert.Empty(MessageBox.Answers);
         Assert.False(closed);
         EngineLoop.Frame();
         Assert.True(closed);

@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Threading;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using UnityEngine;
+using Application = UnityEngine.Application;
+
+namespace UglyCastle
+{
+    /// <summary>
+    /// Does the phone's part: starts the app, navigates to its page, raises the page's events, and
+    /// then pumps the UI dispatcher and the Unity player frame by frame while it reads typed
+    /// commands (the touch screen and the OS). End of input quits.
+    /// </summary>
+    public static class Program
+    {
+        public const string Commands =
+            "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | frames N | "
+            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | screen | quit";
+
+        public static App App { get; private set; }
+
+        public static MainPage_WP8 Page
+        {
+            get { return App.RootFrame.Content as MainPage_WP8; }
+        }
+
+        public static void Main()
+        {
+            Start();
+            Console.WriteLine("Commands: " + Commands);
+            string line;
+            while ((line = Console.ReadLine()) != null && Run(line))
+            {
+            }
+            Close();
+        }
+
+        public static void Start()
+        {
+            App = new App();
+            PhoneApplicationService.Current.RaiseLaunching();
+            App.RootFrame.Navigate(new Uri("/MainPage_WP8.xaml", UriKind.Relative));
+            Dispatcher.Pump();
+            Page.RaiseLoaded();
+            Step(2);
+            Console.WriteLine("Started: screen " + Screen.width + "x" + Screen.height + " " + Screen.orientation
+                + ", scene '" + Application.loadedLevelName + "', Xbox Live " + (XBLivePlugin.LivePlugin.Instance != null ? "started" : "not started"));
+            PrintScreen();
+        }
+
+        /// <summary>Runs the UI thread's queue and one frame of the player, count times.</summary>
+        public static void Step(int count = 1)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Dispatcher.Pump();
+                UnityPlayer.UnityApp.Step();
+            }
+        }
+
+        /// <summary>Carries out one typed command; false when the app has ended.</summary>
+        public static bool Run(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return true;
+            }
+            switch (words[0].ToLowerInvariant())
+            {
+                case "tap":
+                    GameObject target = GameObject.Find(string.Join(" ", words.Skip(1)));
+                    if (target == null)
+                    {
+                        Console.WriteLine("No active object named '" + string.Join(" ", words.Skip(1)) + "'");
+                    }
+                    else
+                    {
+                        target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+                    }
+                    break;
+                case "down":
+                case "move":
+                case "up":
+                    Page.DrawingSurfaceBackground.Touch(0, words[0] == "down" ? 0 : words[0] == "move" ? 1 : 2, double.Parse(words[1]), double.Parse(words[2]));
+                    break;
+                case "back":
+                    if (!App.RootFrame.RaiseBackKeyPress())
+                    {
+                        Console.WriteLine("Back was not kept by the game: the app closes.");
+                        return false;
+                    }
+                    Console.WriteLine("Back: sent to the game as Escape.");
+                    break;
+                case "rotate":
+                    Page.RaiseOrientationChanged(words[1] == "portrait" ? PageOrientation.Portrait
+                        : words[1] == "left" ? PageOrientation.LandscapeLeft
+                        : words[1] == "right" ? PageOrientation.LandscapeRight : PageOrientation.Landscape);
+                    Console.WriteLine("Orientation: " + Screen.orientation + ", screen " + Screen.width + "x" + Screen.height);
+                    break;
+                case "frames":
+                    Step(int.Parse(words[1]));
+                    return !Application.isQuitting;
+                case "deactivate":
+                    PhoneApplicationService.Current.RaiseDeactivated();
+                    Console.WriteLine("Deactivated: player paused " + UnityPlayer.UnityApp.IsPaused);
+                    break;
+                case "activate":
+                    PhoneApplicationService.Current.RaiseActivated();
+                    UnityPlayer.UnityApp.Activate();
+                    Console.WriteLine("Activated: player paused " + UnityPlayer.UnityApp.IsPaused);
+                    break;
+                case "obscure":
+                    App.RootFrame.RaiseObscured(words.Length > 1 && words[1] == "locked");
+                    break;
+                case "unobscure":
+                    App.RootFrame.RaiseUnobscured();
+                    break;
+                case "answer":
+                    MessageBox.Answers.Enqueue(words[1] == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel);
+                    break;
+                case "screen":
+                    PrintScreen();
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Console.WriteLine("Unknown command. " + Commands);
+                    break;
+            }
+            Step();
+            return !Application.isQuitting;
+        }
+
+        public static void Close()
+        {
+            PhoneApplicationService.Current.RaiseClosing();
+            Console.WriteLine("Closed.");
+        }
+
+        /// <summary>Prints what the phone page shows and the player's active objects.</summary>
+        public static void PrintScreen()
+        {
+            Console.WriteLine("Page: splash " + Page.StartupStuff.Visibility + ", banner " + Page.BannerAd.Visibility
+                + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")");
+            Console.WriteLine("Scene '" + Application.loadedLevelName + "':");
+            foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.transform.parent == null))
+            {
+                PrintObject(go.transform, "  ");
+            }
+        }
+
+        private static void PrintObject(Transform t, string indent)
+        {
+            Console.WriteLine(indent + t.name + " [" + string.Join(", ", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]");
+            foreach (Transform child in t)
+            {
+                if (child.gameObject.activeInHierarchy)
+                {
+                    PrintObject(child, indent + "  ");
+                }
+            }
+        }
+    }
+}
