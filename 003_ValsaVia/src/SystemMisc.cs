@@ -135,12 +135,13 @@ namespace ValsaVia
             } );
         }
 
-        /// <summary>Shows the tile XML's first image on the front and its texts on the back.</summary>
+        /// <summary>Shows the tile XML's first image on the front and its texts, if any, on the back.</summary>
         static void UpdateTile( JALVANEXMetroBridge.TileNotifyInfo info )
         {
             XDocument xml = XDocument.Parse( info.m_xml );
             var bindings = xml.Descendants( "binding" ).ToList();
-            Func<string, string> textOf = (string template) => string.Join( " ", bindings.Where( b => ((string)b.Attribute( "template" )).StartsWith( template ) ).Descendants( "text" ).Select( t => t.Value ) );
+            // A binding without text leaves the back of the tile as it was.
+            Func<string, string> textOf = (string template) => string.Join( " ", bindings.Where( b => ((string)b.Attribute( "template" )).StartsWith( template ) ).Descendants( "text" ).Select( t => t.Value ) ) is var text && text.Length > 0 ? text : null;
             XElement image = xml.Descendants( "image" ).FirstOrDefault();
             WindowsPlugin.RunOnUIThread( () => AppTile.Update( new FlipTileData
             {

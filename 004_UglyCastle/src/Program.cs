@@ -40,6 +40,7 @@ namespace UglyCastle
 
         public static void Start()
         {
+            Ended = false;
             App = new App();
             PhoneApplicationService.Current.RaiseLaunching();
             App.RootFrame.Navigate(new Uri("/MainPage_WP8.xaml", UriKind.Relative));
@@ -54,12 +55,28 @@ namespace UglyCastle
         /// <summary>Runs the UI thread's queue and one frame of the player, count times.</summary>
         public static void Step(int count = 1)
         {
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < count && !Ended; i++)
             {
-                Dispatcher.Pump();
+                try
+                {
+                    Dispatcher.Pump();
+                }
+                catch (Exception e)
+                {
+                    // As on the phone: an exception nothing caught goes to the app's handler,
+                    // and ends the app unless that marks it handled.
+                    if (!System.Windows.Application.RaiseUnhandledException(e))
+                    {
+                        Console.WriteLine("Unhandled exception, the app ends: " + e.Message);
+                        Ended = true;
+                    }
+                }
                 UnityPlayer.UnityApp.Step();
             }
         }
+
+        /// <summary>True once an unhandled exception has ended the app.</summary>
+        public static bool Ended { get; private set; }
 
         /// <summary>Carries out one typed command; false when the app has ended.</summary>
         public static bool Run(string line)
@@ -103,7 +120,7 @@ namespace UglyCastle
                     break;
                 case "frames":
                     Step(int.Parse(words[1]));
-                    return !Application.isQuitting;
+                    return !Application.isQuitting && !Ended;
                 case "deactivate":
                     PhoneApplicationService.Current.RaiseDeactivated();
                     Console.WriteLine("Deactivated: player paused " + UnityPlayer.UnityApp.IsPaused);
@@ -132,7 +149,7 @@ namespace UglyCastle
                     break;
             }
             Step();
-            return !Application.isQuitting;
+            return !Application.isQuitting && !Ended;
         }
 
         public static void Close()

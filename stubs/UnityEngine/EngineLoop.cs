@@ -103,6 +103,7 @@ namespace UnityEngine
             ms_destroys.Clear();
             Time.Reset();
             Application.ResetLevels();
+            UnityPlayer.UnityApp.Reset();
         }
     }
 }

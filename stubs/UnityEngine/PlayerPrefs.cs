@@ -111,8 +111,8 @@ namespace UnityEngine
 
         public static void Save()
         {
-            File.WriteAllLines(ms_file ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"),
-                Values.Select(p => Escape(p.Key) + "\t" + Escape(p.Value)));
+            Dictionary<string, string> values = Values;
+            File.WriteAllLines(ms_file, values.Select(p => Escape(p.Key) + "\t" + Escape(p.Value)));
         }
     }
 }

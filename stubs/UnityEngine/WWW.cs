@@ -1,5 +1,5 @@
-// Stand-ins for Unity's WWW and WWWForm: file:// addresses are read from disk, http and https go
-// through HttpClient; a coroutine that yields the WWW resumes once it is done.
+// Stand-ins for Unity's WWW and WWWForm: file:// addresses are read from disk, http and https to this
+// machine go through HttpClient (other hosts cannot be reached); a coroutine that yields the WWW resumes once it is done.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +70,12 @@ namespace UnityEngine
                 if (uri.IsFile)
                 {
                     m_bytes = File.ReadAllBytes(uri.LocalPath);
+                    return;
+                }
+                if (!uri.IsLoopback)
+                {
+                    // This machine has no network beyond itself.
+                    m_error = "Cannot resolve destination host";
                     return;
                 }
                 HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);

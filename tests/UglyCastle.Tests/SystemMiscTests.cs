@@ -142,6 +142,12 @@ public class SystemMiscTests : PluginTest
         Assert.Equal("You've completed Level 3!  There's more castles to be built!", tile.WideBackContent);
         Assert.Equal("ms-appx:///Assets/WideTile_noBars.png", tile.BackgroundImage.OriginalString);
 
+        // The base tile that UC_GameInfo adds next has images only: the progress text stays.
+        Bridge.AddTileNotification(new JALVANEXMetroBridge.TileNotifyInfo("<tile><visual><binding template=\"TileSquare150x150Image\"><image id=\"1\" src=\"ms-appx:///Assets/SquareTile.png\"/></binding></visual></tile>", "tag_title", 0));
+        Pump();
+        Assert.Equal("Throne Together You've completed Level 3!", tile.BackContent);
+        Assert.Equal("ms-appx:///Assets/SquareTile.png", tile.BackgroundImage.OriginalString);
+
         Bridge.ClearTile();
         Pump();
         Assert.Null(tile.BackContent);

@@ -161,6 +161,19 @@ namespace UnityPlayer
             EngineLoop.Frame();
         }
 
+        /// <summary>A fresh player, not yet given its surface.</summary>
+        internal static void Reset()
+        {
+            ms_hasSurface = false;
+            ms_started = false;
+            ms_paused = false;
+            ms_loadedCallback = null;
+            lock (ms_pending)
+            {
+                ms_pending.Clear();
+            }
+        }
+
         public static void BeginInvoke(Action callback)
         {
             lock (ms_pending)
