@@ -69,12 +69,12 @@ public class JALVANEXAchievements {
 
 		public string Name
 		{
-			get { return m_name == null ? null : m_name; }
+			get { return m_name == null ? null : (string)m_name; }
 		}
 
 		public string Desc
 		{
-			get { return m_name == null ? null : m_desc; }
+			get { return m_desc == null ? null : (string)m_desc; }
 		}
 
 		public string DataString

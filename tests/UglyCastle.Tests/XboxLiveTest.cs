@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Xbox;
+using Microsoft.Xbox.Foundation;
 using WindowsPhone.Xbox;
 using XBLivePlugin;
 
@@ -25,19 +26,32 @@ public abstract class XboxLiveTest : PluginTest
 
     protected XboxLiveTest(bool bIsTrialGame) : base(bIsTrialGame)
     {
-        XboxLiveServer.ResetForTest();
-        JALVANEXMetroBridge._bMetroBlockUI = 0;
+        ResetPlugIn();
         Leaderboards.AddLeaderboard("Overall", 1);
         LivePlugin.Initialize("WP8 N/A");
     }
 
     public override void Dispose()
     {
-        // LivePlugin.Instance lives on: drop its player and the SignedOut handler this Initialize added.
-        XboxLIVEService.ServiceClient.SignedOut -= LivePlugin.Instance.OnSignedOut;
-        typeof(LivePlugin).GetField("player", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(LivePlugin.Instance, null);
+        ResetPlugIn();
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// Undoes what the plug-in keeps between starts (by this test or another that started the app):
+    /// LivePlugin.Instance's player and SignedOut handlers, the known boards, the bridge's static
+    /// hooks and events, the service's signed-in gamer and the UI block counter.
+    /// </summary>
+    private static void ResetPlugIn()
+    {
+        XboxLiveServer.ResetForTest();
+        JALVANEXMetroBridge._bMetroBlockUI = 0;
+        typeof(ServiceClient).GetField("SignedOut", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(XboxLIVEService.ServiceClient, null);
+        if (LivePlugin.Instance != null)
+        {
+            typeof(LivePlugin).GetField("player", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(LivePlugin.Instance, null);
+        }
         ((IList)typeof(Leaderboards).GetField("m_knownLeaderboards", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        // The bridge's static hooks and events (listeners of destroyed objects among them).
         foreach (FieldInfo field in typeof(RRGXBoxLiveBridge).GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
         {
             if (typeof(Delegate).IsAssignableFrom(field.FieldType))
@@ -45,9 +59,6 @@ public abstract class XboxLiveTest : PluginTest
                 field.SetValue(null, null);
             }
         }
-        XboxLiveServer.ResetForTest();
-        JALVANEXMetroBridge._bMetroBlockUI = 0;
-        base.Dispose();
     }
 
     protected static RRGXBoxLiveBridge Bridge
