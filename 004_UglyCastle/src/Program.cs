@@ -105,12 +105,13 @@ namespace UglyCastle
                     Page.DrawingSurfaceBackground.Touch(0, words[0] == "down" ? 0 : words[0] == "move" ? 1 : 2, double.Parse(words[1]), double.Parse(words[2]));
                     break;
                 case "back":
-                    if (!App.RootFrame.RaiseBackKeyPress())
+                    bool canGoBack = App.RootFrame.CanGoBack;
+                    if (!App.RootFrame.RaiseBackKeyPress() && !canGoBack)
                     {
                         Console.WriteLine("Back was not kept by the game: the app closes.");
                         return false;
                     }
-                    Console.WriteLine("Back: sent to the game as Escape.");
+                    Console.WriteLine(canGoBack ? "Back: to the previous page." : "Back: sent to the game as Escape.");
                     break;
                 case "rotate":
                     Page.RaiseOrientationChanged(words[1] == "portrait" ? PageOrientation.Portrait

@@ -106,4 +106,19 @@ public class FacebookTests : PluginTest
         Assert.Equal(done.AbsoluteUri, result);
         Assert.Same(m_home, Frame.Content);
     }
+
+    [Fact]
+    public void DialogClosedWithBackIsReportedClosed()
+    {
+        bool? sent = null;
+        string result = null;
+        JALVANEXFacebook.m_onDialogResult = (ok, url) => { sent = ok; result = url; };
+        m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
+        Pump();
+        Assert.False(Frame.RaiseBackKeyPress());
+        Pump();
+        Assert.False(sent);
+        Assert.Equal("closed", result);
+        Assert.Same(m_home, Frame.Content);
+    }
 }

@@ -78,6 +78,16 @@ namespace ValsaVia.Pages
             }
         }
 
+        /// <summary>The user closes the web view with the Back key.</summary>
+        protected override void OnBackKeyPress( System.ComponentModel.CancelEventArgs e )
+        {
+            base.OnBackKeyPress( e );
+            if (WebViewModel.Instance.m_onWebViewManualClose != null)
+            {
+                WebViewModel.Instance.m_onWebViewManualClose();
+            }
+        }
+
         private void webBrowser1_Navigated( object sender, NavigationEventArgs e )
         {
         }
