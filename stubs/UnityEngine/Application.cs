@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public static bool runInBackground { get; set; }
 
-        public static int targetFrameRate { get; set; }
-
         public static string loadedLevelName { get; private set; }
 
         public static int loadedLevel { get; private set; }
@@ -66,11 +64,6 @@ namespace UnityEngine
                 Directory.CreateDirectory(path);
                 return path;
             }
-        }
-
-        public static string dataPath
-        {
-            get { return persistentDataPath; }
         }
 
         /// <summary>The host's part: what builds a scene when the game loads it by name.</summary>

@@ -21,9 +21,7 @@ namespace UnityEngine
     {
         public static int width = 480;
         public static int height = 800;
-        public static float dpi = 240f;
         public static ScreenOrientation orientation = ScreenOrientation.Portrait;
-        public static int sleepTimeout;
     }
 
     public enum TouchPhase
@@ -72,7 +70,6 @@ namespace UnityEngine
         private static Touch[] ms_touches = new Touch[0];
 
         public static bool simulateMouseWithTouches { get; set; }
-        public static bool multiTouchEnabled { get; set; }
         public static Vector3 mousePosition { get; set; }
 
         public static bool mousePresent
@@ -90,19 +87,9 @@ namespace UnityEngine
             get { return ms_touches.Length; }
         }
 
-        public static Touch GetTouch(int index)
-        {
-            return ms_touches[index];
-        }
-
         public static bool anyKeyDown
         {
             get { return ms_down.Count > 0; }
-        }
-
-        public static bool anyKey
-        {
-            get { return ms_held.Count > 0; }
         }
 
         public static bool GetKey(KeyCode key)
@@ -174,16 +161,6 @@ namespace UnityEngine
                 return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
             }
         }
-
-        public static string deviceModel
-        {
-            get { return "Windows Phone"; }
-        }
-
-        public static string operatingSystem
-        {
-            get { return "Windows Phone 8.0"; }
-        }
     }
 
     public static class QualitySettings
@@ -215,11 +192,6 @@ namespace UnityEngine
         {
             SetQualityLevel(ms_level - 1, applyExpensiveChanges);
         }
-
-        public static void IncreaseLevel(bool applyExpensiveChanges = false)
-        {
-            SetQualityLevel(ms_level + 1, applyExpensiveChanges);
-        }
     }
 
     public struct LayerMask
@@ -231,11 +203,6 @@ namespace UnityEngine
         public static int NameToLayer(string layerName)
         {
             return Array.IndexOf(ms_names, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < ms_names.Length ? ms_names[layer] ?? "" : "";
         }
 
         public static implicit operator int(LayerMask mask)

@@ -143,8 +143,6 @@ namespace UnityEngine
         {
         }
 
-        public bool useGUILayout { get; set; }
-
         public virtual void Unity_Serialize()
         {
         }
@@ -164,11 +162,6 @@ namespace UnityEngine
         public static void HandleFastCallException(Exception e)
         {
             Debug.LogException(e);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
 
         internal static MethodInfo FindMethod(Type type, string name)

@@ -28,7 +28,6 @@ namespace UnityEngine
         public static float fogStartDistance;
         public static float fogEndDistance = 300f;
         public static FogMode fogMode = FogMode.ExponentialSquared;
-        public static Color ambientLight = Color.black;
     }
 
     public class Shader : Object
@@ -195,8 +194,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private byte[] m_data;
-
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -206,16 +203,10 @@ namespace UnityEngine
         /// <summary>Reads the size from PNG data; data that is not an image gives Unity's 8x8 "?" texture.</summary>
         public bool LoadImage(byte[] data)
         {
-            m_data = data;
             bool png = data != null && data.Length >= 24 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G';
             width = png ? (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19] : 8;
             height = png ? (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23] : 8;
             return png;
-        }
-
-        public byte[] EncodeToPNG()
-        {
-            return m_data;
         }
 
         public void Apply()
@@ -322,7 +313,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         private Rect m_rect = new Rect(0f, 0f, 1f, 1f);
 
         public static Camera main
@@ -345,11 +335,6 @@ namespace UnityEngine
         {
             get { return new Rect(m_rect.x * Screen.width, m_rect.y * Screen.height, m_rect.width * Screen.width, m_rect.height * Screen.height); }
             set { m_rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
-        }
-
-        public int pixelWidth
-        {
-            get { return (int)pixelRect.width; }
         }
 
         public int pixelHeight

@@ -10,13 +10,6 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get { return time - ms_levelLoadTime; } }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
-        public static float fixedDeltaTime = 0.02f;
-        public static float maximumDeltaTime = 0.3333333f;
-
-        public static float smoothDeltaTime
-        {
-            get { return deltaTime; }
-        }
 
         private static float ms_levelLoadTime;
 

@@ -1,6 +1,7 @@
 // Stand-in for WinRT's Windows.Foundation async operations: an operation runs its work (at once or as a
 // Task) and its Status moves from Started to Completed, Error or Canceled when the work ends. Also the
-// System extensions that turn them into Tasks and back (AsTask, await, AsAsyncOperation).
+// System extensions that await an action (AsTask, GetAwaiter) and turn a Task into an operation
+// (AsAsyncOperation).
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
@@ -241,32 +242,6 @@ namespace System
 
     public static class WindowsRuntimeSystemExtensions
     {
-        public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source)
-        {
-            var own = source as AsyncInfoBase;
-            if (own != null)
-            {
-                return (Task<TResult>)own.Task;
-            }
-            var done = new TaskCompletionSource<TResult>();
-            source.Completed = (op, status) =>
-            {
-                if (status == AsyncStatus.Completed)
-                {
-                    done.SetResult(op.GetResults());
-                }
-                else if (status == AsyncStatus.Error)
-                {
-                    done.SetException(op.ErrorCode);
-                }
-                else
-                {
-                    done.SetCanceled();
-                }
-            };
-            return done.Task;
-        }
-
         public static Task AsTask(this IAsyncAction source)
         {
             var own = source as AsyncInfoBase;
@@ -293,11 +268,6 @@ namespace System
             return done.Task;
         }
 
-        public static TaskAwaiter<TResult> GetAwaiter<TResult>(this IAsyncOperation<TResult> source)
-        {
-            return source.AsTask().GetAwaiter();
-        }
-
         public static TaskAwaiter GetAwaiter(this IAsyncAction source)
         {
             return source.AsTask().GetAwaiter();
@@ -306,11 +276,6 @@ namespace System
         public static IAsyncOperation<TResult> AsAsyncOperation<TResult>(this Task<TResult> source)
         {
             return new AsyncOperation<TResult>(source);
-        }
-
-        public static IAsyncAction AsAsyncAction(this Task source)
-        {
-            return new AsyncAction(source);
         }
     }
 }

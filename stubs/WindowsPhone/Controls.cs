@@ -53,12 +53,11 @@ namespace System.Windows.Controls
     /// </summary>
     public class DrawingSurfaceBackgroundGrid : Grid
     {
-        private object m_contentProvider;
         private object m_manipulationHandler;
 
+        /// <summary>Takes the renderer's content provider; nothing is drawn here, so it is not kept.</summary>
         public void SetBackgroundContentProvider(object contentProvider)
         {
-            m_contentProvider = contentProvider;
         }
 
         /// <summary>Takes the handler of the surface's touches: here an Action(finger id, phase, x, y).</summary>
@@ -69,12 +68,6 @@ namespace System.Windows.Controls
                 throw new ArgumentException("The manipulation handler must be an Action<int, int, double, double>.");
             }
             m_manipulationHandler = manipulationHandler;
-        }
-
-        /// <summary>Host hook: the content provider the renderer handed over, or null.</summary>
-        public object ContentProvider
-        {
-            get { return m_contentProvider; }
         }
 
         /// <summary>
@@ -125,11 +118,6 @@ namespace System.Windows.Controls
         internal readonly List<JournalEntry> m_backStack = new List<JournalEntry>();
 
         public Uri Source { get; private set; }
-
-        public Uri CurrentSource
-        {
-            get { return Source; }
-        }
 
         public bool CanGoBack
         {

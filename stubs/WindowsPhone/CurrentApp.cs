@@ -72,11 +72,6 @@ namespace Windows.ApplicationModel.Store
             get { return true; }
         }
 
-        public DateTimeOffset ExpirationDate
-        {
-            get { return DateTimeOffset.MaxValue; }
-        }
-
         /// <summary>The licence of every product in the catalogue; the same live objects every time.</summary>
         public IReadOnlyDictionary<string, ProductLicense> ProductLicenses
         {

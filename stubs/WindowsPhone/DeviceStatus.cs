@@ -1,29 +1,9 @@
-// Stand-in for Microsoft.Phone.Info: the device's name and memory, read from this machine and process.
-using System;
-using System.Diagnostics;
-
+// Stand-in for Microsoft.Phone.Info. The project names the namespace in a using directive
+// (003_ValsaVia/src/MetroPluginInterface.cs) but calls none of its members, so the class is kept empty:
+// it only makes the namespace exist.
 namespace Microsoft.Phone.Info
 {
     public static class DeviceStatus
     {
-        public static string DeviceName
-        {
-            get { return Environment.MachineName; }
-        }
-
-        public static long DeviceTotalMemory
-        {
-            get { return GC.GetGCMemoryInfo().TotalAvailableMemoryBytes; }
-        }
-
-        public static long ApplicationCurrentMemoryUsage
-        {
-            get { return Process.GetCurrentProcess().WorkingSet64; }
-        }
-
-        public static long ApplicationPeakMemoryUsage
-        {
-            get { return Process.GetCurrentProcess().PeakWorkingSet64; }
-        }
     }
 }

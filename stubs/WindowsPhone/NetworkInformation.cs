@@ -22,16 +22,6 @@ namespace Microsoft.Phone.Net.NetworkInformation
             get { return SysNet.NetworkInterface.GetIsNetworkAvailable(); }
         }
 
-        public static bool IsWiFiEnabled
-        {
-            get { return Up().Any(n => n.NetworkInterfaceType == SysNet.NetworkInterfaceType.Wireless80211); }
-        }
-
-        public static bool IsCellularDataEnabled
-        {
-            get { return Up().Any(n => n.NetworkInterfaceType == SysNet.NetworkInterfaceType.Wwanpp || n.NetworkInterfaceType == SysNet.NetworkInterfaceType.Wwanpp2); }
-        }
-
         internal static SysNet.NetworkInterface[] Up()
         {
             return SysNet.NetworkInterface.GetAllNetworkInterfaces()

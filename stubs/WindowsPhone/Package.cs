@@ -1,8 +1,7 @@
-// Stand-in for WinRT's Windows.ApplicationModel.Package: the installed app's version and folder (the
-// program's own assembly and folder).
+// Stand-in for WinRT's Windows.ApplicationModel.Package: the installed app's version (the program's own
+// assembly's).
 using System;
 using System.Reflection;
-using Windows.Storage;
 
 namespace Windows.ApplicationModel
 {
@@ -43,11 +42,6 @@ namespace Windows.ApplicationModel
         public PackageId Id
         {
             get { return m_id; }
-        }
-
-        public StorageFolder InstalledLocation
-        {
-            get { return new StorageFolder(AppContext.BaseDirectory); }
         }
     }
 }

@@ -3,9 +3,7 @@
 // screen), and the WebBrowser control (which raises Navigated and LoadCompleted for each address it is
 // sent to; the stand-in sites behind it may send it on).
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 
@@ -146,12 +144,6 @@ namespace Microsoft.Phone.Controls
             }
         }
 
-        /// <summary>The back stack, most recent entry first.</summary>
-        public IEnumerable<JournalEntry> BackStack
-        {
-            get { return m_backStack.AsEnumerable().Reverse().ToArray(); }
-        }
-
         public JournalEntry RemoveBackEntry()
         {
             if (m_backStack.Count == 0)
@@ -167,8 +159,6 @@ namespace Microsoft.Phone.Controls
     public class WebBrowser : Control
     {
         public Uri Source { get; private set; }
-
-        public bool IsScriptEnabled { get; set; }
 
         public event EventHandler<NavigationEventArgs> Navigated;
 
