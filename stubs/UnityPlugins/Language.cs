@@ -1,5 +1,5 @@
 // Stand-in for the Language/LanguageCode localisation package: strings come from the text asset
-// "Languages/<code>" (lines of key=value), chosen by the system's language, English otherwise.
+// "Languages/<code>" (lines of key=value, \n for a line break), chosen by the system's language, English otherwise.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -41,7 +41,7 @@ public static class Language
                     int eq = line.IndexOf('=');
                     if (eq > 0)
                     {
-                        ms_strings.Add(new KeyValuePair<string, string>(line.Substring(0, eq), line.Substring(eq + 1).TrimEnd('\r').Replace("\\n", "\n")));
+                        ms_strings.Add(new KeyValuePair<string, string>(line.Substring(0, eq).Replace("\\n", "\n"), line.Substring(eq + 1).TrimEnd('\r').Replace("\\n", "\n")));
                     }
                 }
             }

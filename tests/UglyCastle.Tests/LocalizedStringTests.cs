@@ -11,6 +11,8 @@ public class LocalizedStringTests : EngineTest
 
     public LocalizedStringTests()
     {
+        // Forget the strings the game ships, which another test may have loaded already.
+        Resources.UnloadAsset(Resources.Load("Languages/EN"));
         Directory.CreateDirectory(Path.Combine(m_resources, "Languages"));
         File.WriteAllText(Path.Combine(m_resources, "Languages", "EN.txt"), "castle.title=Ugly Castle\n");
         File.WriteAllText(Path.Combine(m_resources, "Languages", "DE.txt"), "castle.title=Hässliche Burg\n");
