@@ -61,6 +61,7 @@ public class EvvolorNodeTests
         try
         {
             Assert.Equal(1.5f, new EvvolorNode("1.5").AsFloat());
+            Assert.Equal(1.5f, new EvvolorNode(1.5f).AsFloat());
         }
         finally
         {
