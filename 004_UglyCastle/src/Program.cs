@@ -133,9 +133,11 @@ namespace UglyCastle
                     break;
                 case "obscure":
                     App.RootFrame.RaiseObscured(words.Length > 1 && words[1] == "locked");
+                    Console.WriteLine("Obscured: the game loses focus.");
                     break;
                 case "unobscure":
                     App.RootFrame.RaiseUnobscured();
+                    Console.WriteLine("Unobscured: the game has focus again.");
                     break;
                 case "answer":
                     MessageBox.Answers.Enqueue(words[1] == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel);
