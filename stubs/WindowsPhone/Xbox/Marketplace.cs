@@ -41,14 +41,11 @@ namespace Microsoft.Xbox.Marketplace
         public uint ContentCategory { get; internal set; }
     }
 
-    public sealed class OfferCollection
+    public sealed class OfferCollection : ItemCollection<Offer>
     {
-        internal OfferCollection(IReadOnlyList<Offer> items)
+        internal OfferCollection(IReadOnlyList<Offer> items) : base(items)
         {
-            Items = items;
         }
-
-        public IReadOnlyList<Offer> Items { get; private set; }
     }
 
     public sealed class Receipt
@@ -61,14 +58,11 @@ namespace Microsoft.Xbox.Marketplace
         public Guid OfferId { get; private set; }
     }
 
-    public sealed class ReceiptCollection
+    public sealed class ReceiptCollection : ItemCollection<Receipt>
     {
-        internal ReceiptCollection(IReadOnlyList<Receipt> items)
+        internal ReceiptCollection(IReadOnlyList<Receipt> items) : base(items)
         {
-            Items = items;
         }
-
-        public IReadOnlyList<Receipt> Items { get; private set; }
     }
 
     public static class MarketplaceService

@@ -60,14 +60,22 @@ namespace Microsoft.Xbox
         public bool HasAvatar { get; internal set; }
     }
 
-    public sealed class UserCollection
+    /// <summary>What the service's list calls answer: one page of items.</summary>
+    public abstract class ItemCollection<T>
     {
-        internal UserCollection(IReadOnlyList<User> items)
+        protected ItemCollection(IReadOnlyList<T> items)
         {
             Items = items;
         }
 
-        public IReadOnlyList<User> Items { get; private set; }
+        public IReadOnlyList<T> Items { get; private set; }
+    }
+
+    public sealed class UserCollection : ItemCollection<User>
+    {
+        internal UserCollection(IReadOnlyList<User> items) : base(items)
+        {
+        }
     }
 
     public sealed class Achievement
@@ -101,14 +109,11 @@ namespace Microsoft.Xbox
         public string PictureUrl { get; private set; }
     }
 
-    public sealed class AchievementCollection
+    public sealed class AchievementCollection : ItemCollection<Achievement>
     {
-        internal AchievementCollection(IReadOnlyList<Achievement> items)
+        internal AchievementCollection(IReadOnlyList<Achievement> items) : base(items)
         {
-            Items = items;
         }
-
-        public IReadOnlyList<Achievement> Items { get; private set; }
     }
 
     /// <summary>
