@@ -70,7 +70,7 @@ namespace EZData
             m_value = value;
         }
 
-        public T GetValue()
+        public virtual T GetValue()
         {
             return m_value;
         }
