@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
-using JALVANEXStoreKit;
+using ReceiptBase = JALVANEXStoreKit.ReceiptBase;
 
 public class UC_AdsCfg
 {
