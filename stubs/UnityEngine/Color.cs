@@ -65,5 +65,22 @@ namespace UnityEngine
         public override int GetHashCode() => ((Vector4)this).GetHashCode();
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+
+        /// <summary>The WP8 player build's serialization: r, g, b, a in turn.</summary>
+        public void Unity_Serialize()
+        {
+            Serialization.SerializedStateWriter.Instance.WriteSingle(r);
+            Serialization.SerializedStateWriter.Instance.WriteSingle(g);
+            Serialization.SerializedStateWriter.Instance.WriteSingle(b);
+            Serialization.SerializedStateWriter.Instance.WriteSingle(a);
+        }
+
+        public void Unity_Deserialize()
+        {
+            r = Serialization.SerializedStateReader.Instance.ReadSingle();
+            g = Serialization.SerializedStateReader.Instance.ReadSingle();
+            b = Serialization.SerializedStateReader.Instance.ReadSingle();
+            a = Serialization.SerializedStateReader.Instance.ReadSingle();
+        }
     }
 }

@@ -3,6 +3,7 @@
 // variable context holds a sub-context. Scenes reach them by path (see ResolvePath).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace EZData
@@ -11,16 +12,30 @@ namespace EZData
 
     public class Context
     {
+        public Context()
+        {
+        }
+
+        /// <summary>The constructor the WP8 player build gives its classes.</summary>
+        public Context(UIntPtr dummy)
+        {
+        }
+
         /// <summary>
         /// Follows a dotted path from this context, as NData bindings do: a name N is the
         /// property N (or its NProperty / NEzVariableContext field), and on a collection
-        /// SelectedItem is the selected item.
+        /// SelectedItem is the selected item and a number the item at that index. A variable
+        /// context or property met on the way is stepped into through its value.
         /// </summary>
         public object ResolvePath(string path)
         {
             object current = this;
             foreach (string part in path.Split('.'))
             {
+                if (current is IProperty)
+                {
+                    current = ((IProperty)current).Value;
+                }
                 if (current == null)
                 {
                     return null;
@@ -33,6 +48,12 @@ namespace EZData
         internal static object Member(object owner, string name)
         {
             Type type = owner.GetType();
+            int index;
+            if (int.TryParse(name, NumberStyles.None, CultureInfo.InvariantCulture, out index))
+            {
+                MethodInfo getItem = type.GetMethod("GetItem", new[] { typeof(int) });
+                return getItem != null ? getItem.Invoke(owner, new object[] { index }) : null;
+            }
             foreach (string candidate in new[] { name + "EzVariableContext", name + "Property", name })
             {
                 PropertyInfo prop = type.GetProperty(candidate, BindingFlags.Public | BindingFlags.Instance);
