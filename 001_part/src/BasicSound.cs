@@ -33,7 +33,7 @@ public class BasicSound:MonoBehaviour
         Play();
     }
 
-    void Play()
+    public void Play()
     {
         Play(null);
     }

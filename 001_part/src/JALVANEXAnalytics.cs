@@ -63,7 +63,7 @@ public class JALVANEXAnalytics : AutoCreatedSingleton<JALVANEXAnalytics> {
 		string m_eventName;
 		bool m_bDisposed;
 		
-		public TimedEvent(string eventName, Dictionary<string,string> dict, bool bFlurryOnly)
+		public TimedEvent(string eventName, Dictionary<string,string> dict = null, bool bFlurryOnly = false)
 		{
 			JALVANEXAnalytics.LogEventWithParameters(eventName, dict, true, bFlurryOnly);
 			this.m_eventName = eventName;
@@ -338,7 +338,7 @@ public class JALVANEXAnalytics : AutoCreatedSingleton<JALVANEXAnalytics> {
 	/// When a default filler is set, the event goes through the parameter path so the filler always
 	/// runs, even with no parameters.
 	/// </summary>
-	public static void LogEvent(string eventName, bool isTimed, bool bFlurryOnly = false)
+	public static void LogEvent(string eventName, bool isTimed = false, bool bFlurryOnly = false)
 	{
         if (m_defaultFillDictionary != null)
         {
@@ -360,7 +360,7 @@ public class JALVANEXAnalytics : AutoCreatedSingleton<JALVANEXAnalytics> {
             _metroEndEvent (eventName, null);
 	}
 	
-	public static void LogEventWithParameters(string eventName, Dictionary<string, string> parameters, bool isTimed, bool bFlurryOnly = false)
+	public static void LogEventWithParameters(string eventName, Dictionary<string, string> parameters, bool isTimed = false, bool bFlurryOnly = false)
 	{
         // The filler may add entries to the caller's dictionary in place.
         if ( m_defaultFillDictionary != null )
@@ -464,7 +464,7 @@ public class JALVANEXAnalytics : AutoCreatedSingleton<JALVANEXAnalytics> {
 		AutoCreatedSingleton<JALVANEXAnalytics>.Instance.ReportLevelEnd("quit", inData );
 	}
 
-	public static void OnLevelRestart(string levelID, Dictionary<string,string> inData)
+	public static void OnLevelRestart(string levelID, Dictionary<string,string> inData = null)
 	{
 		if (m_onRestartEvent != null)
 			m_onRestartEvent();

@@ -142,6 +142,10 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 /// </summary>
 public class Singleton<T> where T : class, new()
 {
+    public Singleton() { }
+
+    public Singleton(System.UIntPtr dummy) { }
+
     public static void CreateInstance()
     {
         ms_instance = new T();

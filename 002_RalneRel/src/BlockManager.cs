@@ -10,7 +10,9 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     public enum eState {
         PLAYING,
         WON,
-        LOST
+        LOST,
+        TUTORIAL,
+        NORMAL = PLAYING
     }
 
     public enum MoveMode {
@@ -476,7 +478,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
 
         if ( !Application.isPlaying ) return;
 
-        var inputMgr = AutoCreatedSingleton<InputManager>.CreateInstance();
+        AutoCreatedSingleton<InputManager>.CreateInstance();
 
         if ( !MonoSingleton<BlockDeliveryBase>.Exists() ) {
             gameObject.AddComponent<BlockSimpleSpawn>();
@@ -1246,7 +1248,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         }
     }
 
-    public void GrabPiece( BlockPiece bp, bool randomBlock ) {
+    public void GrabPiece( BlockPiece bp, bool randomBlock = false ) {
         if ( m_grabbedPiece != null ) {
             Debug.LogError( "ERR: grabbed new piece when already have piece grabbed??" );
         }
@@ -1400,7 +1402,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         }
     }
 
-    public void ReCheckScore( BlockPiece p ) {
+    public void ReCheckScore( BlockPiece p = null ) {
         if ( p == null || p.BlockStringID != m_thronePrefab.BlockStringID ) {
             SingletonResource<ScoreManager>.Instance.CalcScoreInGame( p );
         }

@@ -64,6 +64,7 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
         WAITING,
         LOCKED,
         CRUMBLING,
+        MAX
     };
     public const float kForceRangeY = 0.0f;
     public const float kForceRangeX = 0.2f;
@@ -1012,7 +1013,7 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
                     Vector3 newPos = oldPos;
 
                     // can come into this state w/ counter being full
-                    float speed = (bm.m_mode == BlockManager.eGameMode.DRAG_N_DROP) ?
+                    float speed = (bm.m_mode == BlockManager.MoveMode.DRAG) ?
                         Singleton<GameConfig>.Instance.m_startingDropSpeedDrag :
                         Singleton<GameConfig>.Instance.m_startingDropSpeedOther;
                     
@@ -1024,7 +1025,7 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
                     // The smooth fall applies while the total stays under one block, and in
                     // drag-and-drop mode always. In other modes the fall snaps one cell and then
                     // waits.
-                    if ((m_counter + delta) < bm.m_blockSize || bm.m_mode == BlockManager.eGameMode.DRAG_N_DROP)
+                    if ((m_counter + delta) < bm.m_blockSize || bm.m_mode == BlockManager.MoveMode.DRAG)
                     {
                         m_counter += delta;
                         float subDelta;

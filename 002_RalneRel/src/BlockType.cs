@@ -19,7 +19,9 @@ public class BlockType : MonoBehaviour
 		WATER,
 		FLAG,
 		SUPPORT,
-		SCAFFOLDING
+		SCAFFOLDING,
+		EMPTY,
+		THRONE = GROUND
 	}
 	
 	// General variables.

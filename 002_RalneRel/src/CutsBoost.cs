@@ -32,7 +32,7 @@ public class Reinforce : InGameGridBoost {
 		// The achievement counts only cracked blocks that did not already carry this boost, so
 		// re-reinforcing a block adds nothing.
 		if (b.BoostType != boostTypeCode && b.m_gridInfo.IsCracked) {
-			UC_GameInfo.achievement_PositiveReinforcement.Add(1L);
+			UC_GameInfo.achievement_PositiveReinforcement.Add(1);
 		}
 		b.BoostType = boostTypeCode;
 	}

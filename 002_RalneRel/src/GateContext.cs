@@ -10,7 +10,8 @@ public class GateContext : Context
     {
         NOT_REACHED=0,
         REACHED,
-        UNLOCKED
+        UNLOCKED,
+        COLLAPSED = NOT_REACHED
     }
 
     private readonly JALVANEX_PlayerProperty<int> _privateP_ActiveStateProperty = new JALVANEX_PlayerProperty<int>();

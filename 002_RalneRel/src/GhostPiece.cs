@@ -69,14 +69,14 @@ public class GhostPiece : BlockPiece
 	protected override void Update()
 	{
 		// attempt to move the piece down
-		if( !hasMovedPiece && m_state != Piece.PieceState.DISABLED )
+		if( !hasMovedPiece && m_state != eBlockState.LOCKED )
 		{
 			BlockManager bm = BlockManager.Instance;
 			
 			Vector3 v = AdjLocalPosition;
 			Vector3 pos = v;
 			
-			float fDropSpeed = bm.m_mode == BlockManager.GridMode.DRAG ? Singleton<GameConfig>.Instance.m_startingDropSpeedDrag : Singleton<GameConfig>.Instance.m_startingDropSpeedOther;
+			float fDropSpeed = bm.m_mode == BlockManager.MoveMode.DRAG ? Singleton<GameConfig>.Instance.m_startingDropSpeedDrag : Singleton<GameConfig>.Instance.m_startingDropSpeedOther;
 			float movement = fDropSpeed * Time.deltaTime * bm.AccelerateDropFactor;
 			float bo2 = bm.m_blockSize / 2.0f;
 			
@@ -84,7 +84,7 @@ public class GhostPiece : BlockPiece
 			// one block; once a step would reach a full block it stops. In DRAG mode it always
 			// keeps moving.
 			if( movement + m_counter < bm.m_blockSize ||
-				bm.m_mode == BlockManager.GridMode.DRAG )
+				bm.m_mode == BlockManager.MoveMode.DRAG )
 			{	
 				m_counter += movement; 
 			
@@ -117,7 +117,7 @@ public class GhostPiece : BlockPiece
 		
 		// A disabled piece is never flagged unsafe; otherwise this is true whenever any block
 		// lands on an occupied or invalid square.
-		IsUnsafePlacement = m_state != Piece.PieceState.DISABLED && !UpdateBlockPositions();
+		IsUnsafePlacement = m_state != eBlockState.LOCKED && !UpdateBlockPositions();
 		
 		// update block opacity
 		for(int i = 0; i < m_blockInst.Length; ++i )

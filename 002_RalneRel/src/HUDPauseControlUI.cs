@@ -131,7 +131,7 @@ public class HUDPauseControlUI : MonoBehaviour, JALVANEXNotifyReset
         // time is not already paused, so focus loss never stacks a second pause.
         if (m_blockCollider.enabled == false 
             && MonoSingleton<BlockManager>.Exists() 
-            && MonoSingleton<BlockManager>.Instance.m_state == BlockManager.BlockManagerState.PLAYING 
+            && MonoSingleton<BlockManager>.Instance.m_state == BlockManager.eState.PLAYING 
             && !JALVANEXTime.IsPaused())
         {
             OpenPanel();

@@ -367,7 +367,7 @@ public class LevelsManager : SingletonResource<LevelsManager> {
 		string csvText = m_levelsCSV.text;
 		// The CSV is parsed only when its hash validates. On failure m_levelsData stays null and
 		// later lookups that index it will throw.
-		if ( JALVANEXCrypt.ValidateFileHash( ref csvText, isAssetHash:true)) {
+		if ( JALVANEXCrypt.ValidateFileHash( ref csvText, bSHA:true)) {
 			m_levelsData = CSVParser.LoadCSV( csvText);
 		}
 		else {

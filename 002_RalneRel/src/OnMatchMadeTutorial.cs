@@ -1,4 +1,3 @@
-using JALVANEXTime = JALVANEX.Global.Time;
 
 public class OnMatchMadeTutorial : TutorialBasic
 {

@@ -2,7 +2,6 @@ using JALVANEX.Global;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using JALVANEXTime = JALVANEX.Global.Time;
 
 public class OnPieceHeldTutorial : TutorialBasic, ICheckPiecePosition
 {

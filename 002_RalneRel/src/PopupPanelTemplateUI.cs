@@ -14,6 +14,10 @@ public class PopupPanelTemplateUI : MonoBehaviour, JALVANEXNotifyReset
     public Collider m_blockCollider;
     public UIPanel m_childPanel;
 
+    public PopupPanelTemplateUI() { }
+
+    public PopupPanelTemplateUI(System.UIntPtr dummy) : base(dummy) { }
+
     public virtual void Start()
     {
         OnReset();

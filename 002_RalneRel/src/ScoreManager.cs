@@ -118,7 +118,7 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 			
 			if( justAdded.IsCrumbling == false && justAdded.IsCastlePart == true )
 			{
-				SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(localPosition, justAdded.Score, justAdded is SpecialPiece ? ScoreVisual.ScoreType.SpecialPiece : ScoreVisual.ScoreType.Piece, true);
+				SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(localPosition, justAdded.Score, justAdded is SpecialPiece ? ScoreVisual.ScoreType.SpecialPiece : ScoreVisual.ScoreType.BlockPiece, true);
 				positiveScore += justAdded.Score;
 				
 				List<Block> blocks = MonoSingleton<BlockManager>.Instance.GetCastleBlocksCopy();

@@ -1,7 +1,5 @@
 using EZData;
-using I2.Loc;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 
 public class SocialGateManagerContext : Context

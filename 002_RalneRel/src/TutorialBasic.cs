@@ -136,7 +136,7 @@ public class TutorialBasic : MonoBehaviour, JALVANEXNotifyReset
 		m_tutTimedEvent = new JALVANEXAnalytics.TimedEvent("Onboarding.TutStart_" + currlvl + "_" + this.name, null, false);
 
 		// WAIT FOR GOAL PANEL TO LEAVE
-		if (LevelsManager.Instance.GetContext().LevelCollection.SelectedItem.GoalPanelState == default(LevelsManager.LevelConfig.GoalPanelActivationState))
+		if (LevelsManager.Instance.GetContext().LevelCollection.SelectedItem.GoalPanelState == default(LevelContext.InitialGoalPanelState))
 		{
 			// Only children that were active are hidden, so only they are shown again afterwards.
 			List<GameObject> activeGOs = new List<GameObject>();
@@ -185,7 +185,7 @@ public class TutorialBasic : MonoBehaviour, JALVANEXNotifyReset
 		while (!BlockManager.Exists()) { yield return 0; }
 		yield return 0;
 		// Once the block state leaves its default value, the tutorial shuts itself.
-		while (BlockManager.Instance.m_state == default(BlockManager.State)) { yield return 0; }
+		while (BlockManager.Instance.m_state == default(BlockManager.eState)) { yield return 0; }
 
 		// Kill the tip.
 		this.enabled = false;

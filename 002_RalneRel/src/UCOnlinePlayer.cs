@@ -63,22 +63,22 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
             }else if (!AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.IsSignedIn) {
                 string saveId = ToPlayerID(_currPlayer.Id);
                 AutoCreatedSingleton<JALVANEXPlayer>.Instance.LoadPlayer(saveId,
-                    onLoaded: () => {
+                    OnLoadComplete: () => {
                         AttemptRestore();
                         UCRequests.Instance.RefreshFromServer();
                     },
-                    onNotFound: () => {
+                    OnLoadFail: () => {
                         // An empty PID means no local identity has been set up yet, so a fresh
                         // save is created and restored from the cloud.
                         if (AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID == string.Empty) {
                             //attempt initialization
-                            AutoCreatedSingleton<JALVANEXPlayer>.Instance.CreateNewPlayer(saveId, initSave: true);
+                            AutoCreatedSingleton<JALVANEXPlayer>.Instance.CreateNewPlayer(saveId, bSaveImmediately: true);
                             AttemptRestore();
                             UCRequests.Instance.RefreshFromServer();
                         } else {
                             // no save, but this file has a PID assigned (w/o saving?), this should be a brand new player,
                             // or one we cleared locally for takeover.  So, just take it over. TakeOverPlayer() will save, of course.
-                            AutoCreatedSingleton<JALVANEXPlayer>.Instance.TakeOverPlayer(saveId, initSave: true);
+                            AutoCreatedSingleton<JALVANEXPlayer>.Instance.TakeOverPlayer(saveId, bSaveImmediately: true);
                         }
                     });
             }
@@ -285,7 +285,7 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
                 // Duplicate rows for one Facebook id are logged. The one with the highest
                 // lastLevel is used, so the most progress wins.
                 if(players.Count > 1) {
-                    JALVANEXAnalytics.LogEvent("Err.DupeResultsFB", shareWithFacebook: false, paid: false);
+                    JALVANEXAnalytics.LogEvent("Err.DupeResultsFB");
                     Debug.LogError(" WTF: >1 player w/ this fbid??? ");
                     foreach(var found in players) {
                         if (found.lastLevel > player.lastLevel) {
@@ -445,7 +445,7 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
             } else {
                 Player player = players[0];
                 if (players.Count > 1) {
-                    JALVANEXAnalytics.LogEvent("Err.DupeResultsXB", shareWithFacebook: false, paid: false);
+                    JALVANEXAnalytics.LogEvent("Err.DupeResultsXB");
                     Debug.LogError(" WTF: >1 player w/ this XUID??? ");
                     foreach (var found in players) {
                         if (found.lastLevel > player.lastLevel) {

@@ -16,6 +16,26 @@ namespace UnityEngine
             m_Height = height;
         }
 
+        public static bool operator ==(Rect a, Rect b)
+        {
+            return a.m_XMin == b.m_XMin && a.m_YMin == b.m_YMin && a.m_Width == b.m_Width && a.m_Height == b.m_Height;
+        }
+
+        public static bool operator !=(Rect a, Rect b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Rect && this == (Rect)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_XMin.GetHashCode() ^ m_YMin.GetHashCode() << 2 ^ m_Width.GetHashCode() >> 2 ^ m_Height.GetHashCode();
+        }
+
         public float x
         {
             get { return m_XMin; }

@@ -15,6 +15,13 @@ namespace UnityEngine
             this.y = y;
         }
 
+        /// <summary>Reads the two components back, as the WP8 build's serialization does for a field.</summary>
+        public void Unity_Deserialize()
+        {
+            x = Serialization.SerializedStateReader.Instance.ReadSingle();
+            y = Serialization.SerializedStateReader.Instance.ReadSingle();
+        }
+
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 up => new Vector2(0f, 1f);

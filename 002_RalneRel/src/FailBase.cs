@@ -1,0 +1,65 @@
+using UnityEngine;
+
+/// <summary>
+/// A level's fail condition: it counts down an allowance (time, lost pieces or broken blocks)
+/// shown on the HUD, and the level is lost when it runs out. What is left of it at a win is
+/// scored. A bought continue adds m_failBoostAmount to it.
+/// </summary>
+[RequireComponent(typeof(JALVANEXResetable))]
+public class FailBase : MonoBehaviour, JALVANEXNotifyReset
+{
+    public int m_amount;
+
+    public int m_failBoostAmount;
+
+    private bool m_hasTakenFirstMove;
+
+    public bool HasTakenFirstMove
+    {
+        get { return m_hasTakenFirstMove; }
+    }
+
+    protected InGameContext HUD
+    {
+        get { return MonoSingleton<InGameViewModel>.Instance.Context; }
+    }
+
+    protected virtual void Start()
+    {
+        BlockManager bm = MonoSingleton<BlockManager>.Instance;
+        bm.FailCond = this;
+        bm.m_pieceGrabbedCallback += OnPlayerMove;
+        bm.m_pieceAddedCallback += OnPlayerMove;
+        OnReset();
+    }
+
+    public virtual void OnReset()
+    {
+        m_hasTakenFirstMove = false;
+    }
+
+    private void OnPlayerMove(BlockPiece p)
+    {
+        m_hasTakenFirstMove = true;
+    }
+
+    /// <summary>Adds the bought allowance; the level then resumes.</summary>
+    public virtual void ApplyFailBoost()
+    {
+    }
+
+    /// <summary>Ends the level as lost, once, whatever the cause.</summary>
+    public static void ExternalLose()
+    {
+        BlockManager bm = MonoSingleton<BlockManager>.Instance;
+        if (bm.m_state != BlockManager.eState.PLAYING)
+        {
+            return;
+        }
+        bm.m_state = BlockManager.eState.LOST;
+        if (MonoSingleton<ViewModel>.Exists() && MonoSingleton<ViewModel>.Instance.Context.m_LevelFailedDelegate != null)
+        {
+            MonoSingleton<ViewModel>.Instance.Context.m_LevelFailedDelegate();
+        }
+    }
+}
