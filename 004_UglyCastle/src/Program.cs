@@ -41,6 +41,7 @@ namespace UglyCastle
         public static void Start()
         {
             Ended = false;
+            Scenes.GameScenes.Register();
             App = new App();
             PhoneApplicationService.Current.RaiseLaunching();
             App.RootFrame.Navigate(new Uri("/MainPage_WP8.xaml", UriKind.Relative));
@@ -171,11 +172,13 @@ namespace UglyCastle
             {
                 PrintObject(go.transform, "  ");
             }
+            Scenes.ScreenText.PrintSections();
         }
 
         private static void PrintObject(Transform t, string indent)
         {
-            Console.WriteLine(indent + t.name + " [" + string.Join(", ", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]");
+            Console.WriteLine(indent + t.name + " [" + string.Join(", ", t.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name)) + "]"
+                + Scenes.ScreenText.Describe(t.gameObject));
             foreach (Transform child in t)
             {
                 if (child.gameObject.activeInHierarchy)

@@ -63,6 +63,7 @@ namespace UnityEngine
             Func<Object> build;
             if (ms_builders.TryGetValue(path, out build))
             {
+                bool outer = GameObject.ms_buildingAsset;
                 GameObject.ms_buildingAsset = true;
                 try
                 {
@@ -70,7 +71,7 @@ namespace UnityEngine
                 }
                 finally
                 {
-                    GameObject.ms_buildingAsset = false;
+                    GameObject.ms_buildingAsset = outer;
                 }
             }
             else

@@ -1,6 +1,7 @@
 // Stand-in for NGUI 2.x's event side: UICamera reads the screen's touches each frame and sends
 // OnPress, OnDrag and OnClick to the object whose box collider the touch lands on (or to
-// fallThrough); a checkbox flips on a click; a button tween turns its target's tweens round.
+// fallThrough); a checkbox flips on a click; a button tween turns its target's tweens round; a
+// button message calls its target's method by name.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -262,5 +263,21 @@ public class UIButtonTween : MonoBehaviour
         {
             tween.Toggle();
         }
+    }
+}
+
+/// <summary>
+/// A button: on a click it sends functionName to its target (itself when none is set), with the
+/// button's object as the argument.
+/// </summary>
+public class UIButtonMessage : MonoBehaviour
+{
+    public GameObject target;
+    public string functionName;
+
+    private void OnClick()
+    {
+        GameObject receiver = target != null ? target : gameObject;
+        receiver.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
     }
 }
