@@ -83,11 +83,26 @@ public class JALVANEXMetroBridge : AutoCreatedSingleton<JALVANEXMetroBridge>
 
     public eLicenseState LicenseState = eLicenseState.Unknown;
 
+    // The window's size when the UI roots last heard of it.
+    private int m_width;
+    private int m_height;
+
     private void Update()
     {
         if (_PollAsyncOps != null)
         {
             _PollAsyncOps();
+        }
+
+        // The phone's window changed size (turned, or snapped narrow): the UI roots refit their
+        // cameras, and a window too narrow to play in shows the snapped panel and pauses play.
+        int width = UnityEngine.Screen.width;
+        int height = UnityEngine.Screen.height;
+        if ((width != m_width || height != m_height) && AutoCreatedSingleton<UIRootManager>.Exists())
+        {
+            m_width = width;
+            m_height = height;
+            AutoCreatedSingleton<UIRootManager>.Instance.ApplySnapChanged(width, height);
         }
     }
 

@@ -125,12 +125,14 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs for the destroyed duplicate too, so destroying a duplicate also clears the live
-    /// instance.
+    /// Runs for a destroyed duplicate too, which leaves the live instance in place.
     /// </summary>
     private void OnDestroy()
     {
-        ms_instance = null;
+        if (ReferenceEquals(ms_instance, this))
+        {
+            ms_instance = null;
+        }
     }
 
     private static T ms_instance = null;

@@ -18,4 +18,14 @@ public class InGameHUDController : MonoBehaviour
         SingletonResource<MusicControl>.Instance.MapMusic();
         JALVANEXAnalytics.OnMenuShown("Main");
     }
+
+    /// <summary>
+    /// The end of level's Next: back to the map, where the marker walks on to the level just
+    /// unlocked and that level's popup opens.
+    /// </summary>
+    public void NextLevelButtonPressed()
+    {
+        MapControlUI.sOpenLevelPopupAfterMove = SingletonResource<LevelsManager>.Instance.GetContext().ShowNewLevelUnlockedMovement;
+        ExitToMap();
+    }
 }

@@ -127,6 +127,10 @@ public class MapControlUI : MonoSingleton<MapControlUI>
 	{
 		if (MonoSingleton<PopupManager>.Exists())
 			MonoSingleton<PopupManager>.Instance.DismissAllPopups();
+
+		// Progress made while the map was away (a level won) unlocks the areas it reached.
+		if (ViewModel.Instance.Context.m_onResetInfo != null)
+			ViewModel.Instance.Context.m_onResetInfo();
 		
 		// A pending move keeps the marker on the previous level so it can animate forward; a
 		// player change forces a reset anyway.

@@ -601,6 +601,11 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
     }
 
     private void OnTakeoverLocal() {
+        // A gamer without a cloud profile yet (a first sign-in) has no progress to merge into.
+        if (CurrentPlayer == null) {
+            OnPlayerChanged(takingOverLocal: true);
+            return;
+        }
         // just restores the player state to whatever was last logged.  XPLevel gets recalculated higher up.
         LevelsManagerContext levelsManagerContext = SingletonResource<LevelsManager>.Instance.GetContext();
 

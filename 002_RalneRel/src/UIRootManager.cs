@@ -118,14 +118,19 @@ public class UIRootManager : AutoCreatedSingleton<UIRootManager> {
       if (!m_bOverSnapped) {
         Application.runInBackground = false;  // on PC this will actually Pause scene scripts
         m_bOverSnapped = true;
-        PopupManager.Instance.ShowSnappedScreen(true);
+        // The popups come with the menu, after the first UI root has been added.
+        if (PopupManager.Exists()) {
+          PopupManager.Instance.ShowSnappedScreen(true);
+        }
 
         JALVANEXTime.Pause();
       }
     } else if (m_bOverSnapped) {
       // Reactivate app when scaling back up in editor
       m_bOverSnapped = false;
-      PopupManager.Instance.ShowSnappedScreen(false);
+      if (PopupManager.Exists()) {
+        PopupManager.Instance.ShowSnappedScreen(false);
+      }
 
       JALVANEXTime.UnPause();
     }

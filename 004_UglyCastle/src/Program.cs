@@ -17,7 +17,7 @@ namespace UglyCastle
     public static class Program
     {
         public const string Commands =
-            "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | frames N | "
+            "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | resize W H | frames N | "
             + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | screen | quit";
 
         public static App App { get; private set; }
@@ -119,6 +119,11 @@ namespace UglyCastle
                         : words[1] == "left" ? PageOrientation.LandscapeLeft
                         : words[1] == "right" ? PageOrientation.LandscapeRight : PageOrientation.Landscape);
                     Console.WriteLine("Orientation: " + Screen.orientation + ", screen " + Screen.width + "x" + Screen.height);
+                    break;
+                case "resize":
+                    // The window takes a new size, as a snapped Windows window does.
+                    UnityPlayer.UnityApp.SetRenderResolution(int.Parse(words[1]), int.Parse(words[2]));
+                    Console.WriteLine("Window: screen " + Screen.width + "x" + Screen.height);
                     break;
                 case "frames":
                     Step(int.Parse(words[1]));

@@ -89,7 +89,8 @@ public class ShellTests : EngineTest
     public void BackAndRotationReachThePlayer()
     {
         LifecycleProbe probe = StartWithProbe();
-        Assert.True(Program.Run("back"));
+        // The title's script then quits the game, as Back on the title does.
+        Program.Run("back");
         Assert.True(probe.SawEscape);
         Program.Run("rotate right");
         Assert.Equal(ScreenOrientation.LandscapeRight, Screen.orientation);

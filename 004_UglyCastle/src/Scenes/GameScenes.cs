@@ -12,6 +12,7 @@ namespace UglyCastle.Scenes
         {
             GameResources.Register();
             Application.RegisterLevel("TitleScene", TitleScene.Build);
+            ContextText.Register();
             Application.RegisterLevel("empty", () => { });
             Application.RegisterLevel("MenuScene", MenuScene.Build);
             Application.RegisterLevel("HUD", HudScene.Build);
