@@ -264,8 +264,13 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 		base.StartCoroutine(this.OnLevelButtonsShow());
 	}
 
+	/// <summary>
+	/// Plays the level again at once, as the level popup's Play does from the HUD.
+	/// </summary>
 	public void OnReplayLevelButtonPressed()
 	{
+		this.TransitionOut();
+		MonoSingleton<PopupManager>.Instance.PlayButtonPressed();
 	}
 
 	public EOGControlUI(System.UIntPtr dummy) : base(dummy)

@@ -11,6 +11,8 @@ public class MusicPlayer : MonoSingleton<MusicPlayer>
 	public float m_fadeOutTime = 1f;
 
 	private float m_timer = 0f;
+	// The length of the fade that runs, which the volume falls over.
+	private float m_fadeTime = 1f;
 	private float m_timeStamp = 0f;
 	private bool m_bFadeRequested = false;
 
@@ -46,6 +48,7 @@ public class MusicPlayer : MonoSingleton<MusicPlayer>
 		} else {
 			m_timer = fadeTime;
 		}
+		m_fadeTime = m_timer;
 
 		m_bStopped = bStop;
 
@@ -211,7 +214,7 @@ public class MusicPlayer : MonoSingleton<MusicPlayer>
 			m_timer = Mathf.Max(0f, m_timer - (Time.realtimeSinceStartup - m_timeStamp));
 
 			// Squared falloff: with a 1s fade and 0.5s left, old volume is 0.25 and new is 0.75.
-			float volume = m_timer / m_fadeOutTime;
+			float volume = m_timer / m_fadeTime;
 			volume *= volume;
 
 			oldAudio.volume = volume;

@@ -140,9 +140,8 @@ public class PopupManager : MonoSingleton<PopupManager>
                 }
 
                 // Turns the dim off after 0.3 s of real time so the fade-out can play even while
-                // game time is paused. A new dimmer inside that window still gets switched off by
-                // this callback.
-                StartCoroutine(JALVANEXTime.IWaitForRealtimeSeconds(0.3f, () => { DisableScreenDim(); }));
+                // game time is paused, unless a popup has asked for the dim again meanwhile.
+                StartCoroutine(JALVANEXTime.IWaitForRealtimeSeconds(0.3f, () => { if (m_dimmers.Count == 0) DisableScreenDim(); }));
             }
         }
     }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,8 +16,22 @@ public abstract class EngineTest : IDisposable
 {
     protected readonly string DataPath;
 
+    /// <summary>The scripts' static events and hooks, with the handlers they held before the test.</summary>
+    private readonly List<KeyValuePair<FieldInfo, Delegate[]>> m_hooks = new List<KeyValuePair<FieldInfo, Delegate[]>>();
+
     protected EngineTest()
     {
+        foreach (Type type in typeof(UC_GameInfo).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly))
+            {
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly)
+                {
+                    Delegate hook = (Delegate)field.GetValue(null);
+                    m_hooks.Add(new KeyValuePair<FieldInfo, Delegate[]>(field, hook == null ? new Delegate[0] : hook.GetInvocationList()));
+                }
+            }
+        }
         EngineLoop.Reset();
         DataPath = Path.Combine(Path.GetTempPath(), "uglycastle-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataPath);
@@ -23,6 +40,20 @@ public abstract class EngineTest : IDisposable
     public virtual void Dispose()
     {
         EngineLoop.Reset();
+        // The handlers that the test's scripts and contexts hooked into static events go with
+        // them: a later test must not call into them. Hooks to static methods stay.
+        foreach (KeyValuePair<FieldInfo, Delegate[]> field in m_hooks)
+        {
+            Delegate hook = (Delegate)field.Key.GetValue(null);
+            foreach (Delegate handler in hook == null ? new Delegate[0] : hook.GetInvocationList())
+            {
+                if (handler.Target != null && Array.IndexOf(field.Value, handler) < 0)
+                {
+                    hook = Delegate.Remove(hook, handler);
+                }
+            }
+            field.Key.SetValue(null, hook);
+        }
         Environment.SetEnvironmentVariable("UNITY_DATA_PATH", null);
         if (Directory.Exists(DataPath))
         {

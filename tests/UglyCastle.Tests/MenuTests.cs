@@ -15,13 +15,6 @@ public abstract class GameStartTest : EngineTest
         Launch();
     }
 
-    public override void Dispose()
-    {
-        // The game's analytics hooks its default event values into the framework's statics.
-        JALVANEXAnalytics.m_defaultFillDictionary = null;
-        base.Dispose();
-    }
-
     /// <summary>Starts the app as a new process would, on what the data folder keeps.</summary>
     protected static void Launch()
     {
@@ -35,6 +28,7 @@ public abstract class GameStartTest : EngineTest
             }
         }
         typeof(UC_GameInfo).GetField("ms_bInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        UC_GameInfo.SetCrypt();
         typeof(JALVANEXOptionsHandler).GetField("m_bSfxOn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         typeof(JALVANEXOptionsHandler).GetField("m_bMusicOn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         MapControlUI.sMoveToNextLevel = false;
@@ -78,6 +72,14 @@ public abstract class GameStartTest : EngineTest
         return false;
     }
 
+    /// <summary>Whether the map's marker stands on the level (it stands off it by its offset).</summary>
+    protected static bool MarkerOn(string level)
+    {
+        Transform marker = MapControlUI.Instance.m_playerMarker.transform;
+        Vector3 on = marker.parent.TransformPoint(marker.localPosition - new Vector3(35f, -35f, -35f));
+        return (on - GameObject.Find(level).transform.position).magnitude < 0.01f;
+    }
+
     protected static Ui Main
     {
         get { return ViewModel.Instance.Context; }
@@ -116,7 +118,11 @@ public class MenuTests : GameStartTest
         Assert.True(Shown("PlayButton"));
         Assert.Equal("TitleMusic", MusicPlayer.Instance.ch1.clip.name);
         Assert.True(MusicPlayer.Instance.ch1.isPlaying);
-        Run("tap FacebookNoThanksButton", "tap PlayButton");
+        Run("tap FacebookNoThanksButton");
+        // The social buttons show, less the Xbox Live one, which is hidden on the phone.
+        Assert.True(Shown("FacebookSignedIn"));
+        Assert.False(Shown("XboxSignInButton"));
+        Run("tap PlayButton");
         Assert.True(Shown("LoadingText"));
         Run("frames 5");
         Assert.Equal("MenuScene", Application.loadedLevelName);
@@ -139,17 +145,17 @@ public class MenuTests : GameStartTest
         Assert.False(Open("Level2"));
         Assert.False(Shown("Lock1"));
         Assert.True(Shown("Lock2"));
-        Assert.True((Marker() - Position("Level1")).magnitude < 0.01f);
+        Assert.True(MarkerOn("Level1"));
 
         // Progress made in a level (its HUD shown) shows when the map comes back.
         UIRootManager.Instance.SetActiveUIRoot("HUD");
         Main.LevelsInfo.P_MaxUnlockedLevel = 5;
-        Object.FindObjectOfType<InGameHUDController>().ExitToMap();
+        UnityEngine.Object.FindObjectOfType<InGameHUDController>().ExitToMap();
         Run("frames 5");
         Assert.True(Open("Level6"));
         Assert.False(Open("Level7"));
         Assert.False(Shown("Lock2"));
-        Assert.True((Marker() - Position("Level6")).magnitude < 0.01f);
+        Assert.True(MarkerOn("Level6"));
     }
 
     [Fact]
@@ -165,6 +171,15 @@ public class MenuTests : GameStartTest
         Run("tap LevelPlayButton", "frames 1");
         Assert.Equal(LevelsManager.Instance.GetSceneFor(0), Application.loadedLevelName);
         Assert.Equal(0, Main.LevelsInfo.CurrentLevel);
+    }
+
+    [Fact]
+    public void PopupOpenedRightAfterAnotherClosedKeepsTheDim()
+    {
+        ToMap();
+        Run("tap Level1", "frames 10", "tap LevelCloseButton", "tap Level1", "frames 15");
+        Assert.True(Shown("LevelInfoPanel"));
+        Assert.True(Shown("ScreenDim"));
     }
 
     [Fact]
@@ -245,6 +260,18 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void MusicFadesOutOverTheTimeAskedFor()
+    {
+        ToMap();
+        // As a won or lost level stops the music.
+        MusicPlayer.Instance.FadeOut(true, 0.25f);
+        Run("frames 1");
+        Assert.True(MusicPlayer.Instance.ch1.volume > 0.5f);
+        Run("frames 8");
+        Assert.False(Playing("MapMusic"));
+    }
+
+    [Fact]
     public void NarrowWindowShowsTheSnappedPanelAndPausesUntilItWidens()
     {
         ToMap();
@@ -307,17 +334,5 @@ public class MenuTests : GameStartTest
     private static bool Open(string level)
     {
         return GameObject.Find(level + "/Open").GetComponent<UISprite>().enabled;
-    }
-
-    private static Vector3 Position(string level)
-    {
-        return GameObject.Find(level).transform.position;
-    }
-
-    /// <summary>Where the marker points: its offset from the level it stands on taken off.</summary>
-    private static Vector3 Marker()
-    {
-        Transform marker = MapControlUI.Instance.m_playerMarker.transform;
-        return marker.parent.TransformPoint(marker.localPosition - new Vector3(35f, -35f, -35f));
     }
 }

@@ -79,7 +79,7 @@ namespace UglyCastle.Scenes
             {
                 Ui ui = (Ui)context;
                 int open = Mathf.Min(ui.LevelsInfo.P_MaxUnlockedLevel + 1, ui.LevelsInfo.NumLevels);
-                return "map: " + Selected(ui.LevelsInfo) + ", levels open " + open + " of " + ui.LevelsInfo.NumLevels
+                return "menu: " + Selected(ui.LevelsInfo) + ", levels open " + open + " of " + ui.LevelsInfo.NumLevels
                     + ", lives " + ScreenText.Format(ui.PlayerInfo.Lives) + Marker() + Shown();
             }
             if (context is InGameContext)
