@@ -185,10 +185,10 @@ public class JALVANEXMiscTools
 
 	public static IEnumerator Delay(float sec)
 	{
-		// Waits in real UTC time, so Time.timeScale has no effect, and the coroutine resumes once
-		// per frame until then.
-		DateTime done = DateTime.UtcNow.AddSeconds((double)sec);
-		while (DateTime.UtcNow < done)
+		// Waits in the player's real time, so Time.timeScale has no effect, and the coroutine
+		// resumes once per frame until then.
+		float done = UnityEngine.Time.realtimeSinceStartup + sec;
+		while (UnityEngine.Time.realtimeSinceStartup < done)
 		{
 			yield return 0;
 		}

@@ -159,7 +159,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     public eState m_state = eState.PLAYING;
     private bool m_addedScoreGoal;
 
-    private List<Goal> m_goals;
+    private List<Goal> m_goals = new List<Goal>();
 
     private FailBase m_failCond;
 
@@ -580,6 +580,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
 
         if (MonoSingleton<InGameViewModel>.Exists()) {
             MonoSingleton<InGameViewModel>.Instance.Context.ScoreInfo.Score = 0;
+            MonoSingleton<InGameViewModel>.Instance.Context.ScoreInfo.DisplayScore = 0;
             MonoSingleton<InGameViewModel>.Instance.Context.ScoreInfo.IsScoring = false;
         }
 
@@ -620,7 +621,6 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         }
         m_grid = new Block[m_gridSizeX, m_gridSizeY];	// all new blocks
 
-        // Assumes m_goals is not null. With no goal ever added, Find is called on null.
         GoalDestination destGoal = m_goals.Find( ( g ) => { return g.GoalType == GoalContext.eGoalType.DESTINATION; } ) as GoalDestination;
         if ( destGoal != null ) {
             destGoal.ResetDestinations();
@@ -1283,6 +1283,16 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         bp.IsDropping = false;
     }
 
+    /// <summary>
+    /// In the slide and stick modes the player steers the falling piece: the first piece still
+    /// falling is held, and falls on, until it locks.
+    /// </summary>
+    public void HoldFallingPiece() {
+        if ( m_grabbedPiece == null ) {
+            m_grabbedPiece = m_activePieces.Find( ( p ) => { return p != null && ( p.IsDropping || p.State == BlockPiece.eBlockState.WAITING ); } );
+        }
+    }
+
     public void ReleasePiece() {
         if ( m_grabbedPiece != null ) {
             m_grabbedPiece.IsDropping = true;
@@ -1314,6 +1324,9 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
 
     public void SetPiece( BlockPiece p ) {
         m_activePieces.Remove( p );
+        if ( p == m_grabbedPiece ) {
+            m_grabbedPiece = null;
+        }
         Vector3 pos = p.AdjLocalPosition;
 
         int gridX, gridY;

@@ -18,19 +18,25 @@ public class GoalFill : Goal
 	{
 	}
 
+	private GameObject m_fillRoot;
+
 	/// <summary>
 	/// Takes the list itself, not a copy, and sorts it in place below, so the caller's list is
-	/// reordered. Each call makes a new "CastleFill" root and clears the dictionaries without
-	/// destroying earlier markers.
+	/// reordered. Each call makes a new "CastleFill" root in place of the last one.
 	/// </summary>
 	public void AddArea(List<Vector2> area)
 	{
+		if (m_fillRoot != null)
+		{
+			UnityEngine.Object.Destroy(m_fillRoot);
+		}
 		m_fillTargetArea = area;
 		// The target is the number of cells, so a duplicate cell counts twice toward it.
 		m_context.TargetVal = m_fillTargetArea.Count;
 		m_fillInside.Clear();
 		m_fillBorder.Clear();
 		GameObject fillRoot = new GameObject("CastleFill");
+		m_fillRoot = fillRoot;
 		fillRoot.transform.parent = MonoSingleton<BlockManager>.Instance.m_playPanel.transform;
 		// Pushes the overlay toward the camera so it draws over the play panel.
 		fillRoot.transform.localPosition = Vector3.back * 20f;

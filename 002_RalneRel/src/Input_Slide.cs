@@ -4,6 +4,7 @@ using UnityEngine;
 public class Input_Slide : MonoBehaviour {
 
 	void Update () {
+		MonoSingleton<BlockManager>.Instance.HoldFallingPiece();
 		if(AutoCreatedSingleton<InputPoller>.Instance.GetMouseButton(0)) {	
 			ProcessTouch(AutoCreatedSingleton<InputPoller>.Instance.mousePosition);
 		}

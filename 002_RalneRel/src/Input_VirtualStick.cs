@@ -10,6 +10,7 @@ public class Input_VirtualStick : MonoBehaviour
 
 	void Update ()
 	{
+		MonoSingleton<BlockManager>.Instance.HoldFallingPiece();
 		InputManager inputMgr = AutoCreatedSingleton<InputManager>.Instance;
 
 		if (Input.GetKey(KeyCode.LeftArrow))

@@ -292,14 +292,14 @@ public class LevelsManager : SingletonResource<LevelsManager> {
 	public bool LoadLevel( int level) {
 		String levelName = GetSceneFor( level);
 		if ( levelName.Length > 0) {
-			// Per-level state is reset before the scene loads, and the view model selection is set
-			// ahead of the new scene's startup.
+			// The level is selected first, so the per-level state reset before the scene loads
+			// (the HUD's goal intro and score meter) is the new level's.
+			if(ViewModel.Exists()) {
+				ViewModel.Instance.Context.SelectLevel(level);
+			}
 			AutoCreatedSingleton<JALVANEXLevelResetManager>.Instance.Reset();
 			if (InGameViewModel.Exists()) {
 				InGameViewModel.Instance.Context.Reset();
-			}
-			if(ViewModel.Exists()) {
-				ViewModel.Instance.Context.SelectLevel(level);
 			}
 			Application.LoadLevel( levelName);
 			return true;

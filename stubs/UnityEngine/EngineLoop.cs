@@ -42,6 +42,7 @@ namespace UnityEngine
                     c.EngineFrame(Time.deltaTime);
                 }
             }
+            Triggers.Step();
             foreach (MonoBehaviour mb in Running().Where(mb => !mb.m_started))
             {
                 mb.m_started = true;

@@ -164,16 +164,22 @@ namespace UnityEngine
             Debug.LogException(e);
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        /// <summary>
+        /// The script's method of that name taking at most one argument; of two overloads, the one
+        /// taking the argument when a value is sent, the parameterless one otherwise (as Invoke).
+        /// </summary>
+        internal static MethodInfo FindMethod(Type type, string name, bool withValue = true)
         {
-            string key = type.FullName + ":" + name;
+            string key = type.FullName + ":" + name + ":" + withValue;
             MethodInfo found;
             if (!ms_methods.TryGetValue(key, out found))
             {
                 for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
                 {
                     found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition);
+                        .Where(m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition)
+                        .OrderBy(m => m.GetParameters().Length == (withValue ? 1 : 0) ? 0 : 1)
+                        .FirstOrDefault();
                 }
                 ms_methods[key] = found;
             }
@@ -183,7 +189,7 @@ namespace UnityEngine
         /// <summary>Calls a message by name; false when the script has no such method.</summary>
         internal bool CallMessage(string name, object value)
         {
-            MethodInfo method = FindMethod(GetType(), name);
+            MethodInfo method = FindMethod(GetType(), name, value != null);
             if (method == null)
             {
                 return false;
@@ -253,7 +259,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            MethodInfo method = FindMethod(GetType(), methodName);
+            MethodInfo method = FindMethod(GetType(), methodName, value != null);
             object routine = method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
             return StartCoroutine((IEnumerator)routine);
         }

@@ -46,7 +46,8 @@ namespace UnityEngine
         {
             if (m_parent != null)
             {
-                m_parent.m_children.Remove(this);
+                // By reference: a transform being destroyed no longer equals itself.
+                m_parent.m_children.RemoveAll(c => ReferenceEquals(c, this));
             }
             m_parent = parent;
             if (parent != null)

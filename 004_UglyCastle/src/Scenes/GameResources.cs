@@ -16,6 +16,8 @@ namespace UglyCastle.Scenes
             UnityEngine.Resources.Register(typeof(MusicControl).ToString(), MusicControlPrefab);
             UnityEngine.Resources.Register(typeof(BoostRegistry).ToString(), BoostRegistryPrefab);
             UnityEngine.Resources.Register(typeof(ScoreManager).ToString(), ScoreManagerPrefab);
+            UnityEngine.Resources.Register(typeof(ScoreVisual).ToString(), ScoreVisualPrefab);
+            UnityEngine.Resources.Register(typeof(BlockSFXManager).ToString(), BlockSFXManagerPrefab);
             UnityEngine.Resources.Register(typeof(JALVANEXStoreRegistry).ToString(), () => new GameObject("JALVANEXStoreRegistry", typeof(JALVANEXStoreRegistry)));
             foreach (string background in Backgrounds)
             {
@@ -37,7 +39,11 @@ namespace UglyCastle.Scenes
                 new LevelsManager.BackgroundInfo { lastLevel = 8, background = Backgrounds[1] },
             };
             levels.m_academyBackground = Backgrounds[2];
-            levels.m_unlocks = new List<LevelsManager.UnlockPair>();
+            levels.m_unlocks = new List<LevelsManager.UnlockPair>
+            {
+                new LevelsManager.UnlockPair { level = 1, unlockable = BoostPrefab<SupportBlockBoost>("Support") },
+                new LevelsManager.UnlockPair { level = 3, unlockable = LevelPrefabs.Piece("plank") },
+            };
             levels.m_blockUnlockDesc = new LocalizedString("New block unlocked!");
             levels.m_boostUnlockDesc = new LocalizedString("New boost unlocked!");
             return go;
@@ -54,37 +60,144 @@ namespace UglyCastle.Scenes
             return go;
         }
 
+        /// <summary>The special pieces each placement bonus looks for, and the star sounds.</summary>
         private static GameObject ScoreManagerPrefab()
         {
             GameObject go = new GameObject("ScoreManager");
-            go.AddComponent<ScoreManager>();
+            ScoreManager score = go.AddComponent<ScoreManager>();
+            score.m_archPiece = new List<SpecialPiece> { Special("arch") };
+            score.m_torchPiece = new List<SpecialPiece> { Special("torch") };
+            score.m_gatePiece = new List<SpecialPiece> { Special("gate") };
+            score.m_windowPiece = new List<SpecialPiece> { Special("window") };
+            score.m_flagPiece = new List<BlockPiece> { Special("flag") };
+            score.m_gargoylePiece = new List<BlockPiece> { Special("gargoyle") };
+            score.m_gainStarSFX = new[] { SceneKit.Sfx("GainStar1"), SceneKit.Sfx("GainStar2"), SceneKit.Sfx("GainStar3") };
+            score.m_loseStarSFX = SceneKit.Sfx("LoseStar");
+            return go;
+        }
+
+        private static SpecialPiece Special(string name)
+        {
+            return (SpecialPiece)LevelPrefabs.Piece(name);
+        }
+
+        /// <summary>
+        /// The score tags (one for each kind of score, a label that flies to the HUD's score), the
+        /// goal effects, the inspector who slides in at the end, the parapets and shields the
+        /// fanfare drops on the castle, and the counting sounds.
+        /// </summary>
+        private static GameObject ScoreVisualPrefab()
+        {
+            GameObject go = new GameObject("ScoreVisual");
+            ScoreVisual visual = go.AddComponent<ScoreVisual>();
+            GameObject tag = SceneKit.Prefab("Score/ScoreTag", () =>
+            {
+                GameObject t = new GameObject("ScoreTag");
+                SceneKit.Label("Points", t.transform, string.Empty);
+                return t;
+            });
+            int kinds = Enum.GetValues(typeof(ScoreVisual.ScoreType)).Length;
+            visual.m_scoreFXPrefabs = new GameObject[kinds];
+            for (int i = 0; i < kinds; i++)
+            {
+                visual.m_scoreFXPrefabs[i] = tag;
+            }
+            visual.m_scoreArriveFXPrefabs = new GameObject[kinds];
+            visual.m_goalFXPrefabs = new GameObject[Enum.GetValues(typeof(GoalContext.eGoalType)).Length];
+            for (int i = 0; i < visual.m_goalFXPrefabs.Length; i++)
+            {
+                visual.m_goalFXPrefabs[i] = LevelPrefabs.Marker("GoalMet");
+            }
+            visual.m_highlightMat = new Material(Shader.Find("Unlit/Transparent Colored"));
+            visual.m_inspectorSpritePrefab = SceneKit.Prefab("Score/Inspector", () =>
+            {
+                GameObject inspector = new GameObject("Inspector");
+                GameObject sprite = SceneKit.Obj("InspectorSprite", inspector.transform);
+                sprite.AddComponent<UISprite>().spriteName = "inspector";
+                TweenPosition slide = sprite.AddComponent<TweenPosition>();
+                slide.from = new Vector3(-800f, 0f, 0f);
+                slide.duration = 0.5f;
+                return inspector;
+            });
+            visual.m_inspectorGrumble = SceneKit.Sfx("Grumble");
+            visual.m_inspectorReactionSFX = new[] { SceneKit.Sfx("Reaction0"), SceneKit.Sfx("Reaction1"), SceneKit.Sfx("Reaction2"), SceneKit.Sfx("Reaction3") };
+            visual.m_parapetPrefab = LevelPrefabs.Marker("Parapet");
+            visual.m_parapetPrefabLeft = LevelPrefabs.Marker("ParapetLeft");
+            visual.m_parapetPrefabRight = LevelPrefabs.Marker("ParapetRight");
+            visual.m_parapetPrefabBoth = LevelPrefabs.Marker("ParapetBoth");
+            visual.m_shieldPrefabs = new[] { LevelPrefabs.Marker("Shield") };
+            visual.m_scoreBlock = SceneKit.Sfx("ScoreBlock");
+            visual.m_scoreAllCount = SceneKit.Sfx("ScoreCount");
+            visual.m_scoreSpecialCount = SceneKit.Sfx("ScoreSpecial");
+            visual.m_scoreCollection = SceneKit.Sfx("ScoreCollection");
+            visual.m_scoreHole = SceneKit.Sfx("ScoreHole");
+            visual.m_scoreNegative = SceneKit.Sfx("ScoreNegative");
+            visual.m_scoreSpecialBlock = SceneKit.Sfx("ScoreSpecialBlock");
+            visual.m_scoreSpecialBlockBonus = SceneKit.Sfx("ScoreSpecialBonus");
+            visual.m_goalSFX = SceneKit.Sfx("GoalMet");
+            return go;
+        }
+
+        /// <summary>A loop for each special piece, played while one of them scores in the castle.</summary>
+        private static GameObject BlockSFXManagerPrefab()
+        {
+            GameObject go = new GameObject("BlockSFXManager");
+            BlockSFXManager sfx = go.AddComponent<BlockSFXManager>();
+            sfx.m_baseSFXObj = SceneKit.Prefab("Sfx/SpecialLoop", () =>
+            {
+                GameObject loop = new GameObject("SpecialLoop");
+                loop.AddComponent<AudioSource>().loop = true;
+                loop.AddComponent<BasicSound>().m_playOnEnable = false;
+                return loop;
+            });
+            sfx.m_pieces = new List<BlockPiece>();
+            sfx.m_sfx = new List<AudioClip>();
+            foreach (string name in LevelPrefabs.SpecialNames)
+            {
+                sfx.m_pieces.Add(LevelPrefabs.Piece(name));
+                sfx.m_sfx.Add(SceneKit.Clip(name + "Loop"));
+            }
             return go;
         }
 
         /// <summary>
-        /// One boost of each kind. Each is sold by a store item under it, which adds the boost's
-        /// charges when bought.
+        /// One boost of each kind, each a prefab of its own (as the levels' unlocks point at
+        /// them); a block boost carries its piece. Each is sold by a store item under it, which
+        /// adds the boost's charges when bought.
         /// </summary>
         private static GameObject BoostRegistryPrefab()
         {
             GameObject go = new GameObject("BoostRegistry");
-            List<Boost> boosts = new List<Boost>();
-            boosts.Add(BoostPrefab<GhostBlockBoost>("Ghost", go.transform));
-            boosts.Add(BoostPrefab<ExtenderBlockBoost>("Extender", go.transform));
-            boosts.Add(BoostPrefab<SupportBlockBoost>("Support", go.transform));
-            boosts.Add(BoostPrefab<RandomBlockBoost>("Random", go.transform));
-            boosts.Add(BoostPrefab<Reinforce>("Reinforce", go.transform));
-            boosts.Add(BoostPrefab<Scaffolding>("Scaffolding", go.transform));
-            boosts.Add(BoostPrefab<Shield>("Shield", go.transform));
-            boosts.Add(BoostPrefab<SlowMo>("SlowMo", go.transform));
-            go.AddComponent<BoostRegistry>().m_boosts = boosts.ToArray();
+            go.AddComponent<BoostRegistry>().m_boosts = new Boost[]
+            {
+                BlockBoostPrefab<GhostBlockBoost>("Ghost"),
+                BlockBoostPrefab<ExtenderBlockBoost>("Extender"),
+                BlockBoostPrefab<SupportBlockBoost>("Support"),
+                BlockBoostPrefab<RandomBlockBoost>("Random"),
+                BoostPrefab<Reinforce>("Reinforce"),
+                BoostPrefab<Scaffolding>("Scaffolding"),
+                BoostPrefab<Shield>("Shield"),
+                BoostPrefab<SlowMo>("SlowMo"),
+            };
             return go;
         }
 
-        private static T BoostPrefab<T>(string name, Transform parent) where T : Boost
+        private static T BlockBoostPrefab<T>(string name) where T : BlockBoost
+        {
+            T boost = BoostPrefab<T>(name);
+            boost.m_block = LevelPrefabs.Piece(name.ToLowerInvariant());
+            boost.m_placeSfx = SceneKit.Sfx("Place" + name);
+            return boost;
+        }
+
+        private static T BoostPrefab<T>(string name) where T : Boost
+        {
+            return SceneKit.Prefab("Boosts/" + name, () => BuildBoost<T>(name)).GetComponent<T>();
+        }
+
+        private static GameObject BuildBoost<T>(string name) where T : Boost
         {
             GameObject go = new GameObject("Boost" + name);
-            go.transform.parent = parent;
             GameObject item = new GameObject("StoreItem" + name);
             item.transform.parent = go.transform;
             JALVANEXStoreItemConsumable storeItem = item.AddComponent<JALVANEXStoreItemConsumable>();
@@ -96,7 +209,7 @@ namespace UglyCastle.Scenes
             T boost = go.AddComponent<T>();
             boost.m_storeItem = storeItem;
             boost.m_spriteName = storeItem.m_spriteName;
-            return boost;
+            return go;
         }
     }
 }
