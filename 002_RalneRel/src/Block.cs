@@ -540,7 +540,9 @@ public class Block : MonoBehaviour, IComparable<Block>
 			m_owningPiece.PlayedShatterSFX = true;
 					Instantiate( m_type.m_shatterSFX, transform.position, Quaternion.identity );
 		}
-		// If no blocks of the piece remain, the piece is removed after a 1 second delay.
+		// If no blocks of the piece remain, the piece is removed after a 1 second delay. This block,
+		// going now, is not one of them.
+		IsDestroying = true;
 		if ( !m_owningPiece.CheckBlocksExist() )
 			m_owningPiece.DestroyMe( 1f );
 

@@ -347,4 +347,46 @@ public class LevelTests : LevelTest
         Enter(0);
         Assert.True(JALVANEX.Global.Time.IsPaused());
     }
+
+    [Fact]
+    public void TheEffectAndLayoutHelpersActInTheLevelsThatHoldThem()
+    {
+        // The level's music. The river's ripples: one every 4 seconds, at most 3, each bobbing
+        // where it came up; a retry takes them away.
+        Enter(2);
+        SkipIntro();
+        Transform ripples = GameObject.Find("RippleSpawner").transform;
+        Assert.Contains(new[] { MusicPlayer.Instance.ch1, MusicPlayer.Instance.ch2 }, c => c.isPlaying && c.clip.name.StartsWith("InGameMusic"));
+        Assert.True(RunUntil(() => ripples.childCount == 1, 4.2f));
+        Assert.True(RunUntil(() => ripples.childCount == 3, 8.2f));
+        RunSeconds(4.2f);
+        Assert.Equal(3, ripples.childCount);
+        Assert.InRange(ripples.GetChild(0).position.y, ripples.position.y - 6.01f, ripples.position.y + 6.01f);
+        AutoCreatedSingleton<JALVANEXLevelResetManager>.Instance.Reset();
+        EngineLoop.Frame();
+        Assert.Equal(0, ripples.childCount);
+        // The goal posts over the board are centred on their mark.
+        Transform posts = GameObject.Find("Posts").transform;
+        Assert.Equal(GameObject.Find("GoalPostsCenter").transform.position.x, posts.Cast<Transform>().Average(t => t.position.x), 3);
+
+        // A gate on the ground scores its bonus and its loop plays.
+        Enter(4);
+        SkipIntro();
+        Stick("gate", 6, 3);
+        AudioSource loop = BlockSFXManager.Instance.GetComponentInChildren<AudioSource>();
+        Assert.True(loop.isPlaying && loop.clip.name == "gateLoop");
+
+        // Where the ground kills, a piece that reaches it crumbles and falls; the kill plane under
+        // the board shatters its blocks, and then the empty piece goes. The banner flutters.
+        BlockManager bm = Enter(7);
+        SkipIntro();
+        Transform banner = GameObject.Find("Banner").transform;
+        BlockPiece piece = Drop("bar", 2);
+        Assert.True(RunUntil(() => piece.IsCrumbling, 6f));
+        Assert.True(bm.DestroyedBlocks >= 3);
+        Assert.True(RunUntil(() => Count("Shatter(Clone)") == 1, 6f));
+        Assert.True(RunUntil(() => piece == null, 4f));
+        Assert.NotEqual(0f, banner.localPosition.y);
+        Assert.InRange(banner.localPosition.y, -6f, 6f);
+    }
 }

@@ -55,7 +55,7 @@ namespace UglyCastle.Scenes
             Transform bottomRight = Point("BottomRight", panel.transform, LeftX + Columns * LevelPrefabs.BlockSize, BottomY);
             Transform dropPoint = Point("DropPoint", panel.transform, LeftX + 8.5f * LevelPrefabs.BlockSize, BottomY + 18.5f * LevelPrefabs.BlockSize);
             GameObject killPlane = SceneKit.Obj("KillPlane", panel.transform);
-            killPlane.transform.localPosition = new Vector3(0f, BottomY - 40f, 0f);
+            killPlane.transform.localPosition = new Vector3(0f, BottomY - 20f, 0f);
             killPlane.layer = Block.kKillTriggerLayer;
             BoxCollider kill = killPlane.AddComponent<BoxCollider>();
             kill.size = new Vector3(2000f, 20f, 1000f);

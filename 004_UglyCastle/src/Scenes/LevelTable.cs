@@ -152,7 +152,7 @@ namespace UglyCastle.Scenes
                 Scene = "Level08", ThroneX = 7, ThroneY = 1,
                 Pieces = new[] { "bar", "square", "tee" },
                 Goals = new Action<GameObject>[] { go => Goal<GoalBlockCount>(go, "Castle blocks", 12) },
-                Mode = BlockManager.MoveMode.JOYSTICK,
+                Mode = BlockManager.MoveMode.JOYSTICK, GroundKills = true,
                 Effects = Banner,
                 Ground = new[]
                 {
@@ -198,7 +198,8 @@ namespace UglyCastle.Scenes
                     GameObject ripple = new GameObject("Ripple");
                     ripple.AddComponent<UISprite>().spriteName = "ripple";
                     ripple.AddComponent<JALVANEXResetable>();
-                    Bob(ripple, 4f);
+                    // About the point it was spawned at, before the spawner takes it as a child.
+                    Bob(ripple, 4f).m_space = Space.World;
                     return ripple;
                 });
                 spawner.m_spawnEvery = 4f;
@@ -218,14 +219,14 @@ namespace UglyCastle.Scenes
             });
         }
 
-        private static void Bob(GameObject go, float duration)
+        private static ShakeObject Bob(GameObject go, float duration)
         {
             ShakeObject shake = go.AddComponent<ShakeObject>();
             shake.m_space = Space.Self;
             shake.m_amplitude = new Vector3(0f, 6f, 0f);
             shake.m_frequency = new Vector3(0f, 0.5f, 0f);
-            shake.m_randAmplitude = new Vector3(0f, 2f, 0f);
             shake.m_duration = duration;
+            return shake;
         }
     }
 }
