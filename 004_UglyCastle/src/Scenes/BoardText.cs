@@ -114,7 +114,8 @@ namespace UglyCastle.Scenes
             StringBuilder text = new StringBuilder("HUD: score " + hud.ScoreInfo.Score + " (shown " + hud.ScoreInfo.DisplayScore + ")");
             if (level != null)
             {
-                text.Append(", stars " + level.CalcStars(hud.ScoreInfo.Score) + " (at " + level.Star1 + "/" + level.Star2 + "/" + level.Star3 + ")");
+                text.Append(", stars " + level.CalcStars(hud.ScoreInfo.Score) + " (at " + level.Star1 + "/" + level.Star2 + "/" + level.Star3 + "), best "
+                    + level.P_Score + " with " + level.P_NumStars + " stars");
             }
             Goal[] goals = UnityEngine.Object.FindObjectsOfType<Goal>();
             text.Append("; goals met " + goals.Count(g => g.IsComplete) + " of " + goals.Length + ":");
