@@ -1,52 +1,18 @@
 using System;
-using System.Reflection;
 using UglyCastle.Scenes;
 using UnityEngine;
 
 /// <summary>
-/// Base of the tests that play a level: the menu scene loaded as the game loads it (its view
-/// model, popup manager and music, and the HUD it loads), then a level entered as the level
-/// popup's Play button enters it; touches go in as the typed commands give them, in pixels from
-/// the top left of a 1200x720 screen.
+/// Base of the tests that play a level: the game started and taken to the map as a player does,
+/// then a level entered as the level popup's Play button enters it; touches go in as the typed
+/// commands give them, in pixels from the top left of a 1200x720 screen.
 /// </summary>
-public abstract class LevelTest : EngineTest
+public abstract class LevelTest : GameStartTest
 {
     protected LevelTest()
     {
-        ForgetTheGame();
-        Screen.width = 1200;
-        Screen.height = 720;
         UnityEngine.Random.seed = 7;
-        GameScenes.Register();
-        Application.LoadLevel("MenuScene");
-        EngineLoop.Frames(2);
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        ForgetTheGame();
-    }
-
-    /// <summary>
-    /// Undoes what a started game keeps in statics, as a new start of the program would: the
-    /// game's one-time start-up, the pause, and the handlers its objects hung on static events
-    /// (but not the ones the phone plug-in hangs on the analytics bridge).
-    /// </summary>
-    private static void ForgetTheGame()
-    {
-        typeof(UC_GameInfo).GetField("ms_bInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        JALVANEX.Global.Time.UnPause();
-        foreach (Type type in new[] { typeof(JALVANEXPlayer), typeof(UCOnlinePlayer), typeof(RRGXBoxLiveBridge), typeof(GoalMatchConstruct), typeof(UCRequests), typeof(ReinforceBoostUI), typeof(SlowMo), typeof(JALVANEXAnalytics) })
-        {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
-            {
-                if (typeof(Delegate).IsAssignableFrom(field.FieldType) && (type != typeof(JALVANEXAnalytics) || field.Name.StartsWith("m_")))
-                {
-                    field.SetValue(null, null);
-                }
-            }
-        }
+        ToMap();
     }
 
     protected static BlockManager Enter(int level)

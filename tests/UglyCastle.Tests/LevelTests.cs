@@ -311,7 +311,8 @@ public class LevelTests : LevelTest
             for (int lost = 1; lost <= allowance; lost++)
             {
                 BlockPiece p = Drop("square", 7);
-                Assert.True(RunUntil(() => p == null, 8f));
+                // The last loss ends the level, and the failed panel pauses play.
+                Assert.True(RunUntil(() => p == null || bm.m_state == BlockManager.eState.LOST, 8f));
                 Assert.Equal(allowance - lost, Hud.PieceCount);
             }
         }
@@ -333,11 +334,8 @@ public class LevelTests : LevelTest
         int score = LevelsManager.Instance.CurrentScore;
         EngineLoop.Frame();
 
-        EngineLoop.Reset();
-        typeof(UC_GameInfo).GetField("ms_bInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-        GameScenes.Register();
-        Application.LoadLevel("MenuScene");
-        EngineLoop.Frames(2);
+        Launch();
+        ToMap();
         LevelsManagerContext levels = LevelsManager.Instance.GetContext();
         Assert.Equal(1, levels.P_MaxUnlockedLevel);
         Assert.True(levels.LevelCollection.GetItem(1).IsUnlocked && !levels.LevelCollection.GetItem(2).IsUnlocked);
