@@ -38,9 +38,13 @@ public class FailBase : MonoBehaviour, JALVANEXNotifyReset
         m_hasTakenFirstMove = false;
     }
 
+    /// <summary>A piece taken or set by the player; the throne and the level's own stones are not moves.</summary>
     private void OnPlayerMove(BlockPiece p)
     {
-        m_hasTakenFirstMove = true;
+        if (!(p is ThronePiece) && p.m_blocks != null)
+        {
+            m_hasTakenFirstMove = true;
+        }
     }
 
     /// <summary>Adds the bought allowance; the level then resumes.</summary>

@@ -72,6 +72,7 @@ namespace UglyCastle.Scenes
                 bm.m_bgTexture = root.transform.Find("Background").GetComponent<UITexture>();
                 bm.m_mode = row.Mode;
                 bm.m_bGroundKills = row.GroundKills;
+                bm.m_isAcademyLevel = row.Academy;
                 bm.m_gridSizeX = Columns;
                 bm.m_groundBlocks = Landscape(row.Ground);
                 bm.m_hiddenBlock = LevelPrefabs.Block("ground", "ground");

@@ -21,6 +21,8 @@ namespace UglyCastle.Scenes
         public Type Delivery = typeof(BlockSimpleSpawn);
         public BlockManager.MoveMode Mode = BlockManager.MoveMode.DRAG;
         public bool GroundKills;
+        /// <summary>An apprentice level: its own music, and a failure restarts it at once.</summary>
+        public bool Academy;
         public Action<Transform> Effects;
     }
 
@@ -135,7 +137,7 @@ namespace UglyCastle.Scenes
                 Pieces = new[] { "bar", "square", "ell", "tee" },
                 Specials = new[] { "gargoyle" },
                 Goals = new Action<GameObject>[] { go => Goal<GoalDestination>(go, "Reach the crowns", 0) },
-                Fail = go => Fail<FailTimer>(go, 180, 30),
+                Fail = go => Fail<FailTimer>(go, 180, 30), Academy = true,
                 Delivery = typeof(BlockSushiBoat),
                 Ground = new[]
                 {
