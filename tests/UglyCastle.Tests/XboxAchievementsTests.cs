@@ -3,6 +3,12 @@ using Xunit;
 
 public class XboxAchievementsTests : XboxLiveTest
 {
+    public XboxAchievementsTests()
+    {
+        // The game's own definitions, from a game started by an earlier test, are not this test's.
+        JALVANEXAchievements.GetAchievements().Clear();
+    }
+
     public override void Dispose()
     {
         // Definitions register themselves in a static list for good.

@@ -118,6 +118,10 @@ namespace UglyCastle.Scenes
                 SceneKit.Button("GetMoreCloseButton", panel, go, "TransitionOut");
                 MenuScene.Stack(panel, 80f);
             });
+
+            BoostScenes.AddToHud(hud, viewModel);
+            StoreScenes.AddToHud(hud, viewModel);
+            AdScenes.AddToHud(hud, viewModel);
         }
 
         /// <summary>A collider over the whole screen, behind its panel's buttons, off until the panel shows.</summary>

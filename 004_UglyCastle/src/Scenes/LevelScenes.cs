@@ -112,6 +112,7 @@ namespace UglyCastle.Scenes
             {
                 row.Effects(root.transform);
             }
+            BoostScenes.AddToLevel(row, root.transform);
         }
 
         private static Transform Point(string name, Transform parent, float x, float y)

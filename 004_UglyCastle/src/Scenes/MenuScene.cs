@@ -34,6 +34,10 @@ namespace UglyCastle.Scenes
 
             MapControlUI map = Map(root.transform, viewModel);
             Menu(root.transform, viewModel, map);
+            BoostScenes.AddToMap(root.transform, viewModel);
+            StoreScenes.AddToMap(root.transform, viewModel);
+            SocialScenes.AddToMap(root.transform, viewModel);
+            AdScenes.AddToMap(root.transform, viewModel);
             Popups(popups);
         }
 
@@ -240,11 +244,15 @@ namespace UglyCastle.Scenes
             manager.m_SnappedPanel = Panel("SnappedPanel", p);
             SceneKit.Label("SnappedText", manager.m_SnappedPanel.transform, "Make the window wider to play");
 
+            BoostScenes.AddPopups(manager);
+            StoreScenes.AddPopups(manager);
+            SocialScenes.AddPopups(manager);
+            AdScenes.AddPopups(manager);
             popups.SetActive(true);
         }
 
         /// <summary>A popup panel, hidden until the popup manager shows it.</summary>
-        private static GameObject Panel(string name, Transform parent)
+        public static GameObject Panel(string name, Transform parent)
         {
             GameObject panel = SceneKit.Obj(name, parent, false);
             panel.AddComponent<UIPanel>();

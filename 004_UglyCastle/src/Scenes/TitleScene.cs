@@ -23,11 +23,11 @@ namespace UglyCastle.Scenes
 
                 // Awake swaps the splash in for the title on a cold start.
                 title.m_jalvanexPanel = Panel("SplashPanel", root.transform, false);
-                SceneKit.Label("SplashText", title.m_jalvanexPanel.transform, "JALVANEX");
+                SceneKit.Label("SplashText", title.m_jalvanexPanel.transform, "Splash");
 
                 title.m_titlePanel = Panel("TitlePanel", root.transform, true);
                 Transform t = title.m_titlePanel.transform;
-                SceneKit.Label("TitleText", t, "Throne Together");
+                SceneKit.Label("TitleText", t, "UglyCastle");
                 title.m_playButton = SceneKit.Button("PlayButton", t, go, "MainMenuPlayButtonPressed");
                 title.m_FBSignInButton = SceneKit.Command("FacebookSignInButton", t, "Social.FBSignIn");
                 title.m_socialButtons = SceneKit.Obj("SocialButtons", t);
@@ -49,6 +49,7 @@ namespace UglyCastle.Scenes
 
                 title.m_loadingPanel = Panel("LoadingPanel", root.transform, false);
                 SceneKit.Label("LoadingText", title.m_loadingPanel.transform, "Loading...");
+                SocialScenes.AddToTitle(title);
             });
         }
 
