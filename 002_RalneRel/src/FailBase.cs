@@ -38,11 +38,18 @@ public class FailBase : MonoBehaviour, JALVANEXNotifyReset
         m_hasTakenFirstMove = false;
     }
 
-    /// <summary>A piece taken or set by the player; the throne and the level's own stones are not moves.</summary>
+    /// <summary>
+    /// A piece taken or set by the player; the throne and the level's own stones are not moves.
+    /// The first move costs a life, which a win gives back.
+    /// </summary>
     private void OnPlayerMove(BlockPiece p)
     {
         if (!(p is ThronePiece) && p.m_blocks != null)
         {
+            if (!m_hasTakenFirstMove)
+            {
+                AutoCreatedSingleton<UC_PlayerManager>.Instance.m_context.LoseLife();
+            }
             m_hasTakenFirstMove = true;
         }
     }

@@ -139,6 +139,12 @@ public class StoreButton : MonoBehaviour {
             if (m_storeItem.Buy() && !iapitem) {
                 CallOnComplete();
             }
+
+            // An in-game purchase is over once Buy returns, bought or refused; no store event
+            // will clear the flag.
+            if (!iapitem) {
+                ViewModel.Instance.Context.IsProcessing = false;
+            }
         }
     }
 

@@ -162,6 +162,7 @@ public class UC_GameInfo
         JALVANEXStoreKit.m_jalvanexKey = "NEEDSRRGKEY";
         JALVANEXStoreKit.m_jalvanexVerifyTag = "uc";
         Singleton<JALVANEXCurrency>.CreateInstance();
+        JALVANEXCurrency.SetupCurrencies(new string[] { "skulls" });
         AutoCreatedSingleton<JALVANEXCurrencyIAPManager>.Instance.InitIAPList();
         
         // The store registry must exist before its product list is fetched and checked.
