@@ -747,6 +747,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         int level = SingletonResource<LevelsManager>.Instance.GetContext().CurrentLevel;
 
         JALVANEXAnalytics.OnLevelStart( level.ToString(), new Dictionary<string, string> { { "scene", Application.loadedLevelName } } );
+        UC_Analytics.Instance.NotifyPlayed();
     }
 
     public void ResetNextBoostPiece( bool firstPiece ) {

@@ -59,8 +59,8 @@ public class UC_AdsCfg
 
         JALVANEXAdManager adMgr = AutoCreatedSingleton<JALVANEXAdManager>.Instance;
 
-        // Weights follow enum order, so only InterstitialVid gets 5; keep the array length equal
-        // to the enum count.
+        // Skip counts follow enum order, so only InterstitialVid skips 5 requests before each one
+        // it shows; keep the array length equal to the enum count.
         adMgr.SetLocations( Enum.GetNames( typeof( eAdLocations ) ), new int[]{ 0, 0, 0, 0, 5 } );
         adMgr.AddUnit(eAdLocations.MenuPopups.ToString(), "MenuPopups_PubC", null,
             ( ad ) =>
@@ -172,15 +172,16 @@ public class UC_AdsCfg
 
         {//In app min
             // RVA_Next is written on purchase as an invariant-culture string; parsing must use the
-            // same culture.
-            DateTime next = Convert.ToDateTime( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["RVA_Next"].AsString(), CultureInfo.InvariantCulture );
+            // same culture. Before any purchase it is missing, which reads as no block.
+            DateTime next = Convert.ToDateTime( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["RVA_Next"].Value as string, CultureInfo.InvariantCulture );
             DateTime now = DateTime.UtcNow;
             if ( now < next )
                 return;
         }
 
         {//watch timer
-            DateTime last = Convert.ToDateTime( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["RVB_Last"].AsString(), CultureInfo.InvariantCulture );
+            // Missing until the first video, which reads as long ago.
+            DateTime last = Convert.ToDateTime( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["RVB_Last"].Value as string, CultureInfo.InvariantCulture );
             DateTime now = DateTime.UtcNow;
 
             // A stored time in the future is treated as exactly one interval ago, so the timer
@@ -195,6 +196,7 @@ public class UC_AdsCfg
                 if ( _UCPlayVideoAd != null )
                 {
                     JALVANEXTime.Pause();
+                    bIsVidRewarded = true;
                     _UCPlayVideoAd();
                     AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["RVB_Last"].SetValue( Convert.ToString( now, CultureInfo.InvariantCulture ) );
                     AutoCreatedSingleton<JALVANEXPlayer>.Instance.SetDirty();

@@ -37,9 +37,9 @@ public class UC_Analytics : AutoCreatedSingleton<UC_Analytics>
     {
         if (AutoCreatedSingleton<JALVANEXFacebook>.Instance.IsLoggedIn())
         {
-            // The flag's true value means not yet logged, so the first-login event fires once,
-            // then it is set.
-            if (AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["NotFB1st"].AsBool())
+            // The flag is set once the first login is logged (a missing flag reads false), so the
+            // first-login event fires once.
+            if (!AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["NotFB1st"].AsBool())
             {
                 JALVANEXAnalytics.LogEvent( "Social.FB1stLogin" );
 
@@ -49,7 +49,7 @@ public class UC_Analytics : AutoCreatedSingleton<UC_Analytics>
     }
     void OnXBLogInSuccess( string gamerTag, string hashedXUID )
     {
-        if (AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["NotXBL1st"].AsBool())
+        if (!AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["NotXBL1st"].AsBool())
         {
             JALVANEXAnalytics.LogEvent( "Social.XBL1stLogin" );
 

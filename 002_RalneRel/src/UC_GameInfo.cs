@@ -116,13 +116,13 @@ public class UC_GameInfo
         // Set up analytics and T&T tracking
         if (JALVANEXMiscTools.IsQABuild())
         {
-            AutoCreatedSingleton<JALVANEXAnalytics>.Instance.SetSwrveInfo(0, "YOUR_QA_SWRVE_API_KEY");
+            AutoCreatedSingleton<JALVANEXAnalytics>.Instance.SetSwrveInfo(1, "YOUR_QA_SWRVE_API_KEY");
             AutoCreatedSingleton<JALVANEXFacebook>.Instance.Init("YOUR_QA_FACEBOOK_APP_ID");
             JALVANEXAnalytics.StartSession("YOUR_QA_SESSION_KEY");
         }
         else
         {
-            AutoCreatedSingleton<JALVANEXAnalytics>.Instance.SetSwrveInfo(0, "YOUR_SWRVE_API_KEY");
+            AutoCreatedSingleton<JALVANEXAnalytics>.Instance.SetSwrveInfo(1, "YOUR_SWRVE_API_KEY");
             AutoCreatedSingleton<JALVANEXFacebook>.Instance.Init("YOUR_FACEBOOK_APP_ID");
             JALVANEXAnalytics.StartSession("YOUR_SESSION_KEY");
         }

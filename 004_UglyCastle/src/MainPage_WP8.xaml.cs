@@ -11,6 +11,7 @@ using BridgeInterface;
 using ValsaVia;
 using System.Threading;
 using System.Collections.Generic;
+using Microsoft.Advertising.Mobile.UI;
 
 namespace UglyCastle
 {
@@ -18,6 +19,10 @@ namespace UglyCastle
     {
         private bool _unityStartedLoading = false;
         private WindowsPlugin m_JALVANEX;
+        private const string kVideoAdUnitId = "YOUR_PUBCENTER_VIDEO_AD_UNIT_ID";
+
+        /// <summary>The full-screen video ad that the game plays through UC_AdsCfg._UCPlayVideoAd.</summary>
+        public readonly InterstitialAd VideoAd = new InterstitialAd();
 
         private Dictionary<string, string> m_adUnitMappings = new Dictionary<string, string>()
         {
@@ -117,6 +122,14 @@ namespace UglyCastle
             JALVANEXMetroBridge._ShowBannerAd = ShowBanner;
             JALVANEXMetroBridge._ShowLargeAd = ShowLargeAd;
 
+            // The video ad is handed on the same way: shown once it is ready, and how it ended goes
+            // back to the game through _UCVideoResult.
+            UC_AdsCfg._UCPlayVideoAd = PlayVideoAd;
+            VideoAd.AdReady += (sender, e) => VideoAd.Show();
+            VideoAd.Completed += (sender, e) => VideoResult(true);
+            VideoAd.Cancelled += (sender, e) => VideoResult(false);
+            VideoAd.ErrorOccurred += OnVideoAdError;
+
             // The splash image is hidden only after Unity reports it has loaded, so no blank
             // surface is shown.
             StartupStuff.Visibility = System.Windows.Visibility.Collapsed;
@@ -168,6 +181,30 @@ namespace UglyCastle
                     
                 }
             );   
+        }
+
+        /// <summary>Whether the game asks for the banner (it shows once the ad control has an ad).</summary>
+        internal bool BannerAskedFor
+        {
+            get { return m_bBannerShowing; }
+        }
+
+        /// <summary>Called by the game on its own thread: the video ad is requested on the UI thread.</summary>
+        public void PlayVideoAd()
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() => VideoAd.RequestAd(AdType.Video, BannerAd.ApplicationId, kVideoAdUnitId));
+        }
+
+        private void OnVideoAdError(object sender, Microsoft.Advertising.AdErrorEventArgs e)
+        {
+            Debug.LogError("Video ad error: " + e.Error.Message);
+            VideoResult(false);
+        }
+
+        /// <summary>How the video ended goes back to the game on its own thread.</summary>
+        private void VideoResult(bool bCompleted)
+        {
+            UnityPlayer.UnityApp.BeginInvoke(() => UC_AdsCfg._UCVideoResult(bCompleted));
         }
 
         public void ShowLargeAd(bool bShow)

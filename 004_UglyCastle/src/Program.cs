@@ -18,7 +18,7 @@ namespace UglyCastle
     {
         public const string Commands =
             "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | resize W H | frames N | "
-            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | screen | quit";
+            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | screen | quit";
 
         public static App App { get; private set; }
 
@@ -107,12 +107,13 @@ namespace UglyCastle
                     break;
                 case "back":
                     bool canGoBack = App.RootFrame.CanGoBack;
+                    bool video = Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing;
                     if (!App.RootFrame.RaiseBackKeyPress() && !canGoBack)
                     {
                         Console.WriteLine("Back was not kept by the game: the app closes.");
                         return false;
                     }
-                    Console.WriteLine(canGoBack ? "Back: to the previous page." : "Back: sent to the game as Escape.");
+                    Console.WriteLine(video ? "Back: taken by the video ad." : canGoBack ? "Back: to the previous page." : "Back: sent to the game as Escape.");
                     break;
                 case "rotate":
                     Page.RaiseOrientationChanged(words[1] == "portrait" ? PageOrientation.Portrait
@@ -148,6 +149,18 @@ namespace UglyCastle
                 case "answer":
                     MessageBox.Answers.Enqueue(words[1] == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel);
                     break;
+                case "key":
+                    // A key of a keyboard (a UnityEngine.KeyCode name): down for a frame, then let go.
+                    KeyCode key;
+                    if (words.Length < 2 || !Enum.TryParse(words[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
+                    {
+                        Console.WriteLine("No key named '" + (words.Length < 2 ? "" : words[1]) + "'");
+                        break;
+                    }
+                    Input.PressKey(key);
+                    Step();
+                    Input.ReleaseKey(key);
+                    break;
                 case "screen":
                     PrintScreen();
                     break;
@@ -171,7 +184,12 @@ namespace UglyCastle
         public static void PrintScreen()
         {
             Console.WriteLine("Page: splash " + Page.StartupStuff.Visibility + ", banner " + Page.BannerAd.Visibility
-                + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")");
+                + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")"
+                + (Page.BannerAskedFor ? ", asked for by the game" : "")
+                + (Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing ? ", a video ad plays over it" : ""));
+            FlipTileData tile = ShellTile.ActiveTiles.First().Shown;
+            Console.WriteLine("Start tile: front " + (tile.BackgroundImage == null ? "-" : tile.BackgroundImage.OriginalString)
+                + ", back \"" + tile.BackContent + "\", wide back \"" + tile.WideBackContent + "\", count " + (tile.Count ?? 0));
             Console.WriteLine("Scene '" + Application.loadedLevelName + "':");
             foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.transform.parent == null))
             {

@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.Phone.Controls: the phone's page (its orientations, Back key and orientation
 // events) and frame (which the host hands the Back key, turns and overlays such as a call or the lock
-// screen), and the WebBrowser control (which raises Navigated and LoadCompleted for each address it is
-// sent to; the stand-in sites behind it may send it on).
+// screen; a full-screen video ad shown over its pages takes the Back key first), and the WebBrowser
+// control (which raises Navigated and LoadCompleted for each address it is sent to; the stand-in sites
+// behind it may send it on).
 using System;
 using System.ComponentModel;
 using System.Windows.Controls;
@@ -110,13 +111,21 @@ namespace Microsoft.Phone.Controls
 
         public event EventHandler Unobscured;
 
+        /// <summary>What shows over the pages (a full-screen video ad) while it is set: it takes the Back key.</summary>
+        internal Func<bool> m_overlay;
+
         /// <summary>
         /// Host hook: the Back key, as the phone hands it to the frame. Raises the current page's BackKeyPress
         /// and returns whether a handler cancelled it. When not cancelled the frame goes back if its back stack
         /// has an entry; with none, the phone closes the app (the host's part: PhoneApplicationService.RaiseClosing).
+        /// An overlay over the pages takes the key first.
         /// </summary>
         public bool RaiseBackKeyPress()
         {
+            if (m_overlay != null && m_overlay())
+            {
+                return true;
+            }
             var page = Content as PhoneApplicationPage;
             bool cancelled = page != null && page.RaiseBackKeyPress();
             if (!cancelled && CanGoBack)
