@@ -46,6 +46,7 @@ public class BlockUnlockControlUI : PopupPanelTemplateUI
   public override void OnTransitionInFinished()
   {
     base.OnTransitionInFinished ();
+    UCWallPosts.PostForUnlockedSomething(MonoSingleton<InGameViewModel>.Instance.Context.UnlockBlockInfo.Name);
 
     StartCoroutine(BlockUnlockSequence());
   }

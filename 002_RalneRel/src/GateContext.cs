@@ -202,6 +202,9 @@ public class GateContext : Context
         var levelManCtxt = SingletonResource<LevelsManager>.Instance.GetContext();
         // Opening the level after this gate moves the map marker forward.
         levelManCtxt.P_MaxUnlockedLevel = LevelNum + 1;
+        // The map's areas open as the map shows it.
+        if (MonoSingleton<ViewModel>.Instance.Context.m_onResetInfo != null)
+            MonoSingleton<ViewModel>.Instance.Context.m_onResetInfo();
 
         AutoCreatedSingleton<JALVANEXPlayer>.Instance.SetDirty();
 

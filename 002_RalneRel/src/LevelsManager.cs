@@ -246,6 +246,7 @@ public class LevelsManager : SingletonResource<LevelsManager> {
 			lc.P_NumStars = newStarCount;
 		}
 		UC_Analytics.Instance.NotifyFinished( score, newStarCount);
+		UCWallPosts.PostForLevelFinished();
 
 		Dictionary<string, string> askData = AutoCreatedSingleton<RRGABTestManager>.Instance.GetTestData("AskForReview");
 		if (askData != null) {

@@ -46,6 +46,9 @@ public class LevelsManagerContext : Context {
 
         UCOnlinePlayer.s_OnGotUCFriends += ReceiveUCFriends;
         JALVANEXPlayer.OnPlayerChanged += ClearUCFriends;
+        // Friends found before the levels were built (a sign-in on the title) show at once.
+        if (AutoCreatedSingleton<UCOnlinePlayer>.Exists() && AutoCreatedSingleton<UCOnlinePlayer>.Instance.m_friends != null)
+            ReceiveUCFriends();
 
         UpdateTotalStars();
     }

@@ -15,6 +15,8 @@ public class MapArea : MonoBehaviour
 	private void Start ()
 	{
 		ViewModel.Instance.Context.m_onResetInfo += RefreshAreaInfo;
+		// An area open already when the map is built is no news.
+		m_isUnlocked = !CheckAreaLocked();
 		// Delayed slightly so the refresh runs after other map objects have finished their own
 		// startup.
 		Invoke("RefreshAreaInfo", 0.05f);
@@ -32,6 +34,12 @@ public class MapArea : MonoBehaviour
 	{
 		if (m_lockSprite != null)
 			m_lockSprite.SetActive(CheckAreaLocked());
+		// An area that opens is a new kingdom on the player's wall.
+		if (!m_isUnlocked && !CheckAreaLocked())
+		{
+			m_isUnlocked = true;
+			UCWallPosts.PostForUnlockKingdom(m_areaNum + 1);
+		}
 	}
 
 

@@ -127,6 +127,8 @@ public class MapControlUI : MonoSingleton<MapControlUI>
 	{
 		if (MonoSingleton<PopupManager>.Exists())
 			MonoSingleton<PopupManager>.Instance.DismissAllPopups();
+		// A quest ends with its level: back on the map the levels play as themselves.
+		AutoCreatedSingleton<SocialGateManager>.Instance.m_context.IsDoingQuest = false;
 
 		// Progress made while the map was away (a level won) unlocks the areas it reached.
 		if (ViewModel.Instance.Context.m_onResetInfo != null)

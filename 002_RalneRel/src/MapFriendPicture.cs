@@ -9,14 +9,15 @@ public class MapFriendPicture : MonoBehaviour
 
 	void Awake()
 	{
-		// Expects to sit directly under a MapLevel; otherwise the paths use -1.
+		// Expects to sit directly under a MapLevel, whose root context is its level's: the paths are
+		// read from that level.
 		MapLevel ml = transform.parent.GetComponent<MapLevel>();
 		if(ml != null)
 			LevelNum = ml.m_levelNum;
 
 		if(textureBinding != null)
-			textureBinding.Path = "LevelsInfo.LevelCollection." + LevelNum.ToString() + ".HighScores.FriendScore.ImageURL";
+			textureBinding.Path = "FriendScore.ImageURL";
 		if(visBinding != null)
-			visBinding.Path = "LevelsInfo.LevelCollection." + LevelNum.ToString() + ".HighScores.FriendScore.ImageURL";
+			visBinding.Path = "FriendScore.ImageURL";
 	}
 }

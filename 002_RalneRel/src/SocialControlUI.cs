@@ -9,7 +9,7 @@ public class SocialControlUI : MonoBehaviour
     public GameObject m_leaderboardSignedInStuff;
     public GameObject m_leaderboardSignedOutStuff;
 
-    private void OnStart()
+    private void Start()
     {
         // facebook callbacks
         JALVANEXFacebook.m_onChangedLoginEvent += CheckSocialLoggedIn;
@@ -54,5 +54,13 @@ public class SocialControlUI : MonoBehaviour
 
     private void CheckSocialLoggedIn()
     {
+        bool fb = AutoCreatedSingleton<JALVANEXFacebook>.Instance.IsLoggedIn();
+        bool xbl = AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.IsSignedIn;
+        NGUITools.SetActive(m_signInFBLabel, !fb);
+        NGUITools.SetActive(m_FBbutton, !fb);
+        NGUITools.SetActive(m_signInXBliveLabel, !xbl);
+        NGUITools.SetActive(m_XBLbutton, !xbl);
+        NGUITools.SetActive(m_leaderboardSignedInStuff, fb || xbl);
+        NGUITools.SetActive(m_leaderboardSignedOutStuff, !fb && !xbl);
     }
 }

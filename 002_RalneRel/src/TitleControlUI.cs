@@ -246,8 +246,8 @@ public class TitleControlUI : MonoBehaviour
 		analyticsData["response"] = "no";
 		JALVANEXAnalytics.LogEventWithParameters("Onboarding.TitleSocialPopup", analyticsData);
 		
-		// Only runs SetLocalPlayer when the PID is null or empty.
-		if( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID != "invalid" && string.IsNullOrEmpty(AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID) )
+		// Only runs SetLocalPlayer when there is no player yet: the PID is empty or the start's "invalid".
+		if( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID == "invalid" || string.IsNullOrEmpty(AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID) )
 		{
 			AutoCreatedSingleton<JALVANEXPlayer>.Instance.SetLocalPlayer();
 		}

@@ -20,9 +20,9 @@ public class UCWallPosts
 		if (AutoCreatedSingleton<JALVANEXFacebook>.Instance.IsLoggedIn())
         {
 			LevelsManager lm = SingletonResource<LevelsManager>.Instance;
-            // Title example: level 7 gives "Ugly Castle - level 7"; the message takes stars then
-            // score, e.g. "Got 3 stars with a 1200 point castle!".
-            string title = JALVANEXMiscTools.StringFormat(m_finishedLevelTitle, lm.GetContext().CurrentLevel);
+            // Title example: level 7 gives "Ugly Castle - level 7" (the level's number counts from
+            // 1); the message takes stars then score, e.g. "Got 3 stars with a 1200 point castle!".
+            string title = JALVANEXMiscTools.StringFormat(m_finishedLevelTitle, lm.GetContext().CurrentLevel + 1);
             string msg = JALVANEXMiscTools.StringFormat(m_finishedLevelMsg, lm.CurrentStars, lm.CurrentScore);
 
             // No target user; the last argument is left empty.

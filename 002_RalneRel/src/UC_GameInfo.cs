@@ -151,9 +151,9 @@ public class UC_GameInfo
         Singleton<JALVANEXLeaderboards>.CreateInstance();
 
 
-        // Creates the overall leaderboard with aggregated scoring. It is made after the
-        // leaderboard singleton that it depends on.
-        new RRGLB_XBL(kLB_Overall, RRGXBoxLiveBridge.LeaderboardAggregation.Add);
+        // Creates the overall leaderboard, which keeps the best of the totals the levels submit. It
+        // is made after the leaderboard singleton that it depends on.
+        new RRGLB_XBL(kLB_Overall, RRGXBoxLiveBridge.LeaderboardAggregation.Max);
 
         // Set up IAP
         AutoCreatedSingleton<JALVANEXStoreKit>.Instance.Init("NEEDSGOOGLEPLAYKEY");

@@ -18,7 +18,7 @@ namespace UglyCastle
     {
         public const string Commands =
             "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | resize W H | frames N | "
-            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | screen | quit";
+            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | network on|off | screen | quit";
 
         public static App App { get; private set; }
 
@@ -41,6 +41,7 @@ namespace UglyCastle
         public static void Start()
         {
             Ended = false;
+            WWW.RegisterHost("graph.facebook.com", WindowsPhone.Web.FacebookGraph.Answer);
             Scenes.GameScenes.Register();
             App = new App();
             PhoneApplicationService.Current.RaiseLaunching();
@@ -160,6 +161,10 @@ namespace UglyCastle
                     Input.PressKey(key);
                     Step();
                     Input.ReleaseKey(key);
+                    break;
+                case "network":
+                    Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = words[1] == "off";
+                    Console.WriteLine("Network: " + (Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.IsNetworkAvailable ? "on" : "off"));
                     break;
                 case "screen":
                     PrintScreen();

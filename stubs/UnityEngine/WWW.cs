@@ -1,5 +1,7 @@
 // Stand-ins for Unity's WWW and WWWForm: file:// addresses are read from disk, http and https to this
-// machine go through HttpClient (other hosts cannot be reached); a coroutine that yields the WWW resumes once it is done.
+// machine go through HttpClient, a host that a service on this machine stands in for (RegisterHost) is
+// answered by that service, and other hosts cannot be reached; a coroutine that yields the WWW resumes
+// once it is done.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,12 +39,29 @@ namespace UnityEngine
 
     public sealed class WWW : IDisposable
     {
+        /// <summary>
+        /// A service on this machine that answers for a host of the network: given the method, the
+        /// address and the body sent, it gives the status code (0 when the host cannot be reached)
+        /// and the body of its answer.
+        /// </summary>
+        public delegate int HostService(string method, Uri address, byte[] body, out byte[] answer);
+
         private static readonly HttpClient ms_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private static readonly Dictionary<string, HostService> ms_hosts = new Dictionary<string, HostService>(StringComparer.OrdinalIgnoreCase);
         private readonly Task m_task;
         private byte[] m_bytes = new byte[0];
         private string m_error;
 
         public string url { get; private set; }
+
+        /// <summary>The host's part: requests to the host's name are answered by the service.</summary>
+        public static void RegisterHost(string host, HostService service)
+        {
+            lock (ms_hosts)
+            {
+                ms_hosts[host] = service;
+            }
+        }
 
         public WWW(string url) : this(url, null, null)
         {
@@ -59,7 +78,42 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            m_task = Task.Run(() => Fetch(postData, headers));
+            HostService service = null;
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+            {
+                lock (ms_hosts)
+                {
+                    ms_hosts.TryGetValue(uri.Host, out service);
+                }
+            }
+            if (service == null)
+            {
+                m_task = Task.Run(() => Fetch(postData, headers));
+                return;
+            }
+            // A service on this machine answers at once.
+            byte[] answer = null;
+            int status;
+            try
+            {
+                status = service(postData == null ? "GET" : "POST", uri, postData, out answer);
+            }
+            catch (IOException e)
+            {
+                status = 500;
+                answer = Encoding.UTF8.GetBytes(e.Message);
+            }
+            m_bytes = answer ?? new byte[0];
+            if (status == 0)
+            {
+                m_error = "Cannot connect to destination host";
+            }
+            else if (status < 200 || status > 299)
+            {
+                m_error = status + " " + new HttpResponseMessage((System.Net.HttpStatusCode)status).ReasonPhrase;
+            }
+            m_task = Task.CompletedTask;
         }
 
         private async Task Fetch(byte[] postData, Dictionary<string, string> headers)

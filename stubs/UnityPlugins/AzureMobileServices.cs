@@ -1,7 +1,9 @@
 // Stand-in for the Bitrave Azure Mobile Services client, which the game uses for its server's tables.
 // Nothing goes over the network: the address given is kept only to name tables in error messages,
 // and each table is a file under the data folder, azure/<row type name>.json, holding the next id
-// and the rows (the row type's public properties and fields). The table work is done at the call,
+// and the rows (the row type's public properties and fields); a table without a file there starts
+// from Settings/azure/<row type name>.json beside the program, the rows the server held before (the
+// profiles and scores of the Facebook test user's friends). The table work is done at the call,
 // and the answer (an inserted row's id, the found rows, an error) reaches the callback at the start
 // of the next frame, as a server's reply would.
 using System;
@@ -81,6 +83,10 @@ namespace Bitrave.Azure
         private static Table Load(Type rowType)
         {
             string file = TableFile(rowType);
+            if (!File.Exists(file))
+            {
+                file = Path.Combine(AppContext.BaseDirectory, "Settings", "azure", rowType.Name + ".json");
+            }
             return File.Exists(file) ? JsonSerializer.Deserialize<Table>(File.ReadAllText(file), ms_json) : new Table();
         }
 
@@ -279,7 +285,8 @@ namespace Bitrave.Azure
         /// query parameters: friendsOf=&lt;id&gt; adds the rows of that player's friends (a row whose
         /// fbid or xblid the other's fbfriends or xblfriends list names, either way round);
         /// friends=('1','2') keeps the rows of those PlayerIds; lb=&lt;board&gt; keeps that LBName's
-        /// rows, highest HighScore first. Other parameters (friendsType) change nothing.
+        /// rows, each player's best only, highest HighScore first. Other parameters (friendsType)
+        /// change nothing.
         /// </summary>
         private static List<T> Select<T>(List<JsonObject> rows, string idName, Func<T, bool> predicate, Dictionary<string, string> query)
         {
@@ -300,7 +307,9 @@ namespace Bitrave.Azure
             }
             if (query != null && query.TryGetValue("lb", out value))
             {
-                found = found.Where(r => Text(r, "LBName") == value).OrderByDescending(r => double.Parse(Text(r, "HighScore") ?? "0", System.Globalization.CultureInfo.InvariantCulture));
+                Func<JsonObject, double> score = r => double.Parse(Text(r, "HighScore") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+                found = found.Where(r => Text(r, "LBName") == value).GroupBy(r => Text(r, "PlayerId"))
+                    .Select(g => g.OrderByDescending(score).First()).OrderByDescending(score);
             }
             return found.Select(r => r.Deserialize<T>(ms_json)).ToList();
         }

@@ -1,5 +1,8 @@
-// Stand-in for Facebook's own web sign-in and logout pages, which the phone's WebBrowser is sent to: signs
-// in the test user named in facebook_user.txt, or declines, as the typed answers say.
+// Stand-in for Facebook's own web sign-in, logout and requests dialog pages, which the phone's WebBrowser is
+// sent to: signs in the test user named in facebook_user.txt, or declines, as the typed answers say; the
+// requests dialog sends the signed-in user's app request to the friends named (or, when it names none, to
+// all their friends) and keeps it for them (see FacebookGraph), or is cancelled. Without a network no page
+// loads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,11 +15,11 @@ namespace WindowsPhone.Web
     {
         /// <summary>Seconds a token lasts, as Facebook gives for a long-lived user token.</summary>
         private const int TokenLifetime = 5184000;
-        private const string SessionsFile = "facebook_sessions.txt";
+        internal const string SessionsFile = "facebook_sessions.txt";
 
         /// <summary>
-        /// Host and test hook: the user's answers on the sign-in page, used in order; true signs in, false
-        /// declines. When empty the user signs in.
+        /// Host and test hook: the user's answers on the sign-in page and the dialogs, used in order; true
+        /// signs in or sends, false declines or cancels. When empty the user signs in and sends.
         /// </summary>
         public static readonly Queue<bool> Answers = new Queue<bool>();
 
@@ -24,7 +27,8 @@ namespace WindowsPhone.Web
         internal static Uri Visit(Uri uri)
         {
             string host = uri.Host.ToLowerInvariant();
-            if (host != "www.facebook.com" && host != "m.facebook.com" && host != "facebook.com")
+            if ((host != "www.facebook.com" && host != "m.facebook.com" && host != "facebook.com")
+                || !Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.IsNetworkAvailable)
             {
                 return null;
             }
@@ -38,7 +42,49 @@ namespace WindowsPhone.Web
             {
                 return SignOut(query);
             }
+            if (path.EndsWith("/dialog/apprequests", StringComparison.OrdinalIgnoreCase))
+            {
+                return RequestsDialog(query);
+            }
             return null;
+        }
+
+        /// <summary>
+        /// The requests dialog of the user whom the browser is signed in as (the newest open session): the
+        /// request goes to the friends in "to", or to all their friends, and the dialog goes on to the
+        /// redirect address with the request's id and recipients, or with an error when no one is signed
+        /// in or the user cancels.
+        /// </summary>
+        private static Uri RequestsDialog(Dictionary<string, string> query)
+        {
+            Uri redirect;
+            if (!Uri.TryCreate(Get(query, "redirect_uri"), UriKind.Absolute, out redirect))
+            {
+                Console.WriteLine("[Facebook] Error: the dialog's address lacks a valid redirect_uri.");
+                return null;
+            }
+            string[] session = FacebookGraph.Sessions().LastOrDefault();
+            string[] to = Get(query, "to").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (to.Length == 0 && session != null)
+            {
+                to = FacebookGraph.Friends().Keys.ToArray();
+            }
+            bool sent;
+            lock (Answers)
+            {
+                sent = session != null && to.Length > 0 && (Answers.Count == 0 || Answers.Dequeue());
+            }
+            string start = redirect.GetLeftPart(UriPartial.Query) + (redirect.Query.Length > 0 ? "&" : "?");
+            if (!sent)
+            {
+                Console.WriteLine("[Facebook] The requests dialog is closed: " + (session == null ? "no one is signed in." : to.Length == 0 ? "no friend to send to." : "the user cancelled."));
+                return new Uri(start + "error_code=4201&error_message=User+canceled+the+Dialog+flow");
+            }
+            string id = FacebookGraph.SendRequest(session[1], session[2], to, Get(query, "data"), Get(query, "message"));
+            Dictionary<string, string> friends = FacebookGraph.Friends();
+            Console.WriteLine("[Facebook] " + session[2] + " sends \"" + Get(query, "message") + "\" (" + Get(query, "data") + ") to "
+                + string.Join(", ", to.Select(f => friends.ContainsKey(f) ? friends[f] : f)) + ".");
+            return new Uri(start + "request=" + id + string.Concat(to.Select((f, i) => "&to%5B" + i + "%5D=" + f)));
         }
 
         private static Uri SignIn(Dictionary<string, string> query)
@@ -51,11 +97,8 @@ namespace WindowsPhone.Web
                 Console.WriteLine("[Facebook] Error: the sign-in address lacks a valid client_id or redirect_uri.");
                 return null;
             }
-            Dictionary<string, string> user = StandInFiles.SettingsLines("facebook_user.txt")
-                .Where(l => l.Contains("="))
-                .ToDictionary(l => l.Substring(0, l.IndexOf('=')).Trim(), l => l.Substring(l.IndexOf('=') + 1).Trim());
-            string userId = Get(user, "id");
-            string userName = Get(user, "name");
+            string userId = FacebookGraph.User("id");
+            string userName = FacebookGraph.User("name");
             string scope = Get(query, "scope");
             Console.WriteLine("[Facebook] App " + appId + " asks " + userName + " (" + userId + ") to sign in" + (scope.Length > 0 ? ", with permissions: " + scope : "") + ".");
 

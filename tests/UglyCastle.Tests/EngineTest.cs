@@ -66,4 +66,24 @@ public abstract class EngineTest : IDisposable
     {
         EngineLoop.Frames(Mathf.CeilToInt(seconds / EngineLoop.FrameTime));
     }
+
+    /// <summary>
+    /// Drops the handlers that the test's scripts and contexts have hooked into static events so far,
+    /// as the game's next start in a new process would find them (before starting the game again).
+    /// </summary>
+    protected void ForgetHooks()
+    {
+        foreach (KeyValuePair<FieldInfo, Delegate[]> field in m_hooks)
+        {
+            Delegate hook = (Delegate)field.Key.GetValue(null);
+            foreach (Delegate handler in hook == null ? new Delegate[0] : hook.GetInvocationList())
+            {
+                if (handler.Target != null && Array.IndexOf(field.Value, handler) < 0)
+                {
+                    hook = Delegate.Remove(hook, handler);
+                }
+            }
+            field.Key.SetValue(null, hook);
+        }
+    }
 }

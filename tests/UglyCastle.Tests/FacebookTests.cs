@@ -37,6 +37,7 @@ public class FacebookTests : PluginTest
         JALVANEXFacebook.m_onChangedLoginEvent = null;
         JALVANEXFacebook.m_onDialogResult = null;
         FacebookSignInPage.Answers.Clear();
+        Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = false;
     }
 
     private void SignIn()
@@ -88,22 +89,18 @@ public class FacebookTests : PluginTest
     [Fact]
     public void DialogResultIsTheAddressFacebookRedirectsTo()
     {
+        SignIn();
         bool? sent = null;
         string result = null;
         JALVANEXFacebook.m_onDialogResult = (ok, url) => { sent = ok; result = url; };
         m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
         Pump();
-        WebBrowser browser = (WebBrowser)Assert.IsType<WebViewPage>(Frame.Content).FindName("webBrowser1");
-        Assert.StartsWith("https://www.facebook.com/dialog/apprequests?app_id=123456789&redirect_uri=https://www.facebook.com/connect/blank.html&", browser.Source.OriginalString);
-        Assert.Contains("&to=100000000000002", browser.Source.OriginalString);
-        Assert.Null(sent);
-
-        // The user sends the request: Facebook's dialog page goes on to the redirect address.
-        Uri done = new Uri("https://www.facebook.com/connect/blank.html?request=42&to%5B0%5D=100000000000002");
-        browser.Navigate(done);
-        Pump();
+        // The user sends the request: Facebook's dialog page goes on to the redirect address, with
+        // the request and its recipient, and keeps the request for the friend.
         Assert.True(sent);
-        Assert.Equal(done.AbsoluteUri, result);
+        Assert.StartsWith("https://www.facebook.com/connect/blank.html?request=", result);
+        Assert.EndsWith("&to%5B0%5D=100000000000002", result);
+        Assert.Contains("\tTest User\t100000000000002\tlife\tSend me a life", File.ReadAllText(Path.Combine(DataPath, "facebook_requests.txt")));
         Assert.Same(m_home, Frame.Content);
     }
 
@@ -113,6 +110,8 @@ public class FacebookTests : PluginTest
         bool? sent = null;
         string result = null;
         JALVANEXFacebook.m_onDialogResult = (ok, url) => { sent = ok; result = url; };
+        // Without a network the dialog's page does not load.
+        Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = true;
         m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
         Pump();
         Assert.False(Frame.RaiseBackKeyPress());

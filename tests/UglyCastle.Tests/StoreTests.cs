@@ -45,7 +45,7 @@ public class StoreTests : PluginTest
     {
         JALVANEXMetroBridge._LoadProductInfo(null);
         Pump();
-        Assert.Equal(new[] { "products uc.noads/Remove Ads/$1.99, uc.lives/Refill Lives/$0.99, uc.skulls.small/Bag of Skulls/$0.99, uc.skulls.large/Chest of Skulls/$4.99" }, m_events);
+        Assert.Equal(new[] { "products uc.noads/Remove Ads/$1.99, uc.lives/Refill Lives/$0.99, uc.skulls.small/Bag of Skulls/$0.99, uc.skulls.large/Chest of Skulls/$4.99, uc.unblock/Clear the Way/$0.99" }, m_events);
     }
 
     [Fact]

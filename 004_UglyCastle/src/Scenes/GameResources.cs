@@ -18,7 +18,7 @@ namespace UglyCastle.Scenes
             UnityEngine.Resources.Register(typeof(ScoreManager).ToString(), ScoreManagerPrefab);
             UnityEngine.Resources.Register(typeof(ScoreVisual).ToString(), ScoreVisualPrefab);
             UnityEngine.Resources.Register(typeof(BlockSFXManager).ToString(), BlockSFXManagerPrefab);
-            UnityEngine.Resources.Register(typeof(JALVANEXStoreRegistry).ToString(), StoreScenes.RegistryPrefab);
+            UnityEngine.Resources.Register(typeof(JALVANEXStoreRegistry).ToString(), () => SocialScenes.AddToStore(StoreScenes.RegistryPrefab()));
             foreach (string background in Backgrounds)
             {
                 UnityEngine.Resources.Register("Backgrounds/" + background, () => new Texture2D(4, 4) { name = background });

@@ -153,6 +153,7 @@ namespace UglyCastle.Scenes
             piece.m_defaultBlock = block;
             piece.m_pieceSpriteName = name;
             piece.m_blockName = new LocalizedString(name);
+            piece.m_blockDesc = new LocalizedString("A " + name + " block for your castle");
             piece.m_score = name == "throne" ? 0 : special ? 50 : 10 * piece.m_blocks.Length;
             if (special)
             {

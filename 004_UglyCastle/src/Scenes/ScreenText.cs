@@ -30,6 +30,11 @@ namespace UglyCastle.Scenes
             {
                 parts.Add("sprite " + sprite.spriteName);
             }
+            UITexture picture = go.GetComponent<UITexture>();
+            if (picture != null && picture.enabled && picture.mainTexture != null)
+            {
+                parts.Add("picture " + picture.mainTexture.width + "x" + picture.mainTexture.height);
+            }
             UICheckbox checkbox = go.GetComponent<UICheckbox>();
             if (checkbox != null)
             {
