@@ -94,6 +94,57 @@ public class BoostContext : Context
     }
 
     /// <summary>
+    /// A tap on the boost's button (the level popup's choice, the HUD's in-game boosts): it becomes
+    /// the selected boost. A locked boost (unless a tutorial waits for it) or one out of charges
+    /// opens its prompt; a block boost is chosen, or unchosen, for the level to come; a grid boost
+    /// shows its cursor until a cell of the board is tapped, slow motion starts; a second tap puts
+    /// the cursor away, or ends slow motion once it may be.
+    /// </summary>
+    public void Choose()
+    {
+        MonoSingleton<ViewModel>.Instance.Context.SelectedBoost = this;
+        InGameBoost inGame = m_boost as InGameBoost;
+        ClickBoostTutorial tutorial = ClickBoostTutorial.ActiveTutorial;
+        if (!P_IsUnlocked && (tutorial == null || tutorial.m_boostType != BoostType_InCode))
+        {
+            MonoSingleton<PopupManager>.Instance.ShowBoostLockedPanel();
+        }
+        else if (P_IsActivated)
+        {
+            if (inGame == null)
+            {
+                P_IsActivated = false;
+            }
+            else if (!(inGame is SlowMo))
+            {
+                inGame.DeactivateInGameBoost();
+            }
+            else if (((SlowMo)inGame).CanDeactivateSlowMo())
+            {
+                ((SlowMo)inGame).DeactiveInGameBoostPlayEndSound();
+            }
+        }
+        else if (P_Charges <= 0)
+        {
+            MonoSingleton<PopupManager>.Instance.ShowGetMorePanel();
+        }
+        else if (inGame == null)
+        {
+            P_IsActivated = true;
+        }
+        else if (UseGrid)
+        {
+            P_IsActivated = true;
+            m_boost.UI_ShowBoost();
+            ((InGameGridBoost)m_boost).UpdateGrid = true;
+        }
+        else if (inGame.CanApply())
+        {
+            m_boost.ApplyBoost();
+        }
+    }
+
+    /// <summary>
     /// The item that sells this boost: buying it adds the boost's charges.
     /// </summary>
     public void SetStoreItem(JALVANEXStoreItem item)

@@ -68,6 +68,11 @@ public class FailBase : MonoBehaviour, JALVANEXNotifyReset
             return;
         }
         bm.m_state = BlockManager.eState.LOST;
+        // Slow motion stops as at a win; lost, it gives its charge back.
+        if (SlowMo.s_cancelSlowMo != null)
+        {
+            SlowMo.s_cancelSlowMo();
+        }
         if (MonoSingleton<ViewModel>.Exists() && MonoSingleton<ViewModel>.Instance.Context.m_LevelFailedDelegate != null)
         {
             MonoSingleton<ViewModel>.Instance.Context.m_LevelFailedDelegate();

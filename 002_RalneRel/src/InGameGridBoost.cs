@@ -128,6 +128,21 @@ public abstract class InGameGridBoost : InGameBoost
 	}
 	#endregion
 	
+	#region grid touch
+	/// <summary>
+	/// A finger lifted from the grid collider places the boost on the cell under the cursor, when
+	/// a grid tutorial (if one waits) takes that cell and the boost has something there to act on;
+	/// the cursor then goes away.
+	/// </summary>
+	void OnPress(bool isDown) {
+		bool isTutorial;
+		if (!isDown && IsActivated && InGameGridBoostTutorial.CheckWaitClick(m_context.GridX, m_context.GridY, out isTutorial) && CanApply()) {
+			ApplyBoost(isTutorial);
+			DeactivateInGameBoost();
+		}
+	}
+	#endregion
+	
 	#region overlay creation
 	protected GameObject VisualHolder {
 		get {

@@ -41,11 +41,12 @@ public class LevelContext : Context {
                 break;
         }
 
-        // Every level gets the same three boosts in this order.
+        // Every level gets the same four boosts in this order.
         BoostRegistry boostRegistry = SingletonResource<BoostRegistry>.Instance;
         boostRegistry.GetBoost(BoostContext.eBoostType.BLOCK_SUPPORT).AddToCollection(BoostCollection);
         boostRegistry.GetBoost(BoostContext.eBoostType.BLOCK_GHOST).AddToCollection(BoostCollection);
         boostRegistry.GetBoost(BoostContext.eBoostType.BLOCK_RANDOM).AddToCollection(BoostCollection);
+        boostRegistry.GetBoost(BoostContext.eBoostType.BLOCK_EXTENDER).AddToCollection(BoostCollection);
     }
 
     public InitialGoalPanelState GoalPanelState {

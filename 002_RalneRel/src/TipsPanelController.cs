@@ -124,6 +124,13 @@ public class TipsPanelController : MonoSingleton<TipsPanelController>, JALVANEXN
             yield return 0;
         }
 
+        // A tip that has already gone (closed by its tutorial before its own timer ran out) is
+        // not closed again: that would take the next tip off the queue.
+        if(m_tips.Count == 0 || m_tips.Peek() != t)
+        {
+            yield break;
+        }
+
         GameObject currentPanel = t.fullTip ? m_childPanelLong : m_childPanel;
 
         m_transitioning = true;

@@ -14,9 +14,9 @@ public class WaitTutorial: TutorialBasic
 
     IEnumerator Wait()
     {
-        // Uses Unity's WaitForSeconds while paused, otherwise the game's own delay, then completes
-        // either way.
-        if (JALVANEXTime.IsPaused())
+        // Game time while it runs; paused, game time stands still, so the game's own real-time
+        // delay. Then completes either way.
+        if (!JALVANEXTime.IsPaused())
         {
             yield return new WaitForSeconds(time);
         }

@@ -42,7 +42,11 @@ namespace UglyCastle.Scenes
             levels.m_unlocks = new List<LevelsManager.UnlockPair>
             {
                 new LevelsManager.UnlockPair { level = 1, unlockable = BoostPrefab<SupportBlockBoost>("Support") },
+                new LevelsManager.UnlockPair { level = 2, unlockable = BoostPrefab<GhostBlockBoost>("Ghost") },
                 new LevelsManager.UnlockPair { level = 3, unlockable = LevelPrefabs.Piece("plank") },
+                new LevelsManager.UnlockPair { level = 4, unlockable = BoostPrefab<RandomBlockBoost>("Random") },
+                new LevelsManager.UnlockPair { level = 5, unlockable = BoostPrefab<ExtenderBlockBoost>("Extender") },
+                new LevelsManager.UnlockPair { level = 6, unlockable = BoostPrefab<Reinforce>("Reinforce") },
             };
             levels.m_blockUnlockDesc = new LocalizedString("New block unlocked!");
             levels.m_boostUnlockDesc = new LocalizedString("New boost unlocked!");
@@ -162,18 +166,19 @@ namespace UglyCastle.Scenes
 
         /// <summary>
         /// One boost of each kind, each a prefab of its own (as the levels' unlocks point at
-        /// them); a block boost carries its piece. Each is sold by a store item under it, which
-        /// adds the boost's charges when bought.
+        /// them); a block boost carries its piece, a grid boost the collider that takes the tap on
+        /// the board while it aims and the square its cursor shows on each cell it acts on. Each is
+        /// sold by a store item under it, which adds the boost's charges when bought.
         /// </summary>
         private static GameObject BoostRegistryPrefab()
         {
             GameObject go = new GameObject("BoostRegistry");
             go.AddComponent<BoostRegistry>().m_boosts = new Boost[]
             {
-                BlockBoostPrefab<GhostBlockBoost>("Ghost"),
-                BlockBoostPrefab<ExtenderBlockBoost>("Extender"),
-                BlockBoostPrefab<SupportBlockBoost>("Support"),
-                BlockBoostPrefab<RandomBlockBoost>("Random"),
+                BoostPrefab<GhostBlockBoost>("Ghost"),
+                BoostPrefab<ExtenderBlockBoost>("Extender"),
+                BoostPrefab<SupportBlockBoost>("Support"),
+                BoostPrefab<RandomBlockBoost>("Random"),
                 BoostPrefab<Reinforce>("Reinforce"),
                 BoostPrefab<Scaffolding>("Scaffolding"),
                 BoostPrefab<Shield>("Shield"),
@@ -182,18 +187,23 @@ namespace UglyCastle.Scenes
             return go;
         }
 
-        private static T BlockBoostPrefab<T>(string name) where T : BlockBoost
-        {
-            T boost = BoostPrefab<T>(name);
-            boost.m_block = LevelPrefabs.Piece(name.ToLowerInvariant());
-            boost.m_placeSfx = SceneKit.Sfx("Place" + name);
-            return boost;
-        }
-
         private static T BoostPrefab<T>(string name) where T : Boost
         {
             return SceneKit.Prefab("Boosts/" + name, () => BuildBoost<T>(name)).GetComponent<T>();
         }
+
+        /// <summary>What each boost's store item says of it: its name, what it does and its price.</summary>
+        private static readonly Dictionary<string, string[]> BoostItems = new Dictionary<string, string[]>
+        {
+            { "Ghost", new[] { "Ghost", "A piece that passes through blocks until you touch it", "100" } },
+            { "Extender", new[] { "Extender", "A block that grows upward into the empty cells above it", "100" } },
+            { "Support", new[] { "Support", "A piece that takes weight off the blocks beside it", "100" } },
+            { "Random", new[] { "Random", "A piece that changes shape until you take it", "100" } },
+            { "Reinforce", new[] { "Reinforce", "Makes the tapped block and the two under it bear three times the weight", "150" } },
+            { "Scaffolding", new[] { "Scaffolding", "Fills the gap under a block with scaffolding", "150" } },
+            { "Shield", new[] { "Shield", "Shields the block you tap", "150" } },
+            { "SlowMo", new[] { "Slow Motion", "Slows play down for ten seconds", "150" } },
+        };
 
         private static GameObject BuildBoost<T>(string name) where T : Boost
         {
@@ -202,14 +212,91 @@ namespace UglyCastle.Scenes
             item.transform.parent = go.transform;
             JALVANEXStoreItemConsumable storeItem = item.AddComponent<JALVANEXStoreItemConsumable>();
             storeItem.m_key = "boost" + name;
-            storeItem.m_displayName = new LocalizedString(name);
+            storeItem.m_displayName = new LocalizedString(BoostItems[name][0]);
             storeItem.m_spriteName = "boost_" + name.ToLowerInvariant();
-            storeItem.m_upgradeLevels = new[] { new JALVANEXStoreItem.UpgradeInfo { desc = new LocalizedString(name + " boost"), cost = 100 } };
+            storeItem.m_upgradeLevels = new[] { new JALVANEXStoreItem.UpgradeInfo { desc = new LocalizedString(BoostItems[name][1]), cost = int.Parse(BoostItems[name][2]) } };
             item.AddComponent<StoreItem_GiveBoost>();
             T boost = go.AddComponent<T>();
             boost.m_storeItem = storeItem;
             boost.m_spriteName = storeItem.m_spriteName;
+            boost.m_visualOverlaySprite = "overlay_" + name.ToLowerInvariant();
+            BlockBoost block = boost as BlockBoost;
+            if (block != null)
+            {
+                block.m_block = LevelPrefabs.Piece(name.ToLowerInvariant());
+                block.m_placeSfx = SceneKit.Sfx("Place" + name);
+            }
+            InGameBoost inGame = boost as InGameBoost;
+            if (inGame != null)
+            {
+                inGame.m_sfxActivate = SceneKit.Sfx("Activate" + name);
+            }
+            InGameGridBoost grid = boost as InGameGridBoost;
+            if (grid != null)
+            {
+                // Over the whole screen, behind the HUD's buttons; on only while the boost aims.
+                SceneKit.Collider(go, 1200f, 720f);
+                BoxCollider box = go.GetComponent<BoxCollider>();
+                box.center = new Vector3(0f, 0f, 10f);
+                box.enabled = false;
+                grid.m_gridCollider = box;
+                grid.m_sfxSelect = SceneKit.Sfx("Select" + name);
+                grid.m_squareOverlay = LevelPrefabs.Marker("BoostSquare");
+                grid.m_affectedSquares = new[] { Vector2.zero };
+            }
+            Reinforce reinforce = boost as Reinforce;
+            if (reinforce != null)
+            {
+                // The tapped cell and the two under it.
+                reinforce.m_affectedSquares = new[] { new Vector2(0f, 0f), new Vector2(0f, -1f), new Vector2(0f, -2f) };
+                reinforce.m_bonusWeightMultiplier = 2f;
+            }
+            Scaffolding scaffolding = boost as Scaffolding;
+            if (scaffolding != null)
+            {
+                // The whole column: the cursor shows the cells of it that the scaffolding would fill.
+                scaffolding.m_affectedSquares = new Vector2[17];
+                for (int i = 0; i < scaffolding.m_affectedSquares.Length; i++)
+                {
+                    scaffolding.m_affectedSquares[i] = new Vector2(0f, i - 8);
+                }
+                scaffolding.m_scaffoldBlockPrefab = ScaffoldBlockPrefab();
+                scaffolding.m_blockSpriteNames = new[] { "scaffold_1", "scaffold_2" };
+            }
+            SlowMo slow = boost as SlowMo;
+            if (slow != null)
+            {
+                slow.m_slowFactor = 0.3f;
+                slow.m_duration = 10f;
+                slow.m_sfxTick = SceneKit.Sfx("SlowMoTick");
+                slow.m_sfxEnd = SceneKit.Sfx("SlowMoEnd");
+            }
             return go;
+        }
+
+        /// <summary>A block of scaffolding, of wood, with its sprite set (the boost names it as it places it).</summary>
+        private static ScaffoldBlock ScaffoldBlockPrefab()
+        {
+            return SceneKit.Prefab("Boosts/ScaffoldBlock", () =>
+            {
+                GameObject go = new GameObject("scaffold");
+                ScaffoldBlock block = go.AddComponent<ScaffoldBlock>();
+                block.m_type = LevelPrefabs.Type("wood");
+                block.m_sprite = SceneKit.Sprite("Sprite", go.transform, "scaffold_1");
+                block.m_castlePartSprite = SceneKit.Sprite("Outline", go.transform, "fxt_outline");
+                block.m_brokenSprite = SceneKit.Sprite("Cracks", go.transform, "cracks_1");
+                block.m_brokenSprite.enabled = false;
+                block.m_brokenSpriteNames = new[] { "cracks_1", "cracks_2" };
+                block.m_allowConnection = new bool[0];
+                block.m_allowedConnectionTypes = new BlockType.eBlockType[0];
+                GameObject kill = SceneKit.Obj("KillTrigger", go.transform);
+                kill.layer = Block.kKillTriggerLayer;
+                block.m_killCollider = kill.AddComponent<BoxCollider>();
+                block.m_killCollider.isTrigger = true;
+                block.m_killCollider.enabled = false;
+                kill.AddComponent<KillPlaneChecker>();
+                return go;
+            }).GetComponent<ScaffoldBlock>();
         }
     }
 }

@@ -24,6 +24,8 @@ namespace UglyCastle.Scenes
         /// <summary>An apprentice level: its own music, and a failure restarts it at once.</summary>
         public bool Academy;
         public Action<Transform> Effects;
+        /// <summary>The level's tutorial chains (BoostScenes builds them in the level).</summary>
+        public Action<Transform> Tutorials;
     }
 
     /// <summary>
@@ -57,6 +59,7 @@ namespace UglyCastle.Scenes
             {
                 Scene = "Level01", ThroneX = 7, ThroneY = 2,
                 Pieces = new[] { "bar", "square", "ell", "tee" },
+                Academy = true, Tutorials = BoostScenes.FirstSteps,
                 Ground = new[]
                 {
                     "gggggggggggggggg",
@@ -83,7 +86,7 @@ namespace UglyCastle.Scenes
                 Goals = new Action<GameObject>[] { go => Goal<GoalSpanRivers>(go, "Span the river", 0) },
                 Fail = go => Fail<FailPieceCount>(go, 3, 2),
                 Delivery = typeof(BlockXChoice),
-                Effects = Ripples,
+                Effects = Ripples, Tutorials = BoostScenes.RiverHints,
                 Ground = new[]
                 {
                     "gggggwwwwggggggg",
@@ -124,7 +127,7 @@ namespace UglyCastle.Scenes
                 Pieces = new[] { "square", "tee" },
                 Specials = new[] { "flag", "arch" },
                 Goals = new Action<GameObject>[] { go => Construct(go) },
-                Delivery = typeof(BlockAssemlyLine),
+                Delivery = typeof(BlockAssemlyLine), Academy = true, Tutorials = BoostScenes.GateHints,
                 Ground = new[]
                 {
                     "gggggggggggggggg",
@@ -138,13 +141,13 @@ namespace UglyCastle.Scenes
                 Specials = new[] { "gargoyle" },
                 Goals = new Action<GameObject>[] { go => Goal<GoalDestination>(go, "Reach the crowns", 0) },
                 Fail = go => Fail<FailTimer>(go, 180, 30), Academy = true,
-                Delivery = typeof(BlockSushiBoat),
+                Delivery = typeof(BlockSushiBoat), Tutorials = BoostScenes.BoostAcademy,
                 Ground = new[]
                 {
                     ".....d..........",
-                    "................",
-                    "................",
-                    "..........d.....",
+                    ".............pp.",
+                    "..............p.",
+                    "..........d...p.",
                     "ssssssssssssssss",
                     "ssssssssssssssss",
                 },
