@@ -542,8 +542,12 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
         {
             Block block = m_blockInst[i];
             // The false flag is passed the same way as in UpdateGridForAllBlocks. CrumbleWhole
-            // passes true.
-            bm.ClearSquare(block.m_gridInfo.m_gridX, block.m_gridInfo.m_gridY, false);
+            // passes true. Only a cell the block holds is cleared: a piece never set on the grid
+            // would otherwise clear the cell its blocks' default (0, 0) names.
+            if (bm.GetBlockAt(block.m_gridInfo.m_gridX, block.m_gridInfo.m_gridY) == block)
+            {
+                bm.ClearSquare(block.m_gridInfo.m_gridX, block.m_gridInfo.m_gridY, false);
+            }
         }
     }
 

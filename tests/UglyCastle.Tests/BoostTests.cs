@@ -222,7 +222,8 @@ public class BoostTests : LevelTest
     {
         BlockManager bm = Enter(6);
         SkipIntro();
-        EngineLoop.Frames(5);
+        // The lesson's first tip shows once the goals have gone; a tap starts it.
+        Assert.True(RunUntil(() => Text("TipTitle") == "The academy", 2f));
         Tap(12, 12);
         Assert.True(RunUntil(() => Text("TipTitle") == "Reinforce", 2f));
         Boost reinforce = Boost(Type.REINFORCE);
@@ -251,5 +252,29 @@ public class BoostTests : LevelTest
         Assert.True(JALVANEX.Global.Time.IsPaused());
         Assert.True(RunUntil(() => academy.Find("ClickSlowMo").gameObject.activeSelf, 2.5f));
         Assert.False(JALVANEX.Global.Time.IsPaused());
+    }
+
+    [Fact]
+    public void ARandomPieceHandedOverLeavesTheGroundWhole()
+    {
+        BlockManager bm = Enter(2);
+        SkipIntro();
+        BlockPiece random = bm.SpawnPiece(LevelPrefabs.Piece("random").gameObject).GetComponent<BlockPiece>();
+        EngineLoop.Frames(2);
+        Assert.NotNull(random.GetComponentInChildren<RandomBlockRoulette>().GrabPieceFromDelivery());
+        Assert.NotNull(bm.GetBlockAt(0, 0));
+    }
+
+    [Fact]
+    public void AWonLevelRevealsTheBlockItUnlocksThenItsButtons()
+    {
+        LevelsManager.Instance.GetContext().P_MaxUnlockedLevel = 3;
+        Run("tap Level4", "frames 10", "tap LevelPlayButton", "frames 60");
+        SkipIntro();
+        Stick("square", 9, 3);
+        Assert.True(RunUntil(() => Text("UnlockedName") == "plank", 40f));
+        Assert.True(RunUntil(() => Shown("UnlockNextButton"), 1f));
+        Run("tap UnlockNextButton", "frames 60");
+        Assert.True(Shown("EOGMapButton"));
     }
 }

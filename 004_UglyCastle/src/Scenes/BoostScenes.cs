@@ -271,7 +271,8 @@ namespace UglyCastle.Scenes
         {
             GameObject button = GameObject.Find(Key(boost) + "Button");
             BoostContext context = button == null ? null : button.GetComponent<NguiRootContext>().Context as BoostContext;
-            return context == null ? "-" : "(" + context.GridX + ", " + context.GridY + ")";
+            bool on = context != null && context.GridX >= 0 && context.GridX < BlockManager.Instance.m_gridSizeX && context.GridY >= 0;
+            return on ? "(" + context.GridX + ", " + context.GridY + ")" : "- (no finger on the board)";
         }
 
         /// <summary>
