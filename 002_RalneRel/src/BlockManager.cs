@@ -1450,6 +1450,8 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
                 if ( SlowMo.s_cancelSlowMo != null ) {
                     SlowMo.s_cancelSlowMo();
                 }
+                // A grid boost still aiming is put away, its cursor and collider with it.
+                SingletonResource<BoostRegistry>.Instance.ClearInGameBoostActivation( true );
 
                 GoalDestination destGoal = m_goals.Find( ( g ) => { return g.GoalType == GoalContext.eGoalType.DESTINATION; } ) as GoalDestination;
                 if ( destGoal != null ) {

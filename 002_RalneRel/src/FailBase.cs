@@ -68,11 +68,13 @@ public class FailBase : MonoBehaviour, JALVANEXNotifyReset
             return;
         }
         bm.m_state = BlockManager.eState.LOST;
-        // Slow motion stops as at a win; lost, it gives its charge back.
+        // Slow motion stops as at a win (lost, it gives its charge back); a grid boost still
+        // aiming is put away.
         if (SlowMo.s_cancelSlowMo != null)
         {
             SlowMo.s_cancelSlowMo();
         }
+        SingletonResource<BoostRegistry>.Instance.ClearInGameBoostActivation(true);
         if (MonoSingleton<ViewModel>.Exists() && MonoSingleton<ViewModel>.Instance.Context.m_LevelFailedDelegate != null)
         {
             MonoSingleton<ViewModel>.Instance.Context.m_LevelFailedDelegate();

@@ -125,6 +125,27 @@ public class BoostTests : LevelTest
         Assert.Equal(1f, Time.timeScale);
     }
 
+    /// <summary>Its cursor gone and its collider off, so the next screen takes its touches.</summary>
+    [Fact]
+    public void AGridBoostStillAimingWhenTheLevelIsWonOrLostIsPutAway()
+    {
+        InGameGridBoost reinforce = (InGameGridBoost)Boost(Type.REINFORCE);
+        reinforce.Unlock();
+        BlockManager bm = Enter(0);
+        Run("tap ReinforceButton");
+        Stick("square", 8, 5);
+        Stick("bar", 9, 3);
+        Stick("bar", 6, 3);
+        Assert.Equal(BlockManager.eState.WON, bm.m_state);
+        Assert.False(reinforce.IsActivated || reinforce.m_gridCollider.enabled);
+
+        Enter(3);
+        SkipIntro();
+        Run("tap ReinforceButton");
+        FailBase.ExternalLose();
+        Assert.False(reinforce.IsActivated || reinforce.m_gridCollider.enabled);
+    }
+
     [Fact]
     public void ALockedBoostOrOneOutOfChargesOpensItsPromptWhichHoldsTheGameUntilAnswered()
     {
