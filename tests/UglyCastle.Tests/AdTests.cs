@@ -137,7 +137,9 @@ public class AdTests : GameStartTest
         StartWith("{\"AdCfg\":{\"minLevelForAds\":\"0\"}}");
         BoostRegistry.Instance.GetBoost(BoostContext.eBoostType.BLOCK_GHOST).Unlock();
         BoostRegistry.Instance.GetBoost(BoostContext.eBoostType.SLOW_MO).Unlock();
-        Play(0);
+        // The second level: a failure of the first, an apprentice level, restarts it at once.
+        ViewModel.Instance.Context.LevelsInfo.P_MaxUnlockedLevel = 1;
+        Play(1);
         FailAndGiveUp();
         int charges = Charges;
         Assert.True(Shown("RetryPanel"));
@@ -154,7 +156,9 @@ public class AdTests : GameStartTest
     {
         StartWith("{\"AdCfg\":{\"minLevelForAds\":\"0\",\"VidminUnlocked\":\"0\"}}");
         int charges = Charges;
-        Play(0);
+        // The second level: a failure of the first, an apprentice level, restarts it at once.
+        ViewModel.Instance.Context.LevelsInfo.P_MaxUnlockedLevel = 1;
+        Play(1);
         FailAndGiveUp();
         Assert.True(VideoPlays);
         Run("frames 60", "back");

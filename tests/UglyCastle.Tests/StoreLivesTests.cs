@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Windows.Threading;
 using UnityEngine;
 using Windows.ApplicationModel.Store;
@@ -87,16 +86,16 @@ public class StoreLivesTests : LevelTest
         Run("tap SkullsSmallButton", "frames 3");
         Assert.Equal(100, Skulls);
 
-        Boost shield = BoostRegistry.Instance.GetBoost(BoostContext.eBoostType.SHIELD);
+        Boost ghost = BoostRegistry.Instance.GetBoost(BoostContext.eBoostType.BLOCK_GHOST);
         NguiRootContext chosen = new GameObject("ChosenBoost").AddComponent<NguiRootContext>();
-        shield.ApplyContext(chosen);
+        ghost.ApplyContext(chosen);
         Main.SelectedBoost = (BoostContext)chosen.Context;
-        int charges = shield.Charges;
-        Assert.True(shield.m_storeItem.Buy());
-        Assert.Equal(charges + Main.SelectedBoost.IncCharges, shield.Charges);
+        int charges = ghost.Charges;
+        Assert.True(ghost.m_storeItem.Buy());
+        Assert.Equal(charges + Main.SelectedBoost.IncCharges, ghost.Charges);
         Assert.True(Main.SelectedBoost.IncCharges > 0);
         Assert.Equal(0, Skulls);
-        Assert.False(shield.m_storeItem.Buy());
+        Assert.False(ghost.m_storeItem.Buy());
     }
 
     [Fact]
@@ -137,14 +136,15 @@ public class StoreLivesTests : LevelTest
         Assert.Equal("4", Label("LivesButton/Lives"));
         Assert.Matches("^(29:5[0-9]|30:00)$", Label("LivesButton/NextLife"));
 
-        // The saved time as the lives left it: all spent, the next one due within a second.
-        Player.P_FullLivesTime = DateTime.UtcNow.AddSeconds(4 * PlayerContext.kSecondsPerLife + 1);
+        // The saved time as the lives left it: all spent, the next one due in ten minutes.
+        Player.P_FullLivesTime = DateTime.UtcNow.AddSeconds(4 * PlayerContext.kSecondsPerLife + 600);
         Run("tap Level1", "frames 10");
         Assert.True(Shown("LivesPanel"));
         Assert.False(Shown("LevelInfoPanel"));
         Assert.Equal("0", Label("LivesPanel/LivesLeft"));
-        Assert.Equal("0:01", Label("LivesPanel/NextLifeIn"));
-        Thread.Sleep(1100);
+        Assert.Matches("^(9:5[0-9]|10:00)$", Label("LivesPanel/NextLifeIn"));
+        // The clock past that time: one life is back.
+        Player.P_FullLivesTime = DateTime.UtcNow.AddSeconds(4 * PlayerContext.kSecondsPerLife - 60);
         Run("frames 1");
         Assert.Equal("1", Label("LivesPanel/LivesLeft"));
         Assert.Equal("1", Label("LivesButton/Lives"));
