@@ -474,10 +474,12 @@ public class PopupManager : MonoSingleton<PopupManager>
         // Paused until DismissGetMorePanel unpauses.
         JALVANEXTime.Pause();
 
+        BoostContext boost = ViewModel.Instance.Context.SelectedBoost;
+        // The panel's store button sells the boost it is about.
+        m_GetMorePopupPanel.GetComponentsInChildren<StoreButton>(true)[0].ChangeStoreItem(boost.StoreItem);
         JALVANEXMenuTools.ZoomSetActive(m_GetMorePopupPanel, true);
         ScreenDim(true, "GetMorePanel");
 
-        BoostContext boost = ViewModel.Instance.Context.SelectedBoost;
         Dictionary<string, string> analyticsParams = new Dictionary<string, string>();
         analyticsParams["which"] = boost.m_boost.name;
         JALVANEXAnalytics.LogEventWithParameters("Game.BoostOut", analyticsParams, false, false);

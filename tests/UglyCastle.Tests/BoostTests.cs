@@ -164,6 +164,11 @@ public class BoostTests : LevelTest
         Assert.True(Shown("BoostOutPanel"));
         Assert.Equal("Ghost", Text("BoostOutName"));
         Assert.True(JALVANEX.Global.Time.IsPaused());
+        // Its store button sells the ghost: bought with skulls, it gives the charges.
+        Assert.Equal("Ghost", Text("BoostOutBuyButton/Name"));
+        JALVANEXCurrency.Instance.AddCurrency("skulls", 100);
+        Run("tap BoostOutBuyButton", "frames 3");
+        Assert.Equal(3, ghost.Charges);
         Run("back", "frames 10");
         Assert.False(Shown("BoostOutPanel"));
         Assert.False(JALVANEX.Global.Time.IsPaused());

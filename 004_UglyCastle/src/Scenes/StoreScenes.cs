@@ -41,6 +41,11 @@ namespace UglyCastle.Scenes
         public static void AddPopups(PopupManager popups)
         {
             Button("RefillLivesButton", popups.m_LivesPopupPanel.transform, "RefillLives", false);
+            // The boost-out prompt sells the boost it is about: its button takes that boost's item
+            // when the prompt opens.
+            GameObject buyBoost = SceneKit.Obj("BoostOutBuyButton", popups.m_GetMorePopupPanel.transform);
+            SceneKit.Collider(buyBoost, 160f, 60f);
+            Describe(buyBoost, (JALVANEXStoreItem)null, true);
             GameObject processing = SceneKit.Obj("Processing", popups.transform);
             processing.AddComponent<NguiVisibilityBinding>().Path = "IsProcessing";
             SceneKit.Label("ProcessingText", processing.transform, "Processing...");
@@ -84,8 +89,13 @@ namespace UglyCastle.Scenes
         /// </summary>
         private static StoreButton Describe(GameObject go, string item, bool currency)
         {
+            return Describe(go, SingletonResource<JALVANEXStoreRegistry>.Instance.transform.Find(item).GetComponent<JALVANEXStoreItem>(), currency);
+        }
+
+        private static StoreButton Describe(GameObject go, JALVANEXStoreItem item, bool currency)
+        {
             StoreButton button = go.AddComponent<StoreButton>();
-            button.m_storeItem = SingletonResource<JALVANEXStoreRegistry>.Instance.transform.Find(item).GetComponent<JALVANEXStoreItem>();
+            button.m_storeItem = item;
             button.m_title = SceneKit.Label("Name", go.transform, string.Empty);
             button.m_desc = SceneKit.Label("Desc", go.transform, string.Empty);
             button.m_cost = SceneKit.Label("Cost", go.transform, string.Empty);
