@@ -121,7 +121,7 @@ public class SystemMiscTests : PluginTest
             <tile>
               <visual version=""2"">
                 <binding template=""TileSquare150x150Text02"" fallback=""TileSquareText02"" branding=""Logo"">
-                  <text id=""1"">Throne Together</text>
+                  <text id=""1"">UglyCastle</text>
                   <text id=""2"">You've completed Level 3!</text>
                 </binding>
                 <binding template=""TileWide310x150ImageAndText01"" fallback=""TileWideImageAndText01"" branding=""None"">
@@ -138,14 +138,14 @@ public class SystemMiscTests : PluginTest
         Bridge.AddTileNotification(new JALVANEXMetroBridge.TileNotifyInfo(xml, "progress"));
         Pump();
         FlipTileData tile = ShellTile.ActiveTiles.First().Shown;
-        Assert.Equal("Throne Together You've completed Level 3!", tile.BackContent);
+        Assert.Equal("UglyCastle You've completed Level 3!", tile.BackContent);
         Assert.Equal("You've completed Level 3!  There's more castles to be built!", tile.WideBackContent);
         Assert.Equal("ms-appx:///Assets/WideTile_noBars.png", tile.BackgroundImage.OriginalString);
 
         // The base tile that UC_GameInfo adds next has images only: the progress text stays.
         Bridge.AddTileNotification(new JALVANEXMetroBridge.TileNotifyInfo("<tile><visual><binding template=\"TileSquare150x150Image\"><image id=\"1\" src=\"ms-appx:///Assets/SquareTile.png\"/></binding></visual></tile>", "tag_title", 0));
         Pump();
-        Assert.Equal("Throne Together You've completed Level 3!", tile.BackContent);
+        Assert.Equal("UglyCastle You've completed Level 3!", tile.BackContent);
         Assert.Equal("ms-appx:///Assets/SquareTile.png", tile.BackgroundImage.OriginalString);
 
         Bridge.ClearTile();
