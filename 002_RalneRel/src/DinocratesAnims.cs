@@ -6,11 +6,8 @@ using UnityEngine;
 /// </summary>
 public class DinocratesAnims : MonoBehaviour
 {
-    public string CurrentAnim { get; private set; }
-
     public void PlayAnim(string anim)
     {
-        CurrentAnim = anim;
         foreach (Transform child in transform)
         {
             child.gameObject.SetActive(child.name == anim);

@@ -17,16 +17,12 @@ public class GoalContext : Context
 		BLOCK_COUNT
 	}
 
-	/// <summary>One piece of a construct the goal asks for, where it sits and how it is turned.</summary>
+	/// <summary>One piece of a construct the goal asks for.</summary>
 	public class ConstructPieceContext : Context
 	{
 		private readonly Property<string> _privateSpriteNameProperty = new Property<string>();
 		public Property<string> SpriteNameProperty { get { return _privateSpriteNameProperty; } }
 		public string SpriteName { get { return SpriteNameProperty.GetValue(); } set { SpriteNameProperty.SetValue(value); } }
-
-		public UnityEngine.Vector2 Offset;
-
-		public int Rotation;
 	}
 
 	private readonly Property<int> _privateGoalTypeProperty = new Property<int>();
@@ -64,11 +60,7 @@ public class GoalContext : Context
 		ConstructCollection.Clear();
 		for (int i = 0; i < goal.m_piecePrefabs.Count; i++)
 		{
-			ConstructCollection.Add(new ConstructPieceContext {
-				SpriteName = goal.m_piecePrefabs[i].GetSpriteName(),
-				Offset = goal.m_pieceOffsets[i],
-				Rotation = goal.m_pieceRotations[i],
-			});
+			ConstructCollection.Add(new ConstructPieceContext { SpriteName = goal.m_piecePrefabs[i].GetSpriteName() });
 		}
 	}
 }

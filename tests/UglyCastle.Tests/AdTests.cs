@@ -52,27 +52,6 @@ public class AdTests : GameStartTest
         ToMap();
     }
 
-    /// <summary>From the map into the level's popup and Play, past its goals intro.</summary>
-    private static void Play(int level)
-    {
-        Run("tap Level" + (level + 1), "frames 10", "tap LevelPlayButton", "frames 2");
-        // As the level's block manager does when it wakes.
-        UIRootManager.Instance.SetActiveUIRoot("HUD");
-        Run("frames 2");
-        for (int i = 0; i < 600 && JALVANEX.Global.Time.IsPaused(); i++)
-        {
-            Run("frames 1");
-        }
-    }
-
-    /// <summary>The level is won: its score reported, then its end raised, as the block manager does.</summary>
-    private static void Win(int score)
-    {
-        InGameViewModel.Instance.Context.ScoreInfo.Score = score;
-        LevelsManager.Instance.ReportBeatCurrentLevel(score);
-        Main.m_LevelEndedDelegate();
-    }
-
     /// <summary>The level is lost and the player gives up on keeping it.</summary>
     private static void FailAndGiveUp()
     {

@@ -42,18 +42,7 @@ public abstract class EngineTest : IDisposable
         EngineLoop.Reset();
         // The handlers that the test's scripts and contexts hooked into static events go with
         // them: a later test must not call into them. Hooks to static methods stay.
-        foreach (KeyValuePair<FieldInfo, Delegate[]> field in m_hooks)
-        {
-            Delegate hook = (Delegate)field.Key.GetValue(null);
-            foreach (Delegate handler in hook == null ? new Delegate[0] : hook.GetInvocationList())
-            {
-                if (handler.Target != null && Array.IndexOf(field.Value, handler) < 0)
-                {
-                    hook = Delegate.Remove(hook, handler);
-                }
-            }
-            field.Key.SetValue(null, hook);
-        }
+        ForgetHooks();
         Environment.SetEnvironmentVariable("UNITY_DATA_PATH", null);
         if (Directory.Exists(DataPath))
         {

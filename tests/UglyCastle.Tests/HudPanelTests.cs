@@ -14,28 +14,6 @@ public class HudPanelTests : GameStartTest
         Play(level);
     }
 
-    /// <summary>From the map into the level's popup and Play; the level shows its HUD.</summary>
-    private static void Play(int level)
-    {
-        Run("tap Level" + (level + 1), "frames 10", "tap LevelPlayButton", "frames 2");
-        // As the level's block manager does when it wakes.
-        UIRootManager.Instance.SetActiveUIRoot("HUD");
-        Run("frames 2");
-        // A level's goals intro holds the game until its countdown ends.
-        for (int i = 0; i < 600 && JALVANEX.Global.Time.IsPaused(); i++)
-        {
-            Run("frames 1");
-        }
-    }
-
-    /// <summary>The level is won with the score: reported, then the end of level raised, as the block manager does.</summary>
-    private static void Win(int score)
-    {
-        InGameViewModel.Instance.Context.ScoreInfo.Score = score;
-        LevelsManager.Instance.ReportBeatCurrentLevel(score);
-        Main.m_LevelEndedDelegate();
-    }
-
     [Fact]
     public void PauseButtonPausesAndResumeGoesOn()
     {

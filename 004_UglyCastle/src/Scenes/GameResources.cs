@@ -277,26 +277,7 @@ namespace UglyCastle.Scenes
         /// <summary>A block of scaffolding, of wood, with its sprite set (the boost names it as it places it).</summary>
         private static ScaffoldBlock ScaffoldBlockPrefab()
         {
-            return SceneKit.Prefab("Boosts/ScaffoldBlock", () =>
-            {
-                GameObject go = new GameObject("scaffold");
-                ScaffoldBlock block = go.AddComponent<ScaffoldBlock>();
-                block.m_type = LevelPrefabs.Type("wood");
-                block.m_sprite = SceneKit.Sprite("Sprite", go.transform, "scaffold_1");
-                block.m_castlePartSprite = SceneKit.Sprite("Outline", go.transform, "fxt_outline");
-                block.m_brokenSprite = SceneKit.Sprite("Cracks", go.transform, "cracks_1");
-                block.m_brokenSprite.enabled = false;
-                block.m_brokenSpriteNames = new[] { "cracks_1", "cracks_2" };
-                block.m_allowConnection = new bool[0];
-                block.m_allowedConnectionTypes = new BlockType.eBlockType[0];
-                GameObject kill = SceneKit.Obj("KillTrigger", go.transform);
-                kill.layer = Block.kKillTriggerLayer;
-                block.m_killCollider = kill.AddComponent<BoxCollider>();
-                block.m_killCollider.isTrigger = true;
-                block.m_killCollider.enabled = false;
-                kill.AddComponent<KillPlaneChecker>();
-                return go;
-            }).GetComponent<ScaffoldBlock>();
+            return SceneKit.Prefab("Boosts/ScaffoldBlock", () => LevelPrefabs.BlockObject<ScaffoldBlock>("scaffold", "wood", "scaffold_1").gameObject).GetComponent<ScaffoldBlock>();
         }
     }
 }

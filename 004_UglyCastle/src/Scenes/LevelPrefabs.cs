@@ -72,32 +72,34 @@ namespace UglyCastle.Scenes
             return go;
         }
 
+        public static Block Block(string name, string type)
+        {
+            return SceneKit.Prefab("Level/Blocks/" + name, () => BlockObject<Block>(name, type, "block_" + name).gameObject).GetComponent<Block>();
+        }
+
         /// <summary>
         /// A block: its sprite, the castle outline that shows it belongs to the castle, the crack
         /// sprite, and the kill trigger its debris shatters with.
         /// </summary>
-        public static Block Block(string name, string type)
+        public static T BlockObject<T>(string name, string type, string sprite) where T : Block
         {
-            return SceneKit.Prefab("Level/Blocks/" + name, () =>
-            {
-                GameObject go = new GameObject(name);
-                Block block = go.AddComponent<Block>();
-                block.m_type = Type(type);
-                block.m_sprite = SceneKit.Sprite("Sprite", go.transform, "block_" + name);
-                block.m_castlePartSprite = SceneKit.Sprite("Outline", go.transform, "fxt_outline");
-                block.m_brokenSprite = SceneKit.Sprite("Cracks", go.transform, "cracks_1");
-                block.m_brokenSprite.enabled = false;
-                block.m_brokenSpriteNames = new[] { "cracks_1", "cracks_2" };
-                block.m_allowConnection = new bool[0];
-                block.m_allowedConnectionTypes = new BlockType.eBlockType[0];
-                GameObject kill = SceneKit.Obj("KillTrigger", go.transform);
-                kill.layer = global::Block.kKillTriggerLayer;
-                block.m_killCollider = kill.AddComponent<BoxCollider>();
-                block.m_killCollider.isTrigger = true;
-                block.m_killCollider.enabled = false;
-                kill.AddComponent<KillPlaneChecker>();
-                return go;
-            }).GetComponent<Block>();
+            GameObject go = new GameObject(name);
+            T block = go.AddComponent<T>();
+            block.m_type = Type(type);
+            block.m_sprite = SceneKit.Sprite("Sprite", go.transform, sprite);
+            block.m_castlePartSprite = SceneKit.Sprite("Outline", go.transform, "fxt_outline");
+            block.m_brokenSprite = SceneKit.Sprite("Cracks", go.transform, "cracks_1");
+            block.m_brokenSprite.enabled = false;
+            block.m_brokenSpriteNames = new[] { "cracks_1", "cracks_2" };
+            block.m_allowConnection = new bool[0];
+            block.m_allowedConnectionTypes = new BlockType.eBlockType[0];
+            GameObject kill = SceneKit.Obj("KillTrigger", go.transform);
+            kill.layer = global::Block.kKillTriggerLayer;
+            block.m_killCollider = kill.AddComponent<BoxCollider>();
+            block.m_killCollider.isTrigger = true;
+            block.m_killCollider.enabled = false;
+            kill.AddComponent<KillPlaneChecker>();
+            return block;
         }
 
         public static BlockPiece Piece(string name)
