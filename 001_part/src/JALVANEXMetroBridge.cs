@@ -95,14 +95,23 @@ public class JALVANEXMetroBridge : AutoCreatedSingleton<JALVANEXMetroBridge>
         }
 
         // The phone's window changed size (turned, or snapped narrow): the UI roots refit their
-        // cameras, and a window too narrow to play in shows the snapped panel and pauses play.
+        // cameras, and a window too narrow to play in shows the snapped panel and pauses play;
+        // the title refits its own (a root added later refits as it shows).
         int width = UnityEngine.Screen.width;
         int height = UnityEngine.Screen.height;
-        if ((width != m_width || height != m_height) && AutoCreatedSingleton<UIRootManager>.Exists())
+        if (width != m_width || height != m_height)
         {
             m_width = width;
             m_height = height;
-            AutoCreatedSingleton<UIRootManager>.Instance.ApplySnapChanged(width, height);
+            if (AutoCreatedSingleton<UIRootManager>.Exists())
+            {
+                AutoCreatedSingleton<UIRootManager>.Instance.ApplySnapChanged(width, height);
+            }
+            TitleControlUI title = UnityEngine.Object.FindObjectOfType<TitleControlUI>();
+            if (title != null)
+            {
+                title.ApplySnapChanged(width, height);
+            }
         }
     }
 

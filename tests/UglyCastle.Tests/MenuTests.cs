@@ -310,6 +310,13 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void NarrowWindowOnTheTitleFitsTheTitleInIt()
+    {
+        Run("frames 100", "resize 400 720", "frames 1");
+        Assert.Equal(300f, GameObject.Find("TitleUI/Camera").GetComponent<Camera>().pixelRect.height, 1);
+    }
+
+    [Fact]
     public void WindowAlreadyNarrowWhenTheMenuLoadsLetsItLoad()
     {
         Run("frames 100", "tap FacebookNoThanksButton", "resize 480 800", "tap PlayButton", "frames 5");
