@@ -34,12 +34,16 @@ public class MusicPlayer : MonoSingleton<MusicPlayer>
 	}
 
 	/// <summary>
-	/// Ignored while a fade is running, so the first request's time and stop flag win. A negative
-	/// time uses m_fadeOutTime.
+	/// A stop asked for while a fade runs is ignored, so the first request's time wins; a crossfade
+	/// asked for then starts from the track that was coming in. A negative time uses m_fadeOutTime.
 	/// </summary>
 	public void FadeOut(bool bStop = true, float fadeTime = -1) {
-		if (m_bFadeRequested) {
+		if (m_bFadeRequested && bStop) {
 			return;
+		}
+		if (m_bFadeRequested && !m_bStopped) {
+			m_audio.Stop();
+			m_audio = Incoming;
 		}
 
 		m_bFadeRequested = true;
@@ -108,9 +112,14 @@ public class MusicPlayer : MonoSingleton<MusicPlayer>
 		m_trackList.Enqueue(track);
 	}
 
+	// The source whose track plays once the running crossfade ends.
+	private AudioSource Incoming {
+		get { return m_bFadeRequested && !m_bStopped ? ((m_audio == ch1) ? ch2 : ch1) : m_audio; }
+	}
+
 	public void PlayLooping(AudioClip clip)
 	{
-		if (clip != m_audio.clip) {
+		if (clip != Incoming.clip) {
 			m_trackList.Clear();
 			m_trackList.Enqueue(clip);
 			m_timer = 0f;
@@ -132,7 +141,7 @@ public class MusicPlayer : MonoSingleton<MusicPlayer>
 
 	public void PlayOnce(AudioClip clip)
 	{
-		if (clip != m_audio.clip) {
+		if (clip != Incoming.clip) {
 			m_trackList.Clear();
 			m_trackList.Enqueue(clip);
 			m_timer = 0f;

@@ -282,6 +282,14 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void TrackAskedForDuringACrossfadePlays()
+    {
+        ToMap();
+        Run("tap ExitToTitleButton", "frames 100", "tap PlayButton", "frames 10", "tap ExitToTitleButton", "frames 60");
+        Assert.True(Playing("TitleMusic"));
+    }
+
+    [Fact]
     public void MusicFadesOutOverTheTimeAskedFor()
     {
         ToMap();
