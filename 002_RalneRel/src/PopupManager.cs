@@ -72,8 +72,8 @@ public class PopupManager : MonoSingleton<PopupManager>
     }
 
     /// <summary>
-    /// Hides panels directly without touching m_dimmers or the back-button sources, so any names
-    /// still registered stay there.
+    /// Hides panels directly; the dim's sources and the back button's locks go with them, so the
+    /// next pop-up dims again.
     /// </summary>
     public void DismissAllPopups()
     {
@@ -91,6 +91,9 @@ public class PopupManager : MonoSingleton<PopupManager>
 
         DisableScreenDim();
         DisableInputBlocker();
+        m_dimmers.Clear();
+        m_backButtonDisableScources.Clear();
+        JALVANEX_UIDeviceBackButton.sIsBackButtonEnabled = true;
     }
 
     public bool IsScreenDimmed

@@ -101,6 +101,8 @@ public class HudPanelTests : GameStartTest
         Assert.False(Shown("InputBlocker"));
         Assert.True(Shown("LevelInfoPanel"));
         Assert.Equal("2", GameObject.Find("LevelNumber").GetComponent<UILabel>().text);
+        // Dimmed, though the first level's welcome dimmed the screen and was left unanswered.
+        Assert.True(Shown("ScreenDim"));
         Assert.True(MarkerOn("Level2"));
     }
 
