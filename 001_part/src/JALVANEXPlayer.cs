@@ -773,6 +773,7 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 					
 					if(OnLoadFail != null)
 					{
+						IsLoading = false;
 						OnLoadFail();
 						return;
 					}

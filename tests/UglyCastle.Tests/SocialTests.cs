@@ -137,6 +137,24 @@ public class SocialTests : GameStartTest
     }
 
     [Fact]
+    public void AGamersProfileFailingItsCheckIsNotTakenAndTheTitleOffersPlay()
+    {
+        Relaunch(true);
+        ToMap();
+        Main.LevelsInfo.P_MaxUnlockedLevel = 1;
+        Run("frames 1");
+        string file = Path.Combine(DataPath, JALVANEXPlayer.Instance.PID + ".data");
+        System.Text.Encoding bytes = System.Text.Encoding.Latin1;
+        File.WriteAllText(file, File.ReadAllText(file, bytes).Replace("\"maxUnlockedLevel\":\"1\"", "\"maxUnlockedLevel\":\"7\""), bytes);
+        Relaunch(true);
+        Run("frames 100");
+        Assert.True(Shown("PlayButton"));
+        Run("tap PlayButton", "frames 5");
+        // The edit is not taken; the cloud profile gives the level back.
+        Assert.Equal(1, Main.LevelsInfo.P_MaxUnlockedLevel);
+    }
+
+    [Fact]
     public void ProgressIsKeptOnTheCloudProfileAndRestoredOnAnotherPhone()
     {
         SignedInToMap();
