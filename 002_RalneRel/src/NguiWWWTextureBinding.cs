@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Shows, on the UITexture of its object, the picture at the address its path is bound to; the
-/// download goes through a WWWTexture on the same object. A new address replaces the picture.
+/// download goes through a WWWTexture on the same object. A new address replaces the picture; an
+/// empty one clears it.
 /// </summary>
 public class NguiWWWTextureBinding : NguiBinding
 {
@@ -18,11 +19,16 @@ public class NguiWWWTextureBinding : NguiBinding
 			return;
 		}
 		string url = value as string;
-		if (string.IsNullOrEmpty(url) || url == m_url)
+		if (url == m_url)
 		{
 			return;
 		}
 		m_url = url;
+		if (string.IsNullOrEmpty(url))
+		{
+			OnNewTexture(null);
+			return;
+		}
 		if (m_download == null)
 		{
 			m_download = GetComponent<WWWTexture>() ?? gameObject.AddComponent<WWWTexture>();

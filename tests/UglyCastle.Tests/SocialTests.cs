@@ -94,10 +94,9 @@ public class SocialTests : GameStartTest
         Assert.Equal("0", JALVANEXPlayer.Instance.PID);
     }
 
-    [Fact]
-    public void FriendsPortraitsStandOnTheMapAtTheirFurthestLevels()
+    /// <summary>As on the phone: Xbox Live signs in and finds its cloud profile before Facebook; then to the map.</summary>
+    private void XboxThenFacebookToMap()
     {
-        // As on the phone: Xbox Live has signed in and found its cloud profile before Facebook.
         Relaunch(true);
         Run("frames 100");
         for (int i = 0; i < 200 && UCOnlinePlayer.Instance.CurrentPlayer == null; i++)
@@ -106,6 +105,12 @@ public class SocialTests : GameStartTest
             Run("frames 1");
         }
         Run("tap FacebookOKButton", "frames 5", "tap PlayButton", "frames 5");
+    }
+
+    [Fact]
+    public void FriendsPortraitsStandOnTheMapAtTheirFurthestLevels()
+    {
+        XboxThenFacebookToMap();
         // Two friends stopped at level 2: the better score shows.
         Assert.Equal("Brick Layer", Text("Level2/Friend2/FriendName"));
         Assert.Equal("150", Text("Level2/Friend2/FriendScore"));
@@ -134,6 +139,16 @@ public class SocialTests : GameStartTest
         Run("frames 3");
         Assert.Equal("400", Text("Score1/ScorePoints"));
         Assert.Equal("Tower Keeper", Text("Score2/ScoreName"));
+    }
+
+    [Fact]
+    public void TheGamerWithoutAPictureTakingATopFiveRowClearsTheFriendsPictureThere()
+    {
+        XboxThenFacebookToMap();
+        Run("tap Level1", "frames 5");
+        LevelsManager.Instance.ReportBeatCurrentLevel(300);
+        Run("frames 3");
+        Assert.Null(GameObject.Find("Score1/ScorePicture").GetComponent<UITexture>().mainTexture);
     }
 
     [Fact]
