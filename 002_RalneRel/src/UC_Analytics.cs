@@ -13,6 +13,9 @@ public class UC_Analytics : AutoCreatedSingleton<UC_Analytics>
 
         JALVANEXFacebook.m_onChangedLoginEvent += OnFBChanged;
         RRGXBoxLiveBridge.OnSigninSuccess += OnXBLogInSuccess;
+        // The gamer's profile loads after the sign-in: the first login is read from it then.
+        JALVANEXPlayer.OnPlayerChanged += OnXBLProfile;
+        JALVANEXPlayer.OnPlayerTakenOver += OnXBLProfile;
         JALVANEXAnalytics.m_defaultFillDictionary += GetDefaultParms;
 
         AutoCreatedSingleton<RRGABTestManager>.Instance.RegisterForABData( OnABInfoReceived );
@@ -49,7 +52,12 @@ public class UC_Analytics : AutoCreatedSingleton<UC_Analytics>
     }
     void OnXBLogInSuccess( string gamerTag, string hashedXUID )
     {
-        if (!AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["NotXBL1st"].AsBool())
+        OnXBLProfile();
+    }
+    void OnXBLProfile()
+    {
+        if (AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID == AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.HashedXUID
+            && !AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["NotXBL1st"].AsBool())
         {
             JALVANEXAnalytics.LogEvent( "Social.XBL1stLogin" );
 

@@ -152,6 +152,16 @@ public class SocialTests : GameStartTest
     }
 
     [Fact]
+    public void TheXboxLiveFirstLoginIsLoggedOnceNotAtEveryStart()
+    {
+        Relaunch(true);
+        ToMap();
+        Relaunch(true);
+        ToMap();
+        Assert.Single(DataLines(FlurryWP8SDK.Api.LogFile), line => line.Contains("Social.XBL1stLogin"));
+    }
+
+    [Fact]
     public void AGamersProfileFailingItsCheckIsNotTakenAndTheTitleOffersPlay()
     {
         Relaunch(true);
