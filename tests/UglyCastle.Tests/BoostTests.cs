@@ -64,6 +64,23 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void AllFourBlockBoostsChosenComeAmongThePieces()
+    {
+        foreach (Type type in new[] { Type.BLOCK_SUPPORT, Type.BLOCK_GHOST, Type.BLOCK_RANDOM, Type.BLOCK_EXTENDER })
+        {
+            Boost(type).Unlock();
+        }
+        Run("tap Level1", "frames 10", "tap LevelPlayButton", "frames 3");
+        BlockDeliveryBase.Instance.StopSpawning();
+        int boosts = 0;
+        for (int i = 0; i < 20; i++)
+        {
+            boosts += BlockManager.Instance.SpawnPiece().GetComponent<BlockPiece>().m_connectedBoost != Type.INVALID ? 1 : 0;
+        }
+        Assert.True(boosts >= 2);
+    }
+
+    [Fact]
     public void TheGhostPassesThroughBlocksUntilTouchedAndTheExtenderGrowsUpward()
     {
         BlockManager bm = Enter(2);

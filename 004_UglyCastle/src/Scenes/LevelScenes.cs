@@ -84,6 +84,8 @@ namespace UglyCastle.Scenes
                 bm.m_specialPieces = row.Specials.Select(LevelPrefabs.Piece).ToArray();
                 bm.m_requiredPieces = new List<BlockPiece>();
                 bm.m_requiredPieceRotations = new List<int> { 0, 0 };
+                // One gap for each block boost the level popup offers, shorter as more are chosen.
+                bm.m_boostPieceEvery = new[] { 13, 10, 7, 4 };
                 bm.m_groundVFX = new GameObject[0];
                 bm.m_groundSFX = new GameObject[0];
                 bm.m_heightLinePrefab = LevelPrefabs.Marker("HeightLine");
