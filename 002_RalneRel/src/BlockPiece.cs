@@ -1072,10 +1072,17 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
                     }
                     else
                     {
-                        // Snap at most one cell down onto the grid, then pause in WAITING.
+                        // Snap at most one cell down onto the grid, then pause in WAITING; where
+                        // the cells are taken, step back and lock, as the smooth fall does.
                         newPos.y -= Mathf.Min(delta, bm.m_blockSize);
                         int gridX, gridY;
                         AdjLocalPosition = bm.ClampToGrid(newPos, out gridX, out gridY);
+                        if (UpdateGridForAllBlocks() == false)
+                        {
+                            AdjLocalPosition = oldPos;
+                            LockPiece();
+                            return;
+                        }
                         m_state = eBlockState.WAITING;
                         m_counter = 0;
                     }

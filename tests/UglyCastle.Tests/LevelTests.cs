@@ -202,6 +202,18 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
+    public void AFastDropStopsOnTheBlocksBelow()
+    {
+        BlockManager bm = Enter(7);
+        SkipIntro();
+        Assert.True(RunUntil(() => bm.GrabbedPiece != null, 1f));
+        BlockPiece piece = bm.GrabbedPiece;
+        BlockDeliveryBase.Instance.StopSpawning();
+        Assert.True(RunUntil(() => { AutoCreatedSingleton<InputManager>.Instance.AddDrop(); return piece.IsLocked; }, 3f));
+        Assert.All(Enumerable.Range(0, piece.m_blocks.Length).Select(piece.GetBlockAt), b => Assert.Same(b, At(b.m_gridInfo.m_gridX, b.m_gridInfo.m_gridY)));
+    }
+
+    [Fact]
     public void AnOverloadedArmCracksThenBreaksOffAndBrokenBlocksLoseTheLevel()
     {
         BlockManager bm = Enter(3);
