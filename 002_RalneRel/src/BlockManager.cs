@@ -1286,11 +1286,12 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
 
     /// <summary>
     /// In the slide and stick modes the player steers the falling piece: the first piece still
-    /// falling is held, and falls on, until it locks.
+    /// falling is held, and falls on, until it locks. A ghost is not held: it locks only when
+    /// touched, so it would keep the hold from the pieces after it.
     /// </summary>
     public void HoldFallingPiece() {
         if ( m_grabbedPiece == null ) {
-            m_grabbedPiece = m_activePieces.Find( ( p ) => { return p != null && ( p.IsDropping || p.State == BlockPiece.eBlockState.WAITING ); } );
+            m_grabbedPiece = m_activePieces.Find( ( p ) => { return p != null && !( p is GhostPiece ) && ( p.IsDropping || p.State == BlockPiece.eBlockState.WAITING ); } );
         }
     }
 

@@ -105,6 +105,16 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void AGhostOnTheSlideLevelLeavesTheHoldToThePiecesAfterIt()
+    {
+        BlockManager bm = Enter(1);
+        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
+        ghost.ActivatePiece();
+        RunSeconds(8f);
+        Assert.True(RunUntil(() => bm.GrabbedPiece != null && bm.GrabbedPiece != ghost, 3f));
+    }
+
+    [Fact]
     public void EachInGameBoostActsWhereThePlayerTaps()
     {
         foreach (Type type in new[] { Type.REINFORCE, Type.SCAFFOLDING, Type.SHIELD, Type.SLOW_MO })
