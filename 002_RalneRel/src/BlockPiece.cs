@@ -64,7 +64,6 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
         WAITING,
         LOCKED,
         CRUMBLING,
-        MAX
     };
     public const float kForceRangeY = 0.0f;
     public const float kForceRangeX = 0.2f;

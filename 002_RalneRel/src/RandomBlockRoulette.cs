@@ -40,7 +40,7 @@ public class RandomBlockRoulette : MonoBehaviour {
 					isDelivered = true;
 				}
 				//Unused by player
-				else if (m_deliveryPiece.State >= BlockPiece.eBlockState.MAX) {
+				else if (m_deliveryPiece.State >= BlockPiece.eBlockState.LOCKED) {
 					gameObject.SetActive(false);
 					break;
 				}

@@ -319,6 +319,22 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void ARandomPieceThatLandsStaysOnTheBoard()
+    {
+        BlockManager bm = Enter(0);
+        BlockDeliveryBase.Instance.StopSpawning();
+        GameObject random = bm.SpawnPiece(LevelPrefabs.Piece("random").gameObject);
+        EngineLoop.Frames(2);
+        BlockPiece piece = random.GetComponentInChildren<RandomBlockRoulette>().GrabPieceFromDelivery();
+        piece.transform.localPosition = bm.GetLocalGridPos(8, 10);
+        piece.ActivatePiece();
+        Assert.True(RunUntil(() => InGameViewModel.Instance.Context.ScoreInfo.Score > 0, 10f));
+        RunSeconds(3f);
+        // The throne, the landed piece and the roulette's last shape, landed after it.
+        Assert.Equal(3, Object.FindObjectsOfType<BlockPiece>().Count(p => p.IsLocked));
+    }
+
+    [Fact]
     public void AWonLevelRevealsTheBlockItUnlocksThenItsButtons()
     {
         LevelsManager.Instance.GetContext().P_MaxUnlockedLevel = 3;
