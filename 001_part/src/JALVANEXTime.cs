@@ -13,7 +13,7 @@ namespace JALVANEX.Global
     {
         private static float ms_timeScaleBeforePause = 1f;
         private static bool ms_paused;
-        private static bool ms_inSlowMo;
+        private static int ms_slowMoRun;
 
         public static float realtimeSinceStartup
         {
@@ -57,32 +57,38 @@ namespace JALVANEX.Global
         }
 
         /// <summary>
-        /// Eases the time scale down to factor over easeTime (real seconds), holds it for
-        /// duration, and eases back unless bStayInSlowMo; ResumeFromSlowMo ends it early.
+        /// Eases the time scale down to factor over easeTime (real seconds), holds it until
+        /// duration has passed from the start, the ease counted in it, then returns to normal time
+        /// unless bStayInSlowMo; ResumeFromSlowMo or a newer run ends it, and it ends only its own.
         /// </summary>
         public static IEnumerator SlowMo(float factor, float easeTime, float duration, bool bStayInSlowMo)
         {
-            ms_inSlowMo = true;
+            int run = ++ms_slowMoRun;
             float t = 0f;
-            while (ms_inSlowMo && t < easeTime)
+            while (run == ms_slowMoRun && t < easeTime)
             {
                 t += RealDeltaTime;
                 SetSlowMoScale(1f + (factor - 1f) * Math.Min(1f, t / easeTime));
                 yield return null;
             }
-            SetSlowMoScale(factor);
-            t = 0f;
-            while (ms_inSlowMo && (bStayInSlowMo || t < duration))
+            if (run == ms_slowMoRun)
+            {
+                SetSlowMoScale(factor);
+            }
+            while (run == ms_slowMoRun && (bStayInSlowMo || t < duration))
             {
                 t += RealDeltaTime;
                 yield return null;
             }
-            ResumeFromSlowMo();
+            if (run == ms_slowMoRun)
+            {
+                ResumeFromSlowMo();
+            }
         }
 
         public static void ResumeFromSlowMo()
         {
-            ms_inSlowMo = false;
+            ms_slowMoRun++;
             SetSlowMoScale(1f);
         }
 

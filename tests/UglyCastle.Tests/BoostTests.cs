@@ -152,6 +152,19 @@ public class BoostTests : LevelTest
         Assert.Equal(1f, Time.timeScale);
     }
 
+    [Fact]
+    public void SlowMotionEndsWithItsBoostAndASecondUseRunsItsOwnTime()
+    {
+        Boost(Type.SLOW_MO).Unlock();
+        Enter(0);
+        BlockDeliveryBase.Instance.StopSpawning();
+        Run("tap SlowMoButton");
+        Assert.True(RunUntil(() => !Boost(Type.SLOW_MO).IsActivated, 12f));
+        Assert.Equal(1f, Time.timeScale);
+        Run("tap SlowMoButton", "frames 90");
+        Assert.Equal(0.3f, Time.timeScale, 3);
+    }
+
     /// <summary>Its cursor gone and its collider off, so the next screen takes its touches.</summary>
     [Fact]
     public void AGridBoostStillAimingWhenTheLevelIsWonOrLostIsPutAway()
