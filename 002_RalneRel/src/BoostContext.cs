@@ -134,6 +134,8 @@ public class BoostContext : Context
         }
         else if (UseGrid)
         {
+            // A grid boost still aiming is put away, as a second tap on its button does.
+            SingletonResource<BoostRegistry>.Instance.ClearInGameBoostActivation(true);
             P_IsActivated = true;
             m_boost.UI_ShowBoost();
             ((InGameGridBoost)m_boost).UpdateGrid = true;

@@ -165,6 +165,18 @@ public class BoostTests : LevelTest
         Assert.Equal(0.3f, Time.timeScale, 3);
     }
 
+    [Fact]
+    public void ChoosingAGridBoostPutsAwayTheOneAiming()
+    {
+        InGameGridBoost reinforce = (InGameGridBoost)Boost(Type.REINFORCE);
+        reinforce.Unlock();
+        Boost(Type.SHIELD).Unlock();
+        Enter(0);
+        Run("tap ReinforceButton", "tap ShieldButton");
+        Assert.False(reinforce.IsActivated || reinforce.m_gridCollider.enabled);
+        Assert.True(Boost(Type.SHIELD).IsActivated);
+    }
+
     /// <summary>Its cursor gone and its collider off, so the next screen takes its touches.</summary>
     [Fact]
     public void AGridBoostStillAimingWhenTheLevelIsWonOrLostIsPutAway()
