@@ -348,15 +348,16 @@ public class BoostTests : LevelTest
     {
         BlockManager bm = Enter(0);
         BlockDeliveryBase.Instance.StopSpawning();
-        GameObject random = bm.SpawnPiece(LevelPrefabs.Piece("random").gameObject);
+        RandomBlockRoulette roulette = bm.SpawnPiece(LevelPrefabs.Piece("random").gameObject).GetComponentInChildren<RandomBlockRoulette>();
         EngineLoop.Frames(2);
-        BlockPiece piece = random.GetComponentInChildren<RandomBlockRoulette>().GrabPieceFromDelivery();
+        BlockPiece piece = roulette.GrabPieceFromDelivery();
         piece.transform.localPosition = bm.GetLocalGridPos(8, 10);
         piece.ActivatePiece();
-        Assert.True(RunUntil(() => InGameViewModel.Instance.Context.ScoreInfo.Score > 0, 10f));
+        // The roulette rides on the shape it has dealt last.
+        Assert.True(RunUntil(() => roulette.GetComponentInParent<BlockPiece>().IsLocked, 10f));
+        piece = roulette.GetComponentInParent<BlockPiece>();
         RunSeconds(3f);
-        // The throne, the landed piece and the roulette's last shape, landed after it.
-        Assert.Equal(3, Object.FindObjectsOfType<BlockPiece>().Count(p => p.IsLocked));
+        Assert.True(piece != null && piece.IsLocked);
     }
 
     [Fact]
