@@ -64,7 +64,6 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
         WAITING,
         LOCKED,
         CRUMBLING,
-        MAX
     };
     public const float kForceRangeY = 0.0f;
     public const float kForceRangeX = 0.2f;
@@ -1072,10 +1071,17 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
                     }
                     else
                     {
-                        // Snap at most one cell down onto the grid, then pause in WAITING.
+                        // Snap at most one cell down onto the grid, then pause in WAITING; where
+                        // the cells are taken, step back and lock, as the smooth fall does.
                         newPos.y -= Mathf.Min(delta, bm.m_blockSize);
                         int gridX, gridY;
                         AdjLocalPosition = bm.ClampToGrid(newPos, out gridX, out gridY);
+                        if (UpdateGridForAllBlocks() == false)
+                        {
+                            AdjLocalPosition = oldPos;
+                            LockPiece();
+                            return;
+                        }
                         m_state = eBlockState.WAITING;
                         m_counter = 0;
                     }

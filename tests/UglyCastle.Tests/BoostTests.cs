@@ -64,6 +64,23 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void AllFourBlockBoostsChosenComeAmongThePieces()
+    {
+        foreach (Type type in new[] { Type.BLOCK_SUPPORT, Type.BLOCK_GHOST, Type.BLOCK_RANDOM, Type.BLOCK_EXTENDER })
+        {
+            Boost(type).Unlock();
+        }
+        Run("tap Level1", "frames 10", "tap LevelPlayButton", "frames 3");
+        BlockDeliveryBase.Instance.StopSpawning();
+        int boosts = 0;
+        for (int i = 0; i < 20; i++)
+        {
+            boosts += BlockManager.Instance.SpawnPiece().GetComponent<BlockPiece>().m_connectedBoost != Type.INVALID ? 1 : 0;
+        }
+        Assert.True(boosts >= 2);
+    }
+
+    [Fact]
     public void TheGhostPassesThroughBlocksUntilTouchedAndTheExtenderGrowsUpward()
     {
         BlockManager bm = Enter(2);
@@ -85,6 +102,16 @@ public class BoostTests : LevelTest
         Stick("extender", 3, 4);
         Assert.All(Enumerable.Range(4, 6), row => Assert.NotNull(bm.GetBlockAt(3, row)));
         Assert.Null(bm.GetBlockAt(3, 10));
+    }
+
+    [Fact]
+    public void AGhostOnTheSlideLevelLeavesTheHoldToThePiecesAfterIt()
+    {
+        BlockManager bm = Enter(1);
+        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
+        ghost.ActivatePiece();
+        RunSeconds(8f);
+        Assert.True(RunUntil(() => bm.GrabbedPiece != null && bm.GrabbedPiece != ghost, 3f));
     }
 
     [Fact]
@@ -123,6 +150,31 @@ public class BoostTests : LevelTest
         FailBase.ExternalLose();
         Assert.Equal(3, Boost(Type.SLOW_MO).Charges);
         Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void SlowMotionEndsWithItsBoostAndASecondUseRunsItsOwnTime()
+    {
+        Boost(Type.SLOW_MO).Unlock();
+        Enter(0);
+        BlockDeliveryBase.Instance.StopSpawning();
+        Run("tap SlowMoButton");
+        Assert.True(RunUntil(() => !Boost(Type.SLOW_MO).IsActivated, 12f));
+        Assert.Equal(1f, Time.timeScale);
+        Run("tap SlowMoButton", "frames 90");
+        Assert.Equal(0.3f, Time.timeScale, 3);
+    }
+
+    [Fact]
+    public void ChoosingAGridBoostPutsAwayTheOneAiming()
+    {
+        InGameGridBoost reinforce = (InGameGridBoost)Boost(Type.REINFORCE);
+        reinforce.Unlock();
+        Boost(Type.SHIELD).Unlock();
+        Enter(0);
+        Run("tap ReinforceButton", "tap ShieldButton");
+        Assert.False(reinforce.IsActivated || reinforce.m_gridCollider.enabled);
+        Assert.True(Boost(Type.SHIELD).IsActivated);
     }
 
     /// <summary>Its cursor gone and its collider off, so the next screen takes its touches.</summary>
@@ -289,6 +341,23 @@ public class BoostTests : LevelTest
         EngineLoop.Frames(2);
         Assert.NotNull(random.GetComponentInChildren<RandomBlockRoulette>().GrabPieceFromDelivery());
         Assert.NotNull(bm.GetBlockAt(0, 0));
+    }
+
+    [Fact]
+    public void ARandomPieceThatLandsStaysOnTheBoard()
+    {
+        BlockManager bm = Enter(0);
+        BlockDeliveryBase.Instance.StopSpawning();
+        RandomBlockRoulette roulette = bm.SpawnPiece(LevelPrefabs.Piece("random").gameObject).GetComponentInChildren<RandomBlockRoulette>();
+        EngineLoop.Frames(2);
+        BlockPiece piece = roulette.GrabPieceFromDelivery();
+        piece.transform.localPosition = bm.GetLocalGridPos(8, 10);
+        piece.ActivatePiece();
+        // The roulette rides on the shape it has dealt last.
+        Assert.True(RunUntil(() => roulette.GetComponentInParent<BlockPiece>().IsLocked, 10f));
+        piece = roulette.GetComponentInParent<BlockPiece>();
+        RunSeconds(3f);
+        Assert.True(piece != null && piece.IsLocked);
     }
 
     [Fact]
