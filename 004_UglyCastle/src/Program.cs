@@ -104,11 +104,16 @@ namespace UglyCastle
                 case "down":
                 case "move":
                 case "up":
+                    if (Page == null)
+                    {
+                        Console.WriteLine("Touch: on the page in front, " + App.RootFrame.Source);
+                        break;
+                    }
                     Page.DrawingSurfaceBackground.Touch(0, words[0] == "down" ? 0 : words[0] == "move" ? 1 : 2, double.Parse(words[1]), double.Parse(words[2]));
                     break;
                 case "back":
                     bool canGoBack = App.RootFrame.CanGoBack;
-                    bool video = Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing;
+                    bool video = Page != null && Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing;
                     if (!App.RootFrame.RaiseBackKeyPress() && !canGoBack)
                     {
                         Console.WriteLine("Back was not kept by the game: the app closes.");
@@ -188,10 +193,17 @@ namespace UglyCastle
         /// <summary>Prints what the phone page shows and the player's active objects.</summary>
         public static void PrintScreen()
         {
-            Console.WriteLine("Page: splash " + Page.StartupStuff.Visibility + ", banner " + Page.BannerAd.Visibility
-                + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")"
-                + (Page.BannerAskedFor ? ", asked for by the game" : "")
-                + (Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing ? ", a video ad plays over it" : ""));
+            if (Page == null)
+            {
+                Console.WriteLine("Page: " + App.RootFrame.Source + " in front of the game's page (Back closes it)");
+            }
+            else
+            {
+                Console.WriteLine("Page: splash " + Page.StartupStuff.Visibility + ", banner " + Page.BannerAd.Visibility
+                    + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")"
+                    + (Page.BannerAskedFor ? ", asked for by the game" : "")
+                    + (Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing ? ", a video ad plays over it" : ""));
+            }
             FlipTileData tile = ShellTile.ActiveTiles.First().Shown;
             Console.WriteLine("Start tile: front " + (tile.BackgroundImage == null ? "-" : tile.BackgroundImage.OriginalString)
                 + ", back \"" + tile.BackContent + "\", wide back \"" + tile.WideBackContent + "\", count " + (tile.Count ?? 0));

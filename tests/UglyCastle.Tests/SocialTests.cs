@@ -260,4 +260,17 @@ public class SocialTests : GameStartTest
         Run("tap Level1", "frames 10", "tap LevelPlayButton", "frames 5");
         Assert.Equal("Level01", Application.loadedLevelName);
     }
+
+    [Fact]
+    public void OfflineBackClosesTheRequestsDialogsPageAndTheGamePlaysOn()
+    {
+        DeviceNetworkInformation.FlightMode = true;
+        ToMap();
+        Run("tap LivesButton", "frames 10", "tap AskFriendsButton", "frames 10", "screen", "down 100 100");
+        Assert.Null(UglyCastle.Program.Page);
+        Assert.True(UglyCastle.Program.Run("back"));
+        Run("frames 5", "tap LivesCloseButton", "frames 10", "tap Level1", "frames 10");
+        Assert.NotNull(UglyCastle.Program.Page);
+        Assert.True(Shown("LevelInfoPanel"));
+    }
 }
