@@ -123,4 +123,19 @@ public class HudPanelTests : GameStartTest
             }
         }
     }
+
+    [Fact]
+    public void BackOnTheLastLevelsEndGoesToTheMapThenClosesTheUnderConstructionPanel()
+    {
+        ToMap();
+        Main.LevelsInfo.P_MaxUnlockedLevel = 7;
+        Play(7);
+        Win(0);
+        Run("frames 60", "back", "frames 10");
+        Assert.False(InGameViewModel.Instance.Context.IsGamePaused);
+        Assert.True(Shown("UnderConstructionPanel"));
+        Run("back", "frames 10");
+        Assert.False(Shown("UnderConstructionPanel"));
+        Assert.True(Shown("Map"));
+    }
 }

@@ -339,6 +339,17 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void BackOnAMessageClosesItAndNotThePanelUnderIt()
+    {
+        ToMap();
+        Run("tap LivesButton", "frames 10");
+        PopupManager.Instance.ShowGenericMessagePanel("Title", "Text");
+        Run("frames 10", "back", "frames 10");
+        Assert.False(Shown("GenericMessagePanel"));
+        Assert.True(Shown("LivesPanel"));
+    }
+
+    [Fact]
     public void HelpTurnsItsPagesAndItsSupportButtonOpensTheSupportPage()
     {
         ToMap();

@@ -48,10 +48,10 @@ namespace UglyCastle.Scenes
                 }
                 eog.m_starGainedFX = SceneKit.Prefab("FX/StarGained", () => new GameObject("StarGainedFX"));
                 // Each closes the panel; the replay button shows only on a level well behind the
-                // furthest one.
+                // furthest one. The map button takes Back once they show.
                 eog.m_buttons = new[]
                 {
-                    Button("EOGMapButton", panel, go, "TransitionOut", hudControl.gameObject, "ExitToMap"),
+                    MenuScene.BackButton(Button("EOGMapButton", panel, go, "TransitionOut", hudControl.gameObject, "ExitToMap")),
                     Button("EOGNextButton", panel, go, "TransitionOut", hudControl.gameObject, "NextLevelButtonPressed"),
                     SceneKit.Button("EOGReplayButton", panel, go, "OnReplayLevelButtonPressed"),
                 };

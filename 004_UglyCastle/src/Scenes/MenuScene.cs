@@ -32,8 +32,11 @@ namespace UglyCastle.Scenes
                 AddMusicPlayer(SceneKit.Obj("MusicPlayer", go.transform));
             });
 
+            // The settings drawer stands before the map, so that a popup the map opens as it switches
+            // on is switched on after the drawer's ExitToTitleButton and takes Back from it.
+            GameObject drawer = SceneKit.Obj("SettingsDrawer", root.transform);
             MapControlUI map = Map(root.transform, viewModel);
-            Menu(root.transform, viewModel, map);
+            Menu(root.transform, viewModel, map, drawer);
             BoostScenes.AddToMap(root.transform, viewModel);
             StoreScenes.AddToMap(root.transform, viewModel);
             SocialScenes.AddToMap(root.transform, viewModel);
@@ -133,7 +136,7 @@ namespace UglyCastle.Scenes
         /// achievements, leaderboards, back to the title) that the gear slides out, and the
         /// achievements and leaderboards panels.
         /// </summary>
-        private static void Menu(Transform root, ViewModel viewModel, MapControlUI map)
+        private static void Menu(Transform root, ViewModel viewModel, MapControlUI map, GameObject drawer)
         {
             SceneKit.Build("Menu", root, go =>
             {
@@ -147,7 +150,6 @@ namespace UglyCastle.Scenes
                 lives.transform.localPosition = new Vector3(-540f, 300f, 0f);
                 SceneKit.Text("Lives", lives.transform, "PlayerInfo.Lives");
 
-                GameObject drawer = SceneKit.Obj("SettingsDrawer", go.transform);
                 TweenPosition slide = drawer.AddComponent<TweenPosition>();
                 slide.from = new Vector3(800f, 0f, 0f);
                 slide.to = new Vector3(540f, 0f, 0f);
@@ -222,9 +224,9 @@ namespace UglyCastle.Scenes
             messageUI.m_popupManager = manager;
             messageUI.m_titleLabel = SceneKit.Label("MessageTitle", message.transform, "");
             messageUI.m_descLabel = SceneKit.Label("MessageText", message.transform, "");
-            messageUI.m_okButton = SceneKit.Button("MessageOkButton", message.transform, message, "OkButtonPressed");
+            messageUI.m_okButton = BackButton(SceneKit.Button("MessageOkButton", message.transform, message, "OkButtonPressed"));
             messageUI.m_yesButton = SceneKit.Button("MessageYesButton", message.transform, message, "YesButtonPressed");
-            messageUI.m_noButton = SceneKit.Button("MessageNoButton", message.transform, message, "NoButtonPressed");
+            messageUI.m_noButton = BackButton(SceneKit.Button("MessageNoButton", message.transform, message, "NoButtonPressed"));
 
             GameObject help = manager.m_HelpPopupPanel = Panel("HelpPanel", p);
             HelpPanelUI helpUI = help.AddComponent<HelpPanelUI>();
