@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Reflection;
 using UglyCastle;
 using UnityEngine;
@@ -361,6 +363,29 @@ public class MenuTests : GameStartTest
         Assert.False(Shown("HelpNextButton"));
         Run("tap HelpSupportButton");
         Assert.Contains("http://go.microsoft.com/fwlink/?LinkId=335795 ", Application.OpenedURLs);
+    }
+
+    [Fact]
+    public void ALevelsFileThatFailsItsCheckLoadsNoLevelsAndTheMapStillOpens()
+    {
+        string levels = Path.Combine(DataPath, "Resources", "Levels");
+        Directory.CreateDirectory(levels);
+        File.WriteAllText(Path.Combine(levels, "levels.txt"), File.ReadAllText(Path.Combine(Resources.FolderPath, "Levels", "levels.txt")).Replace("Level08,80", "Level08,90"));
+        Resources.UnloadAsset(Resources.Load("Levels/levels"));
+        Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Path.GetDirectoryName(levels));
+        try
+        {
+            Launch();
+            ToMap();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+            Resources.UnloadAsset(Resources.Load("Levels/levels"));
+        }
+        Assert.Equal(0, Main.LevelsInfo.NumLevels);
+        Assert.True(Shown("Map"));
+        Assert.False(Shown("Level1"));
     }
 
     /// <summary>Whether the level's node shows it open.</summary>

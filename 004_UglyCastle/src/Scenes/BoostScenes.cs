@@ -32,7 +32,9 @@ namespace UglyCastle.Scenes
             Transform info = popups.m_LevelInfoPopupPanel.transform;
             GameObject choice = SceneKit.Obj("BoostChoice", info);
             choice.transform.localPosition = new Vector3(-150f, -150f, 0f);
-            EZData.Collection<BoostContext> boosts = SingletonResource<LevelsManager>.Instance.GetContext().LevelCollection.GetItem(0).BoostCollection;
+            // The first level's boosts; none when no levels were loaded.
+            LevelContext first = SingletonResource<LevelsManager>.Instance.GetContext().LevelCollection.GetItem(0);
+            EZData.Collection<BoostContext> boosts = first == null ? new EZData.Collection<BoostContext>(false) : first.BoostCollection;
             for (int i = 0; i < boosts.Count; i++)
             {
                 string path = "LevelsInfo.LevelCollection.SelectedItem.BoostCollection." + i;

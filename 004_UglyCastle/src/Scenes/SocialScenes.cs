@@ -29,10 +29,22 @@ namespace UglyCastle.Scenes
                 });
             }
 
-            // The gate between the two areas, in the second area as its entrance.
+            Transform menu = map.Find("Menu");
+            GameObject messages = SceneKit.Button("MessagesButton", menu, menu.gameObject, "MessagesButtonPressed");
+            messages.transform.localPosition = new Vector3(-540f, 200f, 0f);
+            SceneKit.Text("MessagesCount", messages.transform, "Requests.ActiveRequests.Count");
+
+            SignInStatus(menu.Find("LeaderboardsPanel"));
+
+            // The gate between the two areas, in the second area as its entrance; none without the
+            // levels it stands between (a levels file that fails its check loads no levels).
             Transform area = mapPanel.Find("Area2");
             Transform before = mapPanel.Find("Area1/Level" + (kGateAfterLevel + 1));
             Transform after = mapPanel.Find("Area2/Level" + (kGateAfterLevel + 2));
+            if (after == null)
+            {
+                return;
+            }
             SceneKit.Build("Gate", area, go =>
             {
                 go.transform.localPosition = (before.localPosition + after.localPosition) / 2f;
@@ -57,13 +69,6 @@ namespace UglyCastle.Scenes
                 SceneKit.Text("GateFriendsHelped", go.transform, "FriendsAcquired");
                 SceneKit.Text("GateFriendsNeeded", go.transform, "FriendsRequired");
             });
-
-            Transform menu = map.Find("Menu");
-            GameObject messages = SceneKit.Button("MessagesButton", menu, menu.gameObject, "MessagesButtonPressed");
-            messages.transform.localPosition = new Vector3(-540f, 200f, 0f);
-            SceneKit.Text("MessagesCount", messages.transform, "Requests.ActiveRequests.Count");
-
-            SignInStatus(menu.Find("LeaderboardsPanel"));
         }
 
         public static void AddPopups(PopupManager popups)
