@@ -18,7 +18,7 @@ namespace UglyCastle
     {
         public const string Commands =
             "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | resize W H | frames N | "
-            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | network on|off | screen | quit";
+            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | network on|off | othermusic on|off | xbox signout | screen | quit";
 
         public static App App { get; private set; }
 
@@ -170,6 +170,22 @@ namespace UglyCastle
                 case "network":
                     Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = words[1] == "off";
                     Console.WriteLine("Network: " + (Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.IsNetworkAvailable ? "on" : "off"));
+                    break;
+                case "othermusic":
+                    // The phone's own music player starts or stops its music, over the game's.
+                    Microsoft.Xna.Framework.Media.MediaPlayer.ChangeOtherMusic(words[1] == "on");
+                    Console.WriteLine("Other music: " + (words[1] == "on" ? "playing" : "stopped"));
+                    break;
+                case "xbox":
+                    // Xbox Live signs the gamer out by itself, as when they sign in on another device.
+                    try
+                    {
+                        WindowsPhone.Xbox.XboxLiveServer.SignOutUser(0);
+                    }
+                    catch (System.Runtime.InteropServices.COMException e)
+                    {
+                        Console.WriteLine("[Xbox] " + e.Message);
+                    }
                     break;
                 case "screen":
                     PrintScreen();

@@ -1,5 +1,5 @@
 // Stand-in for XNA's FrameworkDispatcher and MediaPlayer on the phone: no other app plays music here
-// unless the host says so, and the media state never changes.
+// unless the host says so, and the media state changes when the host starts or stops that music.
 using System;
 
 namespace Microsoft.Xna.Framework
@@ -38,8 +38,16 @@ namespace Microsoft.Xna.Framework.Media
             get { return !OtherMusicPlaying; }
         }
 
-#pragma warning disable CS0067 // raised when the media state changes, which it never does here
         public static event EventHandler<EventArgs> MediaStateChanged;
-#pragma warning restore CS0067
+
+        /// <summary>The host's part: the phone's own music player starts or stops another app's music.</summary>
+        public static void ChangeOtherMusic(bool playing)
+        {
+            OtherMusicPlaying = playing;
+            if (MediaStateChanged != null)
+            {
+                MediaStateChanged(null, EventArgs.Empty);
+            }
+        }
     }
 }

@@ -284,6 +284,22 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void ThePhonesOwnMusicSilencesTheGamesUntilItStops()
+    {
+        Run("frames 100");
+        try
+        {
+            Run("othermusic on", "frames 30");
+            Assert.False(Playing("TitleMusic"));
+        }
+        finally
+        {
+            Run("othermusic off", "frames 30");
+        }
+        Assert.True(Playing("TitleMusic"));
+    }
+
+    [Fact]
     public void MusicFadesOutOverTheTimeAskedFor()
     {
         ToMap();
