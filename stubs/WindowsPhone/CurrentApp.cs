@@ -107,7 +107,7 @@ namespace Windows.ApplicationModel.Store
                 {
                     if (ms_productLicenses == null)
                     {
-                        ms_productLicenses = ReadListings().Values.ToDictionary(
+                        ms_productLicenses = ReadListings(true).Values.ToDictionary(
                             p => p.ProductId,
                             p => new ProductLicense { ProductId = p.ProductId, IsConsumable = p.ProductType == ProductType.Consumable });
                     }
@@ -175,24 +175,33 @@ namespace Windows.ApplicationModel.Store
             }
         }
 
-        /// <summary>The catalogue in products.txt, one product a line: id;Durable or Consumable;price;name.</summary>
-        private static IReadOnlyDictionary<string, ProductListing> ReadListings()
+        /// <summary>
+        /// The catalogue in products.txt, one product a line: id;Durable or Consumable;price;name. A line that
+        /// does not parse throws, unless skipBad leaves it out (the licences answer for the lines that parse).
+        /// </summary>
+        private static IReadOnlyDictionary<string, ProductListing> ReadListings(bool skipBad = false)
         {
             var listings = new Dictionary<string, ProductListing>();
             foreach (string line in WindowsPhone.StandInFiles.SettingsLines("products.txt"))
             {
-                string[] parts = line.Split(new[] { ';' }, 4);
-                if (parts.Length < 4)
+                try
                 {
-                    throw new FormatException("A products.txt line needs id;type;price;name: " + line);
+                    string[] parts = line.Split(new[] { ';' }, 4);
+                    if (parts.Length < 4)
+                    {
+                        throw new FormatException("A products.txt line needs id;type;price;name: " + line);
+                    }
+                    listings[parts[0].Trim()] = new ProductListing
+                    {
+                        ProductId = parts[0].Trim(),
+                        ProductType = (ProductType)Enum.Parse(typeof(ProductType), parts[1].Trim(), true),
+                        FormattedPrice = parts[2].Trim(),
+                        Name = parts[3].Trim()
+                    };
                 }
-                listings[parts[0].Trim()] = new ProductListing
+                catch (Exception) when (skipBad)
                 {
-                    ProductId = parts[0].Trim(),
-                    ProductType = (ProductType)Enum.Parse(typeof(ProductType), parts[1].Trim(), true),
-                    FormattedPrice = parts[2].Trim(),
-                    Name = parts[3].Trim()
-                };
+                }
             }
             return listings;
         }

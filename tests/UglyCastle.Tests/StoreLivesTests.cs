@@ -172,4 +172,18 @@ public class StoreLivesTests : LevelTest
         Assert.Equal("", Label("SkullsLargeButton/Cost"));
         Assert.Equal("$0.99", Label("SkullsSmallButton/Cost"));
     }
+
+    [Fact]
+    public void ABadLineInTheListingLeavesTheOtherProductsUnownedAndTheirButtonsWorking()
+    {
+        Directory.CreateDirectory(DataPath);
+        File.WriteAllLines(Path.Combine(DataPath, "products.txt"), new[] { "uc.noads;Durable", "uc.lives;Consumable;$0.99;Refill Lives" });
+        CurrentApp.ResetForTest();
+        Launch();
+        ToMap();
+        Assert.False(Shown("NoAdsButton/Owned"));
+        Player.LoseLife();
+        Run("tap NoAdsButton", "tap LivesButton", "frames 10", "tap RefillLivesButton", "frames 3");
+        Assert.Equal(4, Player.Lives);
+    }
 }
