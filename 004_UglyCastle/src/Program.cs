@@ -22,6 +22,7 @@ namespace UglyCastle
 
         public static App App { get; private set; }
 
+        /// <summary>The game's page; null while another page (a Facebook dialog's web view) is in front of it.</summary>
         public static MainPage_WP8 Page
         {
             get { return App.RootFrame.Content as MainPage_WP8; }
