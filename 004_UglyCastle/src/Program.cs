@@ -18,10 +18,11 @@ namespace UglyCastle
     {
         public const string Commands =
             "tap NAME | down X Y | move X Y | up X Y | back | rotate portrait|landscape|left|right | resize W H | frames N | "
-            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | network on|off | screen | quit";
+            + "deactivate | activate | obscure [locked] | unobscure | answer ok|cancel | key NAME | network on|off | othermusic on|off | xbox signout | screen | quit";
 
         public static App App { get; private set; }
 
+        /// <summary>The game's page; null while another page (a Facebook dialog's web view) is in front of it.</summary>
         public static MainPage_WP8 Page
         {
             get { return App.RootFrame.Content as MainPage_WP8; }
@@ -104,11 +105,16 @@ namespace UglyCastle
                 case "down":
                 case "move":
                 case "up":
+                    if (Page == null)
+                    {
+                        Console.WriteLine("Touch: on the page in front, " + App.RootFrame.Source);
+                        break;
+                    }
                     Page.DrawingSurfaceBackground.Touch(0, words[0] == "down" ? 0 : words[0] == "move" ? 1 : 2, double.Parse(words[1]), double.Parse(words[2]));
                     break;
                 case "back":
                     bool canGoBack = App.RootFrame.CanGoBack;
-                    bool video = Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing;
+                    bool video = Page != null && Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing;
                     if (!App.RootFrame.RaiseBackKeyPress() && !canGoBack)
                     {
                         Console.WriteLine("Back was not kept by the game: the app closes.");
@@ -166,6 +172,22 @@ namespace UglyCastle
                     Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = words[1] == "off";
                     Console.WriteLine("Network: " + (Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.IsNetworkAvailable ? "on" : "off"));
                     break;
+                case "othermusic":
+                    // The phone's own music player starts or stops its music, over the game's.
+                    Microsoft.Xna.Framework.Media.MediaPlayer.ChangeOtherMusic(words[1] == "on");
+                    Console.WriteLine("Other music: " + (words[1] == "on" ? "playing" : "stopped"));
+                    break;
+                case "xbox":
+                    // Xbox Live signs the gamer out by itself, as when they sign in on another device.
+                    try
+                    {
+                        WindowsPhone.Xbox.XboxLiveServer.SignOutUser(0);
+                    }
+                    catch (System.Runtime.InteropServices.COMException e)
+                    {
+                        Console.WriteLine("[Xbox] " + e.Message);
+                    }
+                    break;
                 case "screen":
                     PrintScreen();
                     break;
@@ -188,10 +210,17 @@ namespace UglyCastle
         /// <summary>Prints what the phone page shows and the player's active objects.</summary>
         public static void PrintScreen()
         {
-            Console.WriteLine("Page: splash " + Page.StartupStuff.Visibility + ", banner " + Page.BannerAd.Visibility
-                + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")"
-                + (Page.BannerAskedFor ? ", asked for by the game" : "")
-                + (Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing ? ", a video ad plays over it" : ""));
+            if (Page == null)
+            {
+                Console.WriteLine("Page: " + App.RootFrame.Source + " in front of the game's page (Back closes it)");
+            }
+            else
+            {
+                Console.WriteLine("Page: splash " + Page.StartupStuff.Visibility + ", banner " + Page.BannerAd.Visibility
+                    + " (" + Page.BannerAd.ApplicationId + " / " + Page.BannerAd.AdUnitId + ")"
+                    + (Page.BannerAskedFor ? ", asked for by the game" : "")
+                    + (Page.VideoAd.State == Microsoft.Advertising.Mobile.UI.InterstitialAdState.Showing ? ", a video ad plays over it" : ""));
+            }
             FlipTileData tile = ShellTile.ActiveTiles.First().Shown;
             Console.WriteLine("Start tile: front " + (tile.BackgroundImage == null ? "-" : tile.BackgroundImage.OriginalString)
                 + ", back \"" + tile.BackContent + "\", wide back \"" + tile.WideBackContent + "\", count " + (tile.Count ?? 0));

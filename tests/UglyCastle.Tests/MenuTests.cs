@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Reflection;
 using UglyCastle;
 using UnityEngine;
@@ -290,6 +292,22 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void ThePhonesOwnMusicSilencesTheGamesUntilItStops()
+    {
+        Run("frames 100");
+        try
+        {
+            Run("othermusic on", "frames 30");
+            Assert.False(Playing("TitleMusic"));
+        }
+        finally
+        {
+            Run("othermusic off", "frames 30");
+        }
+        Assert.True(Playing("TitleMusic"));
+    }
+
+    [Fact]
     public void MusicFadesOutOverTheTimeAskedFor()
     {
         ToMap();
@@ -354,6 +372,17 @@ public class MenuTests : GameStartTest
     }
 
     [Fact]
+    public void BackOnAMessageClosesItAndNotThePanelUnderIt()
+    {
+        ToMap();
+        Run("tap LivesButton", "frames 10");
+        PopupManager.Instance.ShowGenericMessagePanel("Title", "Text");
+        Run("frames 10", "back", "frames 10");
+        Assert.False(Shown("GenericMessagePanel"));
+        Assert.True(Shown("LivesPanel"));
+    }
+
+    [Fact]
     public void HelpTurnsItsPagesAndItsSupportButtonOpensTheSupportPage()
     {
         ToMap();
@@ -365,6 +394,29 @@ public class MenuTests : GameStartTest
         Assert.False(Shown("HelpNextButton"));
         Run("tap HelpSupportButton");
         Assert.Contains("http://go.microsoft.com/fwlink/?LinkId=335795 ", Application.OpenedURLs);
+    }
+
+    [Fact]
+    public void ALevelsFileThatFailsItsCheckLoadsNoLevelsAndTheMapStillOpens()
+    {
+        string levels = Path.Combine(DataPath, "Resources", "Levels");
+        Directory.CreateDirectory(levels);
+        File.WriteAllText(Path.Combine(levels, "levels.txt"), File.ReadAllText(Path.Combine(Resources.FolderPath, "Levels", "levels.txt")).Replace("Level08,80", "Level08,90"));
+        Resources.UnloadAsset(Resources.Load("Levels/levels"));
+        Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", Path.GetDirectoryName(levels));
+        try
+        {
+            Launch();
+            ToMap();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+            Resources.UnloadAsset(Resources.Load("Levels/levels"));
+        }
+        Assert.Equal(0, Main.LevelsInfo.NumLevels);
+        Assert.True(Shown("Map"));
+        Assert.False(Shown("Level1"));
     }
 
     /// <summary>Whether the level's node shows it open.</summary>
