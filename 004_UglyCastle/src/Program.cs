@@ -123,6 +123,11 @@ namespace UglyCastle
                     Console.WriteLine(video ? "Back: taken by the video ad." : canGoBack ? "Back: to the previous page." : "Back: sent to the game as Escape.");
                     break;
                 case "rotate":
+                    if (Page == null)
+                    {
+                        Console.WriteLine("Orientation: the page in front turns, " + App.RootFrame.Source);
+                        break;
+                    }
                     Page.RaiseOrientationChanged(words[1] == "portrait" ? PageOrientation.Portrait
                         : words[1] == "left" ? PageOrientation.LandscapeLeft
                         : words[1] == "right" ? PageOrientation.LandscapeRight : PageOrientation.Landscape);
