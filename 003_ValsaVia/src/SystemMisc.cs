@@ -141,7 +141,11 @@ namespace ValsaVia
             XDocument xml = XDocument.Parse( info.m_xml );
             var bindings = xml.Descendants( "binding" ).ToList();
             // A binding without text leaves the back of the tile as it was.
-            Func<string, string> textOf = (string template) => string.Join( " ", bindings.Where( b => ((string)b.Attribute( "template" )).StartsWith( template ) ).Descendants( "text" ).Select( t => t.Value ) ) is var text && text.Length > 0 ? text : null;
+            Func<string, string> textOf = (string template) =>
+            {
+                string text = string.Join( " ", bindings.Where( b => ((string)b.Attribute( "template" )).StartsWith( template ) ).Descendants( "text" ).Select( t => t.Value ) );
+                return text.Length > 0 ? text : null;
+            };
             XElement image = xml.Descendants( "image" ).FirstOrDefault();
             WindowsPlugin.RunOnUIThread( () => AppTile.Update( new FlipTileData
             {
