@@ -9,10 +9,6 @@ namespace UglyCastle.Scenes
     /// </summary>
     public static class AdScenes
     {
-        public static void AddToMap(Transform map, ViewModel viewModel)
-        {
-        }
-
         public static void AddPopups(PopupManager popups)
         {
             // The popups of the menu, over the map or a finished level; the in-level prompts

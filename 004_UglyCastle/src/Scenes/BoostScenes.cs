@@ -14,7 +14,7 @@ namespace UglyCastle.Scenes
             BoostContext.eBoostType.REINFORCE, BoostContext.eBoostType.SCAFFOLDING, BoostContext.eBoostType.SHIELD, BoostContext.eBoostType.SLOW_MO,
         };
 
-        public static void AddToMap(Transform map, ViewModel viewModel)
+        public static void AddToMap()
         {
             if (!ScreenText.Sections.Contains(Print))
             {

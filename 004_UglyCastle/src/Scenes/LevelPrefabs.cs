@@ -13,9 +13,6 @@ namespace UglyCastle.Scenes
         /// <summary>The side of a grid cell, in the play panel's units (pixels).</summary>
         public const float BlockSize = 32f;
 
-        /// <summary>The names of the plain pieces, which the level table picks from.</summary>
-        public static readonly string[] PieceNames = { "bar", "square", "ell", "tee", "plank" };
-
         /// <summary>The names of the special pieces, each its own overlay sprite.</summary>
         public static readonly string[] SpecialNames = { "gate", "window", "torch", "arch", "flag", "gargoyle" };
 

@@ -34,10 +34,9 @@ namespace UglyCastle.Scenes
 
             MapControlUI map = Map(root.transform, viewModel);
             Menu(root.transform, viewModel, map);
-            BoostScenes.AddToMap(root.transform, viewModel);
+            BoostScenes.AddToMap();
             StoreScenes.AddToMap(root.transform, viewModel);
             SocialScenes.AddToMap(root.transform, viewModel);
-            AdScenes.AddToMap(root.transform, viewModel);
             Popups(popups);
         }
 
