@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
+using JALVANEX_MiniJSON;
 using Windows.Storage;
 
 namespace ValsaVia
@@ -78,51 +77,17 @@ namespace ValsaVia
         /// <summary>The dictionary stored in the file, or null when there is none.</summary>
         public void ReadFileDictionary( string fn, eStorageClass storage, OnReadDictionaryComplete onComplete )
         {
-            ReadFile( fn, storage, (string text) =>
-            {
-                object dict = null;
-                try
-                {
-                    dict = text == null ? null : ToPlain( JToken.Parse( text ) ) as Dictionary<string, object>;
-                }
-                catch (JsonException)
-                {
-                }
-                onComplete( dict );
-            } );
+            ReadFile( fn, storage, (string text) => onComplete( Json.Deserialize( text ) as Dictionary<string, object> ) );
         }
 
         public string WriteFileDictionary( string fn, object dict, eStorageClass storage, OnWriteComplete onComplete )
         {
-            return WriteFile( fn, JsonConvert.SerializeObject( dict ), storage, onComplete );
+            return WriteFile( fn, Json.Serialize( dict ), storage, onComplete );
         }
 
         public void DeleteFile( string fn, eStorageClass storage )
         {
             File.Delete( FilePath( fn, storage ) );
-        }
-
-        static object ToPlain( JToken token )
-        {
-            switch (token.Type)
-            {
-                case JTokenType.Object:
-                    var dict = new Dictionary<string, object>();
-                    foreach (var property in (JObject)token)
-                    {
-                        dict[property.Key] = ToPlain( property.Value );
-                    }
-                    return dict;
-                case JTokenType.Array:
-                    var list = new List<object>();
-                    foreach (var item in (JArray)token)
-                    {
-                        list.Add( ToPlain( item ) );
-                    }
-                    return list;
-                default:
-                    return ((JValue)token).Value;
-            }
         }
     }
 }
