@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -265,52 +264,10 @@ namespace WindowsPhone.Web
             return values.TryGetValue(key, out value) && value != null ? value : "";
         }
 
-        /// <summary>A blank square picture, as a PNG file: grey pixels, each row unfiltered.</summary>
+        /// <summary>A blank square picture: the start of a PNG file, its signature and its header's size, all that the engine reads of it.</summary>
         private static byte[] Picture()
         {
-            byte[] pixels = new byte[PictureSize * (1 + 3 * PictureSize)];
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                pixels[i] = (byte)(i % (1 + 3 * PictureSize) == 0 ? 0 : 0xC0);
-            }
-            MemoryStream compressed = new MemoryStream();
-            using (ZLibStream zlib = new ZLibStream(compressed, CompressionLevel.Optimal, true))
-            {
-                zlib.Write(pixels, 0, pixels.Length);
-            }
-            MemoryStream png = new MemoryStream();
-            png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
-            byte[] header = new byte[13];
-            header[3] = PictureSize;
-            header[7] = PictureSize;
-            header[8] = 8;
-            header[9] = 2;
-            Chunk(png, "IHDR", header);
-            Chunk(png, "IDAT", compressed.ToArray());
-            Chunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        private static void Chunk(Stream png, string type, byte[] data)
-        {
-            byte[] typed = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in typed)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++)
-                {
-                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-                }
-            }
-            WriteBigEndian(png, (uint)data.Length);
-            png.Write(typed, 0, typed.Length);
-            WriteBigEndian(png, ~crc);
-        }
-
-        private static void WriteBigEndian(Stream s, uint value)
-        {
-            s.Write(new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }, 0, 4);
+            return new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, PictureSize, 0, 0, 0, PictureSize };
         }
     }
 }
