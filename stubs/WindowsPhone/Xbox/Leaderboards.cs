@@ -101,8 +101,8 @@ namespace Microsoft.Xbox.Leaderboards
 
         /// <summary>
         /// A page of the board, best score first (ties in the order they were first posted): maxItems rows
-        /// (0: all) from skipItems on, only the given gamers' rows when xuids is given. Each row's attributes are
-        /// the columns asked for (none asked: the rating); includeUserRow adds the signed-in gamer's row.
+        /// from skipItems on. Each row's attributes are the columns asked for (none asked: the rating);
+        /// includeUserRow adds the signed-in gamer's row.
         /// </summary>
         public IAsyncOperation<Leaderboard> GetLeaderboardAsync(uint skipItems, uint maxItems, uint leaderboardId, bool includeUserRow, IEnumerable<uint> columnIds, IEnumerable<ulong> xuids)
         {
@@ -127,18 +127,7 @@ namespace Microsoft.Xbox.Leaderboards
                     .Select((r, i) => new { r.Xuid, Row = new LeaderboardRow(r.Gamertag, (uint)(i + 1), columns.Select(c => new LeaderboardAttribute(r.Score.ToString(CultureInfo.InvariantCulture))).ToList()) })
                     .ToList();
 
-                var listed = ranked.AsEnumerable();
-                if (xuids != null)
-                {
-                    var wanted = new HashSet<ulong>(xuids);
-                    listed = listed.Where(r => wanted.Contains(r.Xuid));
-                }
-                listed = listed.Skip((int)Math.Min(skipItems, int.MaxValue));
-                if (maxItems > 0)
-                {
-                    listed = listed.Take((int)Math.Min(maxItems, int.MaxValue));
-                }
-                List<LeaderboardRow> page = listed.Select(r => r.Row).ToList();
+                List<LeaderboardRow> page = XboxLiveServer.Page(ranked.Select(r => r.Row), skipItems, maxItems);
 
                 LeaderboardRow userRow = null;
                 UserIdentity me = XboxLiveServer.SignedIn;

@@ -193,31 +193,16 @@ namespace Microsoft.Xbox
         }
 
         /// <summary>
-        /// A page of the title's achievements (maxItems 0: all from startIndex on), with the gamer's earned
+        /// A page of the title's achievements (maxItems from startIndex on), with the gamer's earned
         /// state as last read from the service: what was read stays cached until InvalidateCacheGroup or
-        /// sign-out. earnedOnly keeps the earned ones; achievementIds, when given, keeps those ids.
+        /// sign-out.
         /// </summary>
         public IAsyncOperation<AchievementCollection> GetAchievementsAsync(uint startIndex, uint maxItems, bool earnedOnly, IEnumerable<uint> achievementIds)
         {
             return AsyncOperation<AchievementCollection>.Run(delegate
             {
                 UserIdentity me = RequireSignedInSelf();
-                IEnumerable<Achievement> achievements = XboxLiveServer.CachedAchievements(me.Xuid);
-                if (earnedOnly)
-                {
-                    achievements = achievements.Where(a => a.IsEarned);
-                }
-                if (achievementIds != null)
-                {
-                    var wanted = new HashSet<uint>(achievementIds);
-                    achievements = achievements.Where(a => wanted.Contains(a.Id));
-                }
-                achievements = achievements.Skip((int)Math.Min(startIndex, int.MaxValue));
-                if (maxItems > 0)
-                {
-                    achievements = achievements.Take((int)Math.Min(maxItems, int.MaxValue));
-                }
-                return new AchievementCollection(achievements.ToList());
+                return new AchievementCollection(XboxLiveServer.Page(XboxLiveServer.CachedAchievements(me.Xuid), startIndex, maxItems));
             });
         }
 

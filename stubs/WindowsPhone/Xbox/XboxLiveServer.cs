@@ -228,6 +228,12 @@ namespace WindowsPhone.Xbox
             return new AsyncOperation<TResult>(Task.FromCanceled<TResult>(new CancellationToken(true)));
         }
 
+        /// <summary>A page of a list: maxItems items from skipItems on.</summary>
+        internal static List<T> Page<T>(IEnumerable<T> items, uint skipItems, uint maxItems)
+        {
+            return items.Skip((int)Math.Min(skipItems, int.MaxValue)).Take((int)Math.Min(maxItems, int.MaxValue)).ToList();
+        }
+
         internal static string Text(ulong value)
         {
             return value.ToString(CultureInfo.InvariantCulture);
