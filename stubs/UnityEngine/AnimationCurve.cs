@@ -130,12 +130,6 @@ namespace UnityEngine
             return index;
         }
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
         private static float Slope(Keyframe a, Keyframe b)
         {
             float dt = b.time - a.time;

@@ -173,11 +173,6 @@ namespace UnityEngine
             return ms_level;
         }
 
-        public static void SetQualityLevel(int index)
-        {
-            SetQualityLevel(index, true);
-        }
-
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
             ms_level = Mathf.Clamp(index, 0, names.Length - 1);

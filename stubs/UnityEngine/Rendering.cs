@@ -33,8 +33,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, Shader> ms_shaders = new Dictionary<string, Shader>();
-        internal static readonly Dictionary<string, Color> ms_globalColors = new Dictionary<string, Color>();
-        internal static readonly Dictionary<string, float> ms_globalFloats = new Dictionary<string, float>();
 
         private Shader(string name)
         {
@@ -53,24 +51,10 @@ namespace UnityEngine
 
         public static void SetGlobalColor(string propertyName, Color color)
         {
-            ms_globalColors[propertyName] = color;
         }
 
         public static void SetGlobalFloat(string propertyName, float value)
         {
-            ms_globalFloats[propertyName] = value;
-        }
-
-        public static Color GetGlobalColor(string propertyName)
-        {
-            Color c;
-            return ms_globalColors.TryGetValue(propertyName, out c) ? c : Color.black;
-        }
-
-        public static float GetGlobalFloat(string propertyName)
-        {
-            float f;
-            return ms_globalFloats.TryGetValue(propertyName, out f) ? f : 0f;
         }
     }
 
@@ -119,7 +103,6 @@ namespace UnityEngine
 
         public Vector2 mainTextureOffset
         {
-            get { return GetTextureOffset("_MainTex"); }
             set { SetTextureOffset("_MainTex", value); }
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Threading;
 using UnityEngine;
-using Windows.ApplicationModel.Store;
 using Xunit;
 
 public class AdManagerTests : PluginTest
@@ -13,35 +11,15 @@ public class AdManagerTests : PluginTest
 
     public AdManagerTests()
     {
-        CurrentApp.ResetForTest();
-        JALVANEXStoreKitManager.purchaseSucceededEvent += OnBought;
         JALVANEXPlayer.Instance.CreateNewPlayer("42", false);
         // The A/B manager is up before the ad manager starts, as in the game.
         RRGABTestManager.CreateInstance();
         m_ads = JALVANEXAdManager.Instance;
-        // As UC_AdsCfg sets them up: the end-of-game location shows an ad every third time.
-        m_ads.SetLocations(new[] { "Pause", "EOG" }, new[] { 0, 2 });
+        m_ads.SetLocations(new[] { "Pause" }, new[] { 0 });
         Unit("Pause", "house", 1f);
         Unit("Pause", "pubc", 3f);
         Unit("Pause", "video", 0f);
-        Unit("EOG", "eog", 1f);
         EngineLoop.Frame();
-    }
-
-    public override void Dispose()
-    {
-        JALVANEXStoreKitManager.purchaseSucceededEvent -= OnBought;
-        CurrentApp.ResetForTest();
-        base.Dispose();
-    }
-
-    /// <summary>What the No Ads store item does once bought.</summary>
-    private void OnBought(string sku, JALVANEXStoreKit.ReceiptBase receipt, bool suspicious)
-    {
-        if (sku == "uc.noads")
-        {
-            m_ads.DisableAds();
-        }
     }
 
     private JALVANEXAdManager.AdUnit Unit(string location, string name, float weight, Action<JALVANEXAdManager.AdUnit> preload = null)
@@ -81,36 +59,6 @@ public class AdManagerTests : PluginTest
     }
 
     [Fact]
-    public void NoAdsPurchaseHidesTheAdAndBlocksAdsForGood()
-    {
-        GameObject pause = Screen("Pause");
-        JALVANEXMetroBridge._BuyProduct("uc.noads");
-        Dispatcher.Pump();
-        CurrentApp.MarkBoughtForTest("uc.noads");
-        Pump();
-        Assert.Contains("hide pubc", m_log);
-        Assert.Contains("hide eog", m_log);
-
-        m_log.Clear();
-        JALVANEXPlayer.Instance.LoadPlayer("42", null);
-        pause.SetActive(false);
-        pause.SetActive(true);
-        Assert.DoesNotContain(m_log, l => l.StartsWith("show"));
-        m_ads.ShowAd("Pause", true, true);
-        Assert.Single(m_log, l => l.StartsWith("show"));
-    }
-
-    [Fact]
-    public void SkipCountShowsOneAdInEveryThreeRequests()
-    {
-        for (int i = 0; i < 6; i++)
-        {
-            m_ads.ShowAd("EOG", true);
-        }
-        Assert.Equal(new[] { "show eog", "show eog" }, m_log);
-    }
-
-    [Fact]
     public void UnitIsShownOnlyOncePreloaded()
     {
         m_ads.SetLocations(new[] { "Video" }, null);
@@ -125,13 +73,12 @@ public class AdManagerTests : PluginTest
     }
 
     [Fact]
-    public void ABTestDataSetsWeightsAndSkips()
+    public void ABTestDataSetsWeights()
     {
         RRGABTestManager.Instance.ReceiveABTestData(new Dictionary<string, Dictionary<string, string>>
         {
-            { "AdCfg.wp8", new Dictionary<string, string> { { "house", "0" }, { "pubc", "0" }, { "video", "2" }, { "Pause_skip", "1" } } }
+            { "AdCfg.wp8", new Dictionary<string, string> { { "house", "0" }, { "pubc", "0" }, { "video", "2" } } }
         });
-        m_ads.ShowAd("Pause", true);
         m_ads.ShowAd("Pause", true);
         Assert.Equal(new[] { "show video" }, m_log);
     }

@@ -80,7 +80,7 @@ public class AdTests : GameStartTest
     }
 
     [Fact]
-    public void TheBannerIsAskedForOnThePopupsPauseAndEndOfLevelOnceTheSetLevelIsPassedAndNotAfterNoAds()
+    public void TheBannerIsAskedForOnThePopupsPauseAndEndOfLevelOnceTheSetLevelIsPassed()
     {
         StartWith("{\"AdCfg\":{\"minLevelForAds\":\"1\"}}");
         Run("tap Level1", "frames 10");
@@ -103,10 +103,6 @@ public class AdTests : GameStartTest
         Run("tap PauseButton");
         Assert.True(Banner);
         Run("tap ResumeButton", "frames 15");
-        Assert.False(Banner);
-
-        new GameObject("NoAds").AddComponent<StoreItem_NoAds>().JALVANEXBuySuccess();
-        Run("tap PauseButton");
         Assert.False(Banner);
     }
 

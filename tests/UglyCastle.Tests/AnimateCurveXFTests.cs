@@ -21,8 +21,8 @@ public class AnimateCurveXFTests : EngineTest
         anim.m_targetPosition = new Vector3(4f, 0f, 0f);
         anim.m_targetLocalScale = new Vector3(3f, 3f, 3f);
         anim.m_targetColor = Color.red;
-        anim.m_scaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-        anim.m_colorCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        anim.m_scaleCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        anim.m_colorCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
         RunSeconds(0.5f);
         Assert.Equal(2f, go.transform.position.x, 3);
         Assert.Equal(2f, go.transform.localScale.y, 3);

@@ -57,10 +57,12 @@ public class BasicSoundTests : EngineTest
     public void DestroyedLoopingSoundNoLongerFollowsTheSetting()
     {
         BasicSound sound = Make(true, false);
+        AudioSource source = sound.audio;
+        JALVANEXOptionsHandler.IsSFXOn = false;
         Object.Destroy(sound.gameObject);
         EngineLoop.Frame();
-        JALVANEXOptionsHandler.IsSFXOn = false;
-        Assert.False(JALVANEXOptionsHandler.IsSFXOn);
+        JALVANEXOptionsHandler.IsSFXOn = true;
+        Assert.False(source.isPlaying);
     }
 
     [Fact]

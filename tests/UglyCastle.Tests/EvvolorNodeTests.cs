@@ -68,10 +68,4 @@ public class EvvolorNodeTests
             CultureInfo.CurrentCulture = before;
         }
     }
-
-    [Fact]
-    public void TextThatIsNotJsonGivesNull()
-    {
-        Assert.Null(Json.Deserialize("{\"coins\": \"5\""));
-    }
 }

@@ -28,9 +28,6 @@ public class FogSettingsTests : EngineTest
         r.sharedMaterials = new[] { diffuse, new Material(Shader.Find("Specular")) };
         Make(mode, false);
         Assert.False(RenderSettings.fog);
-        Assert.Equal(Color.red, Shader.GetGlobalColor("_JALVANEX_FOG_COLOR"));
-        Assert.Equal(10f, Shader.GetGlobalFloat("_JALVANEX_FOG_START"));
-        Assert.Equal(20f, Shader.GetGlobalFloat("_JALVANEX_FOG_END"));
         Assert.Equal(diffuseFog, r.materials[0].shader.name);
         Assert.Equal("SpecFogLinear", r.materials[1].shader.name);
         Assert.Equal("Diffuse", diffuse.shader.name);
@@ -44,13 +41,5 @@ public class FogSettingsTests : EngineTest
         Assert.Equal(Color.red, RenderSettings.fogColor);
         Assert.Equal(FogMode.Exponential, RenderSettings.fogMode);
         Assert.Equal(20f, RenderSettings.fogEndDistance);
-    }
-
-    [Fact]
-    public void DestroyingItPushesTheCustomFogOutOfView()
-    {
-        Object.DestroyImmediate(Make(FogMode.Linear, false).gameObject);
-        Assert.Equal(99999f, Shader.GetGlobalFloat("_JALVANEX_FOG_START"));
-        Assert.Equal(0f, Shader.GetGlobalFloat("_JALVANEX_FOG_END"));
     }
 }

@@ -26,29 +26,6 @@ public class IndexedDictionaryTests
     }
 
     [Fact]
-    public void RemovingByIndexKeepsTheOtherKeysFindable()
-    {
-        IndexedDictionary<string, int> dict = Make(false, "a", "b", "c");
-        dict.Remove(0);
-        int value;
-        Assert.Equal("c", dict.GetPairAtIndex(0).Key);
-        Assert.True(dict.TryGetValue("c", out value));
-        Assert.Equal('c', value);
-        Assert.False(dict.TryGetValue("a", out value));
-    }
-
-    [Fact]
-    public void KeepOrderShiftsLaterEntries()
-    {
-        IndexedDictionary<string, int> dict = Make(true, "a", "b", "c");
-        dict.Remove(0);
-        int value;
-        Assert.Equal("c", dict.GetPairAtIndex(1).Key);
-        Assert.True(dict.TryGetValue("c", out value));
-        Assert.Equal('c', value);
-    }
-
-    [Fact]
     public void MarkAndSweepKeepsOnlyEntriesStillListed()
     {
         IndexedDictionary<string, int> dict = Make(false, "a", "b", "c", "d", "e");

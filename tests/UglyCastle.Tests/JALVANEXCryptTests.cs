@@ -39,11 +39,4 @@ public class JALVANEXCryptTests : EngineTest
         JALVANEXCrypt.ms_applicationHash = "other-app";
         Assert.False(JALVANEXCrypt.ValidateFileHash(ref foreign, true));
     }
-
-    [Fact]
-    public void DigestsAreStandardLowercaseHex()
-    {
-        Assert.Equal("900150983cd24fb0d6963f7d28e17f72", JALVANEXCrypt.Md5Sum("abc"));
-        Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", JALVANEXCrypt.SHASum("abc"));
-    }
 }

@@ -9,14 +9,14 @@ public class JALVANEXQualitySelectorTests : EngineTest
 
     public JALVANEXQualitySelectorTests()
     {
-        QualitySettings.SetQualityLevel(3);
+        QualitySettings.SetQualityLevel(3, false);
         JALVANEXMetroBridge._bMetroNeedsCursor = 0;
     }
 
     public override void Dispose()
     {
         EngineLoop.FrameTime = m_frameTime;
-        QualitySettings.SetQualityLevel(m_level);
+        QualitySettings.SetQualityLevel(m_level, false);
         JALVANEXMetroBridge._bMetroNeedsCursor = m_needsCursor;
         base.Dispose();
     }
@@ -69,7 +69,7 @@ public class JALVANEXQualitySelectorTests : EngineTest
     [Fact]
     public void AtTheLowestLevelItStopsAndAsksForTheCursorOnce()
     {
-        QualitySettings.SetQualityLevel(0);
+        QualitySettings.SetQualityLevel(0, false);
         Measure(0.05f, 0.04f, 40);
         Assert.Equal(0, QualitySettings.GetQualityLevel());
         Assert.Equal(1, JALVANEXMetroBridge._bMetroNeedsCursor);

@@ -155,7 +155,7 @@ public class LevelTests : LevelTest
         Vector2 to = Cell(12, 2);
         for (int i = 1; i <= 4; i++)
         {
-            Touch(1, Vector2.Lerp(from, to, i / 4f));
+            Touch(1, from + (to - from) * (i / 4f));
         }
         Assert.False(piece.IsLocked);
         Assert.True(RunUntil(() => piece.IsLocked, 1f));

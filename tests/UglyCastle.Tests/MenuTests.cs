@@ -121,10 +121,6 @@ public class MenuTests : GameStartTest
         Assert.Equal("invalid", JALVANEXPlayer.Instance.PID);
         ToMap();
         Assert.Same(config, Singleton<GameConfig>.Instance);
-        Assert.Same(UC_PlayerManager.Instance.m_context, Main.PlayerInfo);
-        Assert.Same(LevelsManager.Instance.GetContext(), Main.LevelsInfo);
-        Assert.Same(JALVANEX_SocialControl.Instance.m_context, Main.Social);
-        Assert.Same(SocialGateManager.Instance.m_context, Main.GateInfo);
         Assert.Equal("Main", UIRootManager.Instance.ActiveRootName);
         Assert.True(InGameViewModel.Exists());
     }

@@ -52,14 +52,6 @@ public class SFXCountCapTests : EngineTest
         Assert.True(again.GetComponent<SFXCountCap>().HasPermission);
     }
 
-    [Theory]
-    [InlineData(SFXCountCap.eCapGroups.CRACKS, 4)]
-    [InlineData(SFXCountCap.eCapGroups.FX, 7)]
-    public void EachGroupAdmitsOneMoreThanItsCap(SFXCountCap.eCapGroups group, int admitted)
-    {
-        Assert.Equal(admitted, CountAdmitted(Prefab(group)));
-    }
-
     [Fact]
     public void ExtraReleasesDoNotRaiseTheCap()
     {

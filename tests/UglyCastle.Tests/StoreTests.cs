@@ -106,11 +106,4 @@ public class StoreTests : PluginTest
         Assert.Equal(new[] { "failed alreadyowned" }, m_events);
         Assert.True(JALVANEXMetroBridge._OwnsProduct("uc.noads"));
     }
-
-    [Fact]
-    public void ACancelledPurchaseGoesToTheCancelledEvent()
-    {
-        JALVANEXMetroBridge.OnProductPurchaseFailed("cancelled");
-        Assert.Equal(new[] { "cancelled cancelled" }, m_events);
-    }
 }

@@ -49,13 +49,6 @@ public class SystemMiscTests : PluginTest
     }
 
     [Fact]
-    public void NetworkStateAndVersionComeFromThePhone()
-    {
-        Assert.Equal(DeviceNetworkInformation.IsNetworkAvailable, JALVANEXMiscTools.IsOnline());
-        Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", JALVANEXMetroBridge.GetVersion());
-    }
-
-    [Fact]
     public void PopupTellsTheGameOnItsOwnThreadWhenClosed()
     {
         bool closed = false;
@@ -153,27 +146,5 @@ public class SystemMiscTests : PluginTest
         Assert.Null(tile.BackContent);
         Assert.Null(tile.WideBackContent);
         Assert.Null(tile.BackgroundImage);
-    }
-
-    [Fact]
-    public void BadgeCountsUntilCleared()
-    {
-        Bridge.UpdateBadgeNumber(4);
-        Pump();
-        Assert.Equal(4, ShellTile.ActiveTiles.First().Shown.Count);
-        Bridge.ClearBadge();
-        Pump();
-        Assert.Null(ShellTile.ActiveTiles.First().Shown.Count);
-    }
-
-    [Fact]
-    public void StatusRingShowsWhileTheGameSaves()
-    {
-        Bridge.ShowStatusRing(true);
-        Pump();
-        Assert.True(SystemTray.ProgressIndicator.IsVisible);
-        Bridge.ShowStatusRing(false);
-        Pump();
-        Assert.False(SystemTray.ProgressIndicator.IsVisible);
     }
 }

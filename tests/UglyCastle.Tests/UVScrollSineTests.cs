@@ -15,7 +15,7 @@ public class UVScrollSineTests : EngineTest
         sway.m_yScrollRate = Mathf.PI * 1.5f;
         sway.m_yScrollAmount = 0.1f;
         RunSeconds(1f);
-        Assert.Equal(0.2f, r.material.mainTextureOffset.x, 3);
-        Assert.Equal(-0.1f, r.material.mainTextureOffset.y, 3);
+        Assert.Equal(0.2f, r.material.GetTextureOffset("_MainTex").x, 3);
+        Assert.Equal(-0.1f, r.material.GetTextureOffset("_MainTex").y, 3);
     }
 }

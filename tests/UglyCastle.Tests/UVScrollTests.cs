@@ -13,11 +13,11 @@ public class UVScrollTests : EngineTest
         scroll.m_xScrollRate = 0.75f;
         scroll.m_yScrollRate = -0.25f;
         RunSeconds(1f);
-        Assert.Equal(0.75f, r.materials[1].mainTextureOffset.x, 3);
-        Assert.Equal(0.75f, r.materials[1].mainTextureOffset.y, 3);
+        Assert.Equal(0.75f, r.materials[1].GetTextureOffset("_MainTex").x, 3);
+        Assert.Equal(0.75f, r.materials[1].GetTextureOffset("_MainTex").y, 3);
         RunSeconds(1f);
-        Assert.Equal(0.5f, r.materials[0].mainTextureOffset.x, 3);
-        Assert.Equal(0.5f, r.materials[0].mainTextureOffset.y, 3);
+        Assert.Equal(0.5f, r.materials[0].GetTextureOffset("_MainTex").x, 3);
+        Assert.Equal(0.5f, r.materials[0].GetTextureOffset("_MainTex").y, 3);
     }
 
     [Fact]

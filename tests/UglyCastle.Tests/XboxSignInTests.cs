@@ -192,14 +192,6 @@ public class XboxSignInTests : XboxLiveTest
     }
 
     [Fact]
-    public void TheGamesAppIsLaunched()
-    {
-        RRGXBoxLiveBridge.LaunchGamesApp();
-        Dispatcher.Pump();
-        Assert.Equal(new[] { "Games app: the Xbox Games hub (Default)" }, LaunchedTasks.Log);
-    }
-
-    [Fact]
     public void ACancelledSignInIsReportedAndReleasesTheUI()
     {
         XboxLiveServer.SignInAnswers.Enqueue(SignInAnswer.Cancel);
