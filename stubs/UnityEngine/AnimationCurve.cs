@@ -13,14 +13,6 @@ namespace UnityEngine
             outTangent = 0f;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
-        }
-
         public float time { get; set; }
         public float value { get; set; }
         public float inTangent { get; set; }
@@ -49,8 +41,6 @@ namespace UnityEngine
                 m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        public int length => m_Keys.Count;
 
         public float Evaluate(float time)
         {
@@ -89,51 +79,6 @@ namespace UnityEngine
             float h01 = -2f * s3 + 3f * s2;
             float h11 = s3 - s2;
             return h00 * k0.value + h10 * dt * m0 + h01 * k1.value + h11 * dt * m1;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < m_Keys.Count && m_Keys[index].time < key.time)
-            {
-                index++;
-            }
-            if (index < m_Keys.Count && m_Keys[index].time == key.time)
-            {
-                return -1;
-            }
-            m_Keys.Insert(index, key);
-            return index;
-        }
-
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index < 0 || m_Keys.Count < 2)
-            {
-                return index;
-            }
-            float slope;
-            if (index == 0)
-            {
-                slope = Slope(m_Keys[0], m_Keys[1]);
-            }
-            else if (index == m_Keys.Count - 1)
-            {
-                slope = Slope(m_Keys[index - 1], m_Keys[index]);
-            }
-            else
-            {
-                slope = 0.5f * (Slope(m_Keys[index - 1], m_Keys[index]) + Slope(m_Keys[index], m_Keys[index + 1]));
-            }
-            m_Keys[index] = new Keyframe(time, value, slope, slope);
-            return index;
-        }
-
-        private static float Slope(Keyframe a, Keyframe b)
-        {
-            float dt = b.time - a.time;
-            return dt == 0f ? 0f : (b.value - a.value) / dt;
         }
     }
 }

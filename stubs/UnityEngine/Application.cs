@@ -6,16 +6,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        MetroPlayerARM = 20,
-        WP8Player = 26
-    }
-
     public static class Application
     {
         private static readonly List<KeyValuePair<string, Action>> ms_levels = new List<KeyValuePair<string, Action>>();
@@ -36,11 +26,6 @@ namespace UnityEngine
         }
 
         public static bool isQuitting { get; private set; }
-
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.WP8Player; }
-        }
 
         public static bool runInBackground { get; set; }
 
@@ -79,20 +64,10 @@ namespace UnityEngine
             ms_pendingAdditive = false;
         }
 
-        public static void LoadLevel(int index)
-        {
-            LoadLevel(ms_levels[index].Key);
-        }
-
         public static void LoadLevelAdditive(string name)
         {
             ms_pendingLevel = name;
             ms_pendingAdditive = true;
-        }
-
-        public static void LoadLevelAdditive(int index)
-        {
-            LoadLevelAdditive(ms_levels[index].Key);
         }
 
         /// <summary>Loads the level asked for during the last frame.</summary>

@@ -178,11 +178,6 @@ namespace UnityEngine
             ms_level = Mathf.Clamp(index, 0, names.Length - 1);
         }
 
-        public static void DecreaseLevel()
-        {
-            DecreaseLevel(false);
-        }
-
         public static void DecreaseLevel(bool applyExpensiveChanges)
         {
             SetQualityLevel(ms_level - 1, applyExpensiveChanges);
@@ -193,21 +188,9 @@ namespace UnityEngine
     {
         private static readonly string[] ms_names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
 
-        public int value;
-
         public static int NameToLayer(string layerName)
         {
             return Array.IndexOf(ms_names, layerName);
-        }
-
-        public static implicit operator int(LayerMask mask)
-        {
-            return mask.value;
-        }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            return new LayerMask { value = intVal };
         }
     }
 }

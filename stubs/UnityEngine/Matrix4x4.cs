@@ -20,19 +20,6 @@ namespace UnityEngine
         public float m23;
         public float m33;
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                m.m00 = 1f;
-                m.m11 = 1f;
-                m.m22 = 1f;
-                m.m33 = 1f;
-                return m;
-            }
-        }
-
         public Vector3 MultiplyVector(Vector3 v)
         {
             return new Vector3(

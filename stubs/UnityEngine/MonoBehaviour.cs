@@ -33,10 +33,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_owner;
@@ -264,15 +260,6 @@ namespace UnityEngine
             return StartCoroutine((IEnumerator)routine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in m_coroutines.Where(c => c.m_routine == routine).ToArray())
-            {
-                c.m_done = true;
-                m_coroutines.Remove(c);
-            }
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null)
@@ -314,19 +301,9 @@ namespace UnityEngine
             m_invokes.Clear();
         }
 
-        public void CancelInvoke(string methodName)
-        {
-            m_invokes.RemoveAll(i => i.Method == methodName);
-        }
-
         public bool IsInvoking()
         {
             return m_invokes.Count > 0;
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return m_invokes.Any(i => i.Method == methodName);
         }
 
         internal void RunInvokes()

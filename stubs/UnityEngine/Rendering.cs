@@ -101,11 +101,6 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        public Vector2 mainTextureOffset
-        {
-            set { SetTextureOffset("_MainTex", value); }
-        }
-
         public Vector2 mainTextureScale
         {
             get { return GetTextureScale("_MainTex"); }
@@ -126,16 +121,6 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color color)
         {
             m_properties[propertyName] = color;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            return Get(propertyName, 0f);
-        }
-
-        public void SetFloat(string propertyName, float value)
-        {
-            m_properties[propertyName] = value;
         }
 
         public Texture GetTexture(string propertyName)
@@ -190,10 +175,6 @@ namespace UnityEngine
             width = png ? (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19] : 8;
             height = png ? (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23] : 8;
             return png;
-        }
-
-        public void Apply()
-        {
         }
     }
 
@@ -306,12 +287,6 @@ namespace UnityEngine
         public static Camera[] allCameras
         {
             get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
-        }
-
-        public Rect rect
-        {
-            get { return m_rect; }
-            set { m_rect = value; }
         }
 
         public Rect pixelRect

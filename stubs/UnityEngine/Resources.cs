@@ -21,11 +21,6 @@ namespace UnityEngine
         {
             get { return new System.Text.UTF8Encoding(false).GetString(m_bytes).TrimStart('\uFEFF'); }
         }
-
-        public byte[] bytes
-        {
-            get { return m_bytes; }
-        }
     }
 
     public static class Resources

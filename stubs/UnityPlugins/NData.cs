@@ -86,11 +86,6 @@ namespace EZData
         {
         }
 
-        public Property(T value)
-        {
-            m_value = value;
-        }
-
         public virtual T GetValue()
         {
             return m_value;
@@ -124,8 +119,6 @@ namespace EZData
     {
         private T m_value;
 
-        public event NotifyPropertyChanged OnChange;
-
         public VariableContext(T value)
         {
             m_value = value;
@@ -137,10 +130,6 @@ namespace EZData
             set
             {
                 m_value = value;
-                if (OnChange != null)
-                {
-                    OnChange();
-                }
             }
         }
 
@@ -155,8 +144,6 @@ namespace EZData
         private readonly List<T> m_items = new List<T>();
         private readonly bool m_autoSelect;
         private int m_selectedIndex = -1;
-
-        public event NotifyPropertyChanged OnSelectionChange;
 
         public Collection(bool autoSelect)
         {
@@ -191,10 +178,6 @@ namespace EZData
         public void SelectItem(int index)
         {
             m_selectedIndex = index >= 0 && index < m_items.Count ? index : -1;
-            if (OnSelectionChange != null)
-            {
-                OnSelectionChange();
-            }
         }
 
         public int SelectedIndex

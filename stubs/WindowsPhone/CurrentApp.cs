@@ -62,11 +62,6 @@ namespace Windows.ApplicationModel.Store
         {
         }
 
-        public bool IsActive
-        {
-            get { return true; }
-        }
-
         public bool IsTrial
         {
             get { return true; }

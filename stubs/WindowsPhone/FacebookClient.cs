@@ -101,11 +101,7 @@ namespace Facebook
         {
             string value;
             AccessToken = parameters.TryGetValue("access_token", out value) ? value : null;
-            Code = parameters.TryGetValue("code", out value) ? value : null;
-            State = parameters.TryGetValue("state", out value) ? value : null;
             Error = parameters.TryGetValue("error", out value) ? value : null;
-            ErrorReason = parameters.TryGetValue("error_reason", out value) ? value : null;
-            ErrorDescription = parameters.TryGetValue("error_description", out value) ? value : null;
             long seconds;
             if (parameters.TryGetValue("expires_in", out value) && long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out seconds) && seconds > 0)
             {
@@ -121,15 +117,7 @@ namespace Facebook
 
         public DateTime Expires { get; private set; }
 
-        public string Code { get; private set; }
-
-        public string State { get; private set; }
-
         public string Error { get; private set; }
-
-        public string ErrorReason { get; private set; }
-
-        public string ErrorDescription { get; private set; }
 
         public bool IsSuccess
         {

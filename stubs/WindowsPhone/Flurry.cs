@@ -29,12 +29,8 @@ namespace FlurryWP8SDK
         public const string LogFile = "flurry_log.txt";
         private static readonly HashSet<string> ms_timedEvents = new HashSet<string>();
 
-        /// <summary>The API key of the running session, or null before StartSession.</summary>
-        public static string SessionKey { get; private set; }
-
         public static void StartSession(string apiKey)
         {
-            SessionKey = apiKey;
             Write("StartSession " + apiKey);
         }
 

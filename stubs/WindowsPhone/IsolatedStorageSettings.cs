@@ -49,21 +49,6 @@ namespace System.IO.IsolatedStorage
             set { m_values[key] = value; }
         }
 
-        public int Count
-        {
-            get { return m_values.Count; }
-        }
-
-        public bool Contains(string key)
-        {
-            return m_values.ContainsKey(key);
-        }
-
-        public void Add(string key, object value)
-        {
-            m_values.Add(key, value);
-        }
-
         public bool Remove(string key)
         {
             return m_values.Remove(key);

@@ -25,11 +25,6 @@ namespace System.Windows
         /// <summary>Host and test hook: the user's answers to the boxes shown, used in order.</summary>
         public static readonly Queue<MessageBoxResult> Answers = new Queue<MessageBoxResult>();
 
-        public static MessageBoxResult Show(string messageBoxText)
-        {
-            return Show(messageBoxText, "", MessageBoxButton.OK);
-        }
-
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {
             MessageBoxResult answer;

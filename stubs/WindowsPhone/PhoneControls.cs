@@ -173,8 +173,6 @@ namespace Microsoft.Phone.Controls
 
         public event LoadCompletedEventHandler LoadCompleted;
 
-        public event NavigationFailedEventHandler NavigationFailed;
-
         /// <summary>Loads the address on the UI thread's dispatcher, as the phone's browser does.</summary>
         public void Navigate(Uri uri)
         {
@@ -192,11 +190,6 @@ namespace Microsoft.Phone.Controls
         {
             if (!uri.IsAbsoluteUri)
             {
-                var failed = new NavigationFailedEventArgs(uri, new ArgumentException("The browser loads only absolute addresses: " + uri.OriginalString));
-                if (NavigationFailed != null)
-                {
-                    NavigationFailed(this, failed);
-                }
                 return;
             }
             Console.WriteLine("[WebBrowser] " + uri.AbsoluteUri);

@@ -13,19 +13,6 @@ namespace Microsoft.Phone.Shell
         public string Title { get; set; }
     }
 
-    public class StandardTileData : ShellTileData
-    {
-        public int? Count { get; set; }
-
-        public Uri BackgroundImage { get; set; }
-
-        public string BackTitle { get; set; }
-
-        public string BackContent { get; set; }
-
-        public Uri BackBackgroundImage { get; set; }
-    }
-
     public class FlipTileData : ShellTileData
     {
         public int? Count { get; set; }
@@ -48,7 +35,6 @@ namespace Microsoft.Phone.Shell
 
         private ShellTile()
         {
-            NavigationUri = new Uri("/", UriKind.Relative);
         }
 
         /// <summary>The app's tiles; the first is the app's own tile, present whether pinned or not.</summary>
@@ -56,8 +42,6 @@ namespace Microsoft.Phone.Shell
         {
             get { return new[] { ms_appTile }; }
         }
-
-        public Uri NavigationUri { get; private set; }
 
         /// <summary>Stand-in addition: what the tile shows now (every field merged from the updates so far).</summary>
         public FlipTileData Shown
@@ -76,22 +60,12 @@ namespace Microsoft.Phone.Shell
                 throw new ArgumentNullException("data");
             }
             m_shown.Title = Merge(m_shown.Title, data.Title);
-            var standard = data as StandardTileData;
             var flip = data as FlipTileData;
-            if (standard != null)
-            {
-                Apply(standard.Count, standard.BackgroundImage, standard.BackTitle, standard.BackContent, null, standard.BackBackgroundImage);
-            }
-            else if (flip != null)
+            if (flip != null)
             {
                 Apply(flip.Count, flip.BackgroundImage, flip.BackTitle, flip.BackContent, flip.WideBackContent, flip.BackBackgroundImage);
             }
             Console.WriteLine("[Tile] title=" + m_shown.Title + " count=" + (m_shown.Count ?? 0) + " back=" + m_shown.BackTitle + " | " + m_shown.BackContent);
-        }
-
-        public void Delete()
-        {
-            throw new InvalidOperationException("The app's own tile cannot be deleted.");
         }
 
         private void Apply(int? count, Uri image, string backTitle, string backContent, string wideBackContent, Uri backImage)
@@ -125,8 +99,6 @@ namespace Microsoft.Phone.Shell
         public bool IsIndeterminate { get; set; }
 
         public string Text { get; set; }
-
-        public double Value { get; set; }
 
         public bool IsVisible
         {

@@ -41,14 +41,11 @@ namespace Microsoft.Phone.Tasks
             ContentType = MarketplaceContentType.Applications;
         }
 
-        /// <summary>The product to show; null shows this app.</summary>
-        public string ContentIdentifier { get; set; }
-
         public MarketplaceContentType ContentType { get; set; }
 
         public void Show()
         {
-            LaunchedTasks.Add("MarketplaceDetailTask: " + (ContentIdentifier ?? "this app") + " (" + ContentType + ")");
+            LaunchedTasks.Add("MarketplaceDetailTask: this app (" + ContentType + ")");
         }
     }
 

@@ -15,20 +15,8 @@ namespace Microsoft.Xna.Framework
 
 namespace Microsoft.Xna.Framework.Media
 {
-    public enum MediaState
-    {
-        Stopped,
-        Playing,
-        Paused
-    }
-
     public static class MediaPlayer
     {
-        public static MediaState State
-        {
-            get { return MediaState.Stopped; }
-        }
-
         /// <summary>The host's part: set while another app's music plays.</summary>
         public static bool OtherMusicPlaying;
 
