@@ -33,8 +33,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, Shader> ms_shaders = new Dictionary<string, Shader>();
-        internal static readonly Dictionary<string, Color> ms_globalColors = new Dictionary<string, Color>();
-        internal static readonly Dictionary<string, float> ms_globalFloats = new Dictionary<string, float>();
 
         private Shader(string name)
         {
@@ -53,24 +51,10 @@ namespace UnityEngine
 
         public static void SetGlobalColor(string propertyName, Color color)
         {
-            ms_globalColors[propertyName] = color;
         }
 
         public static void SetGlobalFloat(string propertyName, float value)
         {
-            ms_globalFloats[propertyName] = value;
-        }
-
-        public static Color GetGlobalColor(string propertyName)
-        {
-            Color c;
-            return ms_globalColors.TryGetValue(propertyName, out c) ? c : Color.black;
-        }
-
-        public static float GetGlobalFloat(string propertyName)
-        {
-            float f;
-            return ms_globalFloats.TryGetValue(propertyName, out f) ? f : 0f;
         }
     }
 
@@ -117,12 +101,6 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get { return GetTextureOffset("_MainTex"); }
-            set { SetTextureOffset("_MainTex", value); }
-        }
-
         public Vector2 mainTextureScale
         {
             get { return GetTextureScale("_MainTex"); }
@@ -143,16 +121,6 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color color)
         {
             m_properties[propertyName] = color;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            return Get(propertyName, 0f);
-        }
-
-        public void SetFloat(string propertyName, float value)
-        {
-            m_properties[propertyName] = value;
         }
 
         public Texture GetTexture(string propertyName)
@@ -207,10 +175,6 @@ namespace UnityEngine
             width = png ? (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19] : 8;
             height = png ? (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23] : 8;
             return png;
-        }
-
-        public void Apply()
-        {
         }
     }
 
@@ -323,12 +287,6 @@ namespace UnityEngine
         public static Camera[] allCameras
         {
             get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
-        }
-
-        public Rect rect
-        {
-            get { return m_rect; }
-            set { m_rect = value; }
         }
 
         public Rect pixelRect

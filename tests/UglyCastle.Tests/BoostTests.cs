@@ -354,8 +354,8 @@ public class BoostTests : LevelTest
         piece.transform.localPosition = bm.GetLocalGridPos(8, 10);
         piece.ActivatePiece();
         // The roulette rides on the shape it has dealt last.
-        Assert.True(RunUntil(() => roulette.GetComponentInParent<BlockPiece>().IsLocked, 10f));
-        piece = roulette.GetComponentInParent<BlockPiece>();
+        Assert.True(RunUntil(() => roulette.gameObject.GetComponentInParent<BlockPiece>().IsLocked, 10f));
+        piece = roulette.gameObject.GetComponentInParent<BlockPiece>();
         RunSeconds(3f);
         Assert.True(piece != null && piece.IsLocked);
     }

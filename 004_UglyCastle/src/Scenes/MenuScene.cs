@@ -37,10 +37,9 @@ namespace UglyCastle.Scenes
             GameObject drawer = SceneKit.Obj("SettingsDrawer", root.transform);
             MapControlUI map = Map(root.transform, viewModel);
             Menu(root.transform, viewModel, map, drawer);
-            BoostScenes.AddToMap(root.transform, viewModel);
+            BoostScenes.AddToMap();
             StoreScenes.AddToMap(root.transform, viewModel);
             SocialScenes.AddToMap(root.transform, viewModel);
-            AdScenes.AddToMap(root.transform, viewModel);
             Popups(popups);
         }
 
