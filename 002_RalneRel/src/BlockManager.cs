@@ -1281,7 +1281,8 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
             bp.UpdateGridForAllBlocks();
         }
 
-        bp.IsDropping = false;
+        // A random piece swapped in while held falls on outside drag mode, as a held piece does there.
+        bp.IsDropping = randomBlock && m_mode != MoveMode.DRAG;
     }
 
     /// <summary>

@@ -35,8 +35,8 @@ public class RandomBlockRoulette : MonoBehaviour {
 		while(true) {
 			bool isDelivered 	= false;
 			if (m_deliveryPiece != null) {
-				//Delivered
-				if (m_deliveryPiece.State == BlockPiece.eBlockState.IDLE || m_deliveryPiece.State == BlockPiece.eBlockState.DROPPING)	{
+				//Delivered (WAITING is a falling piece's pause between steps outside drag mode)
+				if (m_deliveryPiece.State == BlockPiece.eBlockState.IDLE || m_deliveryPiece.State == BlockPiece.eBlockState.DROPPING || m_deliveryPiece.State == BlockPiece.eBlockState.WAITING)	{
 					isDelivered = true;
 				}
 				//Unused by player
@@ -50,8 +50,8 @@ public class RandomBlockRoulette : MonoBehaviour {
 				}
 			}
 			
-			//Instantiate a new block(if not delivered or dropping)
-			if(!isDelivered || m_deliveryPiece.State == BlockPiece.eBlockState.DROPPING) {
+			//Instantiate a new block(if not delivered or falling)
+			if(!isDelivered || m_deliveryPiece.State != BlockPiece.eBlockState.IDLE) {
 				GameObject 	go 		= Instantiate(m_pieces[m_index].gameObject, transform.position, transform.rotation) as GameObject;
 				BlockPiece 	newPiece = go.GetComponent<BlockPiece>();
 				

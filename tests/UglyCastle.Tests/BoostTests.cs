@@ -361,6 +361,30 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void ARandomPieceOnTheSlideLevelChangesShapeAsItFallsAndStaysWhereItLands()
+    {
+        Boost(Type.BLOCK_RANDOM).Unlock();
+        LevelsManager.Instance.GetContext().P_MaxUnlockedLevel = 1;
+        Run("tap Level2", "frames 10", "tap LevelPlayButton", "frames 3");
+        RandomBlockRoulette roulette = null;
+        Assert.True(RunUntil(() => (roulette = Object.FindObjectOfType<RandomBlockRoulette>()) != null, 20f));
+        // The piece the roulette rides: the placeholder it came on, then each shape it deals in
+        // the last one's place as it falls.
+        var shapes = new System.Collections.Generic.HashSet<BlockPiece>();
+        BlockPiece piece = null;
+        Assert.True(RunUntil(() =>
+        {
+            piece = roulette.transform.parent.GetComponent<BlockPiece>();
+            shapes.Add(piece);
+            return piece.IsLocked;
+        }, 30f));
+        Assert.True(shapes.Count >= 3);
+        RunSeconds(3f);
+        Assert.True(piece != null && piece.IsLocked);
+        Assert.True(RunUntil(() => BlockManager.Instance.GrabbedPiece != null && BlockManager.Instance.GrabbedPiece != piece, 10f));
+    }
+
+    [Fact]
     public void AWonLevelRevealsTheBlockItUnlocksThenItsButtons()
     {
         LevelsManager.Instance.GetContext().P_MaxUnlockedLevel = 3;
