@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UglyCastle.Scenes;
 using UnityEngine;
@@ -370,7 +371,7 @@ public class BoostTests : LevelTest
         Assert.True(RunUntil(() => (roulette = Object.FindObjectOfType<RandomBlockRoulette>()) != null, 20f));
         // The piece the roulette rides: the placeholder it came on, then each shape it deals in
         // the last one's place as it falls.
-        var shapes = new System.Collections.Generic.HashSet<BlockPiece>();
+        var shapes = new HashSet<BlockPiece>();
         BlockPiece piece = null;
         Assert.True(RunUntil(() =>
         {
