@@ -148,6 +148,7 @@ namespace ValsaVia
             if ( uri.AbsoluteUri.StartsWith(_redirectUri))
             {
                 WebViewModel.Instance.m_onWebViewLoaded -= this.CheckShowDialogRedirect;
+                WebViewModel.Instance.m_onWebViewManualClose -= this.OnDialogClose;
                 JALVANEXMetroBridge.CloseWebFrame();
 
                 if( res == null )
@@ -165,6 +166,7 @@ namespace ValsaVia
         void OnDialogClose()
         {
             WebViewModel.Instance.m_onWebViewManualClose -= this.OnDialogClose;
+            WebViewModel.Instance.m_onWebViewLoaded -= this.CheckShowDialogRedirect;
             WindowsPlugin.RunOnAppThread( delegate()
             {
                 JALVANEXFacebook._metroOnDialogResult( false, "closed" );
@@ -178,7 +180,7 @@ namespace ValsaVia
 
             foreach (var kvp in paramsDict)
             {
-                dialogUrl += "&" + kvp.Key + "=" + kvp.Value;
+                dialogUrl += "&" + kvp.Key + "=" + Uri.EscapeDataString( kvp.Value ?? "" );
             }
 
             WebViewModel.Instance.m_onWebViewLoaded += this.CheckShowDialogRedirect;

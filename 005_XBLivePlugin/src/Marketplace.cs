@@ -2,6 +2,7 @@ using Microsoft.Xbox.Marketplace;
 using ValsaVia;
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Windows.Foundation;
 using UnityEngine;
 
@@ -17,7 +18,7 @@ namespace XBLivePlugin
         /// Maps the id strings sent to the game back to Guids. BuyOffer only works for offers seen
         /// in an earlier GetOffers.
         /// </summary>
-        Dictionary<string, Guid> m_stringGuidMap = new Dictionary<string, Guid>();
+        ConcurrentDictionary<string, Guid> m_stringGuidMap = new ConcurrentDictionary<string, Guid>();
 
         public Marketplace()
         {

@@ -119,16 +119,16 @@ namespace XBLivePlugin
         }
 
         /// <summary>
-        /// The block counter is raised before the re-entry check, so a second call while signing in
-        /// raises it without a matching decrement.
+        /// A second call while signing in does nothing; the first raises the block counter, and its
+        /// completion lowers it.
         /// </summary>
         public void SignIn()
         {
-			++JALVANEXMetroBridge._bMetroBlockUI;
             if (IsSigningIn)
             {
                 return;
             }
+			++JALVANEXMetroBridge._bMetroBlockUI;
 			IsSigningIn = true;
 			try
 			{
@@ -282,7 +282,8 @@ namespace XBLivePlugin
 					m_bIsSigningOut = false;
 					WindowsPlugin.RunOnAppThread(delegate()
 					{
-						RRGXBoxLiveBridge.OnSignoutFail(GetErrorString(e.HResult));
+						if(RRGXBoxLiveBridge.OnSignoutFail != null)
+							RRGXBoxLiveBridge.OnSignoutFail(GetErrorString(e.HResult));
 					});
 				}
             }

@@ -120,4 +120,32 @@ public class FacebookTests : PluginTest
         Assert.Equal("closed", result);
         Assert.Same(m_home, Frame.Content);
     }
+
+    [Fact]
+    public void DialogParametersReachFacebookWhole()
+    {
+        SignIn();
+        m_fb.SendAppRequests("100000000000002", "Lives & help", "Bricks & mortar? Send me a life", "life");
+        Pump();
+        Assert.Contains("\tlife\tBricks & mortar? Send me a life", File.ReadAllText(Path.Combine(DataPath, "facebook_requests.txt")));
+    }
+
+    [Fact]
+    public void EachDialogReportsItsResultOnce()
+    {
+        SignIn();
+        int results = 0;
+        JALVANEXFacebook.m_onDialogResult = (ok, url) => results++;
+        m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
+        Pump();
+        Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = true;
+        m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
+        Pump();
+        Assert.False(Frame.RaiseBackKeyPress());
+        Pump();
+        Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.FlightMode = false;
+        m_fb.SendAppRequests("100000000000002", "Lives", "Send me a life", "life");
+        Pump();
+        Assert.Equal(3, results);
+    }
 }

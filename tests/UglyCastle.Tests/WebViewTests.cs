@@ -48,4 +48,14 @@ public class WebViewTests : PluginTest
         Assert.Same(m_home, Frame.Content);
         Assert.False(Frame.CanGoBack);
     }
+
+    [Fact]
+    public void OpensAnAddressGivenAsTextWhole()
+    {
+        string news = "https://www.example.com/news?from=game&lang=en#top";
+        JALVANEXMetroBridge._OpenURLFrame(news);
+        Pump();
+        WebViewPage page = Assert.IsType<WebViewPage>(Frame.Content);
+        Assert.Equal(new Uri(news), ((WebBrowser)page.FindName("webBrowser1")).Source);
+    }
 }

@@ -29,7 +29,7 @@ namespace ValsaVia.Pages
         {
             WindowsPlugin.RunOnUIThread( () =>
             {
-                Uri url = new Uri( "/Pages/WebViewPage.xaml" + (webUrl != null ?"?dest=" + webUrl : ""), UriKind.Relative );
+                Uri url = new Uri( "/Pages/WebViewPage.xaml" + (webUrl != null ?"?dest=" + Uri.EscapeDataString( webUrl ) : ""), UriKind.Relative );
                 WindowsPlugin.RootFrame.Navigate( url );
             } );
         }
