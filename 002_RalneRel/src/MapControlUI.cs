@@ -240,9 +240,11 @@ public class MapControlUI : MonoSingleton<MapControlUI>
 			Debug.LogError ("something has gone wrong, no current and/or new level found on map");
 		}
 
-		if(currentLevelTransform == newLevelTransform)
+		// With nowhere to walk to, the move ends here, which lifts the input blocker and Back's lock.
+		if(currentLevelTransform == newLevelTransform || newLevelTransform == null)
 		{
 			DoneMovingToNewLevel();
+			yield break;
 		}
 		
 		// Assumes each level or gate is a child of an area, which is itself a child of the map.

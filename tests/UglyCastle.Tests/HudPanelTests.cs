@@ -107,6 +107,17 @@ public class HudPanelTests : GameStartTest
     }
 
     [Fact]
+    public void AWalkWithNoNodeOnTheMapToGoToEndsAndGivesTheMapBack()
+    {
+        ToLevel(0);
+        System.Array.Find(MapControlUI.Instance.GetComponentsInChildren<MapLevel>(true), l => l.m_levelNum == 1).m_levelNum = -1;
+        Win(0);
+        Run("frames 60", "tap EOGNextButton", "frames 95");
+        Assert.False(Shown("InputBlocker"));
+        Assert.True(JALVANEX_UIDeviceBackButton.sIsBackButtonEnabled);
+    }
+
+    [Fact]
     public void AfterTheLastLevelTheUnderConstructionPanelShowsOnce()
     {
         ToMap();
