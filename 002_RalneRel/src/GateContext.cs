@@ -137,9 +137,8 @@ public class GateContext : Context
                 var portrait = FriendPortraitCollection.GetItem(i);
                 string imageUrl = portrait.P_ImageURLProperty.GetPlayerNodeFrom(localNode).AsString();
 
-                // Stops once the required count is reached so AcquireFriend stays within the
-                // portrait slots.
-                if ((FriendsAcquired < SocialGateManagerContext.FriendsRequired) && preRegistered.Add(imageUrl))
+                // Stops once the slots are full so AcquireFriend stays within the portrait slots.
+                if ((FriendsAcquired < FriendPortraitCollection.Count) && preRegistered.Add(imageUrl))
                 {
                     AcquireFriend(imageUrl);
                 }

@@ -89,9 +89,9 @@ public class SocialGateManagerContext : Context
 
         var curr = GetCurrentGate();
 
-        // Help past the required count is ignored so AcquireFriend never indexes beyond the
-        // portrait slots.
-        if (curr != null && curr.FriendsAcquired < FriendsRequired)
+        // Help past the gate's own portrait slots is ignored so AcquireFriend never indexes beyond
+        // them; a friend count raised later does not add slots to a gate already built.
+        if (curr != null && curr.FriendsAcquired < curr.FriendPortraitCollection.Count)
             curr.AcquireFriend(url);
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Windows.ApplicationModel.Store;
 using UnityEngine;
 using Xunit;
@@ -89,6 +90,30 @@ public class GateTests : LevelTest
         // The mountains open with the gate, and the player's wall tells of it.
         Assert.False(Shown("Lock2"));
         Assert.Contains("\tUnlocked Kingdom 2!\t", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "phone", "facebook_feed.txt")));
+    }
+
+    [Fact]
+    public void HelpPastTheGatesPortraitsIsLeftWhenTheFriendsNeededRiseAfterItWasBuilt()
+    {
+        ToMap();
+        ReachGate();
+        Func<string, Dictionary<string, Dictionary<string, string>>> gatesData = n => new Dictionary<string, Dictionary<string, string>>
+        {
+            { "GatesData", new Dictionary<string, string> { { "frndsReq", n } } },
+        };
+        RRGABTestManager.Instance.ReceiveABTestData(gatesData("5"));
+        try
+        {
+            for (int i = 1; i <= 4; i++)
+            {
+                SocialGateManager.Instance.m_context.ReceiveFriendHelp("10000000000000" + i);
+            }
+            Assert.Equal(3, Gate.FriendsAcquired);
+        }
+        finally
+        {
+            RRGABTestManager.Instance.ReceiveABTestData(gatesData("3"));
+        }
     }
 
     [Fact]
