@@ -351,8 +351,8 @@ public class UCRequests : Singleton<UCRequests>
 
     private void CacheLocal()
     {
-        // An empty list is never written, so the previous cache stays in PlayerExtra once all
-        // requests are gone.
+        // An empty list is written as an empty cache, so requests handled or gone from the server
+        // do not come back from PlayerExtra.
         if (m_activeRequests.Count > 0)
         {
             List<EvvolorNode> cachedRequests = new List<EvvolorNode>();
@@ -371,6 +371,11 @@ public class UCRequests : Singleton<UCRequests>
 
             AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["cachedRequests"].SetValue(cachedRequests);
 			AutoCreatedSingleton<JALVANEXPlayer>.Instance.SetDirty();
+        }
+        else
+        {
+            AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerExtra["cachedRequests"].SetValue(new List<EvvolorNode>());
+            AutoCreatedSingleton<JALVANEXPlayer>.Instance.SetDirty();
         }
     }
     private void RestoreFromCache()
@@ -545,10 +550,11 @@ public class UCRequests : Singleton<UCRequests>
         {
             RequestContext q = r.GetItem(i);
 
-            // Deletes only on the backend; m_activeRequests is left as is, and that unchanged list
-            // is cached and broadcast.
+            // Deleted on the backend and from m_activeRequests, so the list cached and broadcast
+            // below no longer holds it.
             if (q.m_request.reqtype == nType){
 				AutoCreatedSingleton<UCOnlinePlayer>.Instance.AzureInstance.Delete<Requests>(q.m_request);
+                m_activeRequests.Remove(q.m_request);
             }
         }
         CacheLocal();
@@ -666,13 +672,11 @@ public class UCRequests : Singleton<UCRequests>
                     m_onDlgTaskComplete = delegate
                     {
                         //This is copied twice, sorry!
-                        Requests r;
-
                         foreach (Requests matched in matchingInDel)
                         {
-                            // Each Delete callback captures the same r, so a failed delete may
-                            // blacklist the last matched request instead of the one that failed.
-                            r = matched;
+                            // Declared in the loop so each Delete callback blacklists its own
+                            // request.
+                            Requests r = matched;
                             m_activeRequests.Remove(r);
 
                             AutoCreatedSingleton<UCOnlinePlayer>.Instance.AzureInstance.Delete<Requests>(r, delegate(string err)

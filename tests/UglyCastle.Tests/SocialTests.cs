@@ -228,6 +228,16 @@ public class SocialTests : GameStartTest
     }
 
     [Fact]
+    public void DeletingTheRequestsOfATypeTakesThemOffTheMessages()
+    {
+        SignedInToMap();
+        EZData.Collection<UCRequests.RequestContext> messages = UCRequests.Instance.m_context.ActiveRequests;
+        Assert.Equal(6, messages.Count);
+        UCRequests.Instance.DeleteFBRequests(UCRequests.eRequestType.ReceiveUnblock);
+        Assert.Equal(3, messages.Count);
+    }
+
+    [Fact]
     public void LevelResultsAndUnlocksArePostedToTheWall()
     {
         SignedInToMap();
