@@ -14,6 +14,17 @@ public class ScoreMeterStarsUI : MonoBehaviour, JALVANEXNotifyReset
         // Subscribing here makes the markers move when quest mode toggles, not only on reset.
         SocialGateManager.Instance.m_context.IsDoingQuestProperty.OnChange += UpdateMeter;
     }
+
+    /// <summary>
+    /// The gate manager outlives this meter, so the handler goes with the meter.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (SocialGateManager.Exists())
+        {
+            SocialGateManager.Instance.m_context.IsDoingQuestProperty.OnChange -= UpdateMeter;
+        }
+    }
 	
     public void OnReset ()
     {

@@ -267,6 +267,15 @@ public class LevelTests : LevelTest
         Assert.True(RunUntil(() => Hud.ScoreInfo.DisplayScore == 600, 1f));
     }
 
+    [Fact]
+    public void AScoreMeterGoneWithItsObjectIsLeftOutOfTheQuestModesChanges()
+    {
+        Enter(0);
+        Object.Destroy(Object.FindObjectOfType<ScoreMeterStarsUI>().gameObject);
+        EngineLoop.Frame();
+        Assert.Null(Record.Exception(() => SocialGateManager.Instance.m_context.IsDoingQuest = true));
+    }
+
     [Theory]
     [InlineData(0)]
     [InlineData(1)]
