@@ -68,10 +68,11 @@ public class ExitConfirmControlUI : PopupPanelTemplateUI, IUnitySerializable
 	/// </summary>
 	public override void OnTransitionOutFinished()
 	{
-		// Null when the panel closes without Quit or Play having been pressed.
+		// Null when the panel closes without Quit or Play having been pressed since it last closed.
 		if (this.m_transitionOutDel != null)
 		{
 			this.m_transitionOutDel();
+			this.m_transitionOutDel = null;
 		}
 		base.OnTransitionOutFinished();
 	}

@@ -28,6 +28,16 @@ public class HUDPauseControlUI : MonoBehaviour, JALVANEXNotifyReset
         JALVANEXOptionsHandler.sSfxSettingChanged += this.CheckboxUpdate;
     }
 
+    /// <summary>
+    /// The option events are static, so a destroyed panel must unsubscribe or it would still be
+    /// called.
+    /// </summary>
+    void OnDestroy()
+    {
+        JALVANEXOptionsHandler.sMusicSettingChanged -= this.CheckboxUpdate;
+        JALVANEXOptionsHandler.sSfxSettingChanged -= this.CheckboxUpdate;
+    }
+
     public void OnReset()
     {
         this.ClosePanel();
