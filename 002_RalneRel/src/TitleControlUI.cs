@@ -206,7 +206,7 @@ public class TitleControlUI : MonoBehaviour
 	
 	/// <summary>
 	/// A successful Facebook login closes the first-run panel the same way declining does, so
-	/// "notFirstTime" is also stored in that case.
+	/// "notFirstTime" is also stored in that case; only the decline is logged as one.
 	/// </summary>
 	private void FBChangedLogin()
 	{
@@ -242,9 +242,13 @@ public class TitleControlUI : MonoBehaviour
 		// Once set, later launches skip the first-run sign-in panel.
 		PlayerPrefs.SetInt("notFirstTime", 1);	
 		
-		var analyticsData = new Dictionary<string, string>();
-		analyticsData["response"] = "no";
-		JALVANEXAnalytics.LogEventWithParameters("Onboarding.TitleSocialPopup", analyticsData);
+		// Signed in, the player accepted the offer, which FacebookOKButtonPressed logged.
+		if( !AutoCreatedSingleton<JALVANEXFacebook>.Instance.IsLoggedIn() )
+		{
+			var analyticsData = new Dictionary<string, string>();
+			analyticsData["response"] = "no";
+			JALVANEXAnalytics.LogEventWithParameters("Onboarding.TitleSocialPopup", analyticsData);
+		}
 		
 		// Only runs SetLocalPlayer when there is no player yet: the PID is empty or the start's "invalid".
 		if( AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID == "invalid" || string.IsNullOrEmpty(AutoCreatedSingleton<JALVANEXPlayer>.Instance.PID) )
