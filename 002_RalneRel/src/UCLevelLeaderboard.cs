@@ -64,11 +64,9 @@ public class UCLevelLeaderboard : JALVANEXLeaderboards.Provider
                         AddNewRec(rec);
 
                         // is my score?
-                        if (m_currScore == null || m_currScore.Id != id)
+                        if (m_currScore == null || m_currScore.PlayerId != id)
                         {   // curr to compare
-                            // Compares the row's own Id with the player id, not PlayerId, so the
-                            // current score is only picked up when those values coincide.
-                            if (s.Id == id)
+                            if (s.PlayerId == id)
                             {
                                 // get curr score
                                 m_currScore = s;
@@ -171,7 +169,7 @@ public class UCLevelLeaderboard : JALVANEXLeaderboards.Provider
 
                 foreach (Scores score in results)
                 {
-                    // get level num from lb name "LB0"
+                    // get level num from lb name "LB_0"
                     string lbStr = score.LBName.Length > 3 ? score.LBName.Substring(3) : "-1";
                     int levelIdx;
                     if (Int32.TryParse(lbStr, out levelIdx))
@@ -258,7 +256,7 @@ public class UCLevelLeaderboard : JALVANEXLeaderboards.Provider
         /// </summary>
         public long? Id { get; set; }       // system
         public long PlayerId { get; set; }
-        public string LBName { get; set; }       // LB0 - scores for levels, APP - overall score
+        public string LBName { get; set; }       // LB_0 - scores for levels, APP - overall score
         public long HighScore { get; set; }
 
 

@@ -508,7 +508,11 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
             // we still need to create a friend and get his friends (probably none).  otherwise no one can friend this user.
             if (CurrentPlayer == null) {
                 // A null friend list still creates the row, so that others can find this player as
-                // a friend.
+                // a friend, once the Xbox profile is there to make it from.
+                if (AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.Profile == null) {
+                    Debug.LogError("WTF!  got friends, signed in, but no profile??");
+                    return;
+                }
                 var newPlayer = new Player { xblid = AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.Profile.HashedXuid };
                 FillXBLInfo(newPlayer);
                 AzureInstance.Insert(newPlayer, err => {
@@ -525,8 +529,7 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
 
     /// <summary>
     /// Saves only when the friend list or the Xbox name or picture changed, but the UC friends are
-    /// refreshed every time. FillXBLInfo runs only when nothing else changed, because || stops
-    /// early.
+    /// refreshed every time. FillXBLInfo runs first, so the names are updated either way.
     /// </summary>
     private void NewFriendsHelper(string names, FriendType friendType) {
         bool shouldUpdatePlayer = false;
@@ -545,7 +548,7 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
                 break;
         }
         // either way, update the player's current names just in case.
-        shouldUpdatePlayer = shouldUpdatePlayer || FillXBLInfo(CurrentPlayer);
+        shouldUpdatePlayer = FillXBLInfo(CurrentPlayer) || shouldUpdatePlayer;
         if (shouldUpdatePlayer) {
             var customQueries = new Dictionary<string, string> { { "friendsType", friendType.ToString() } };
             AzureInstance.Update(CurrentPlayer, err => {
