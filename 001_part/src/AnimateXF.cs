@@ -83,10 +83,10 @@ public class AnimateXF : MonoBehaviour, JALVANEXNotifyReset
                 if (m_rotationSpace == Space.World)
                     rotationAxs = m_rotationAxis;
                 else
-                    rotationAxs = m_myTransform.worldToLocalMatrix.MultiplyVector(m_rotationAxis);
+                    rotationAxs = m_myTransform.TransformDirection(m_rotationAxis);
                 Quaternion deltaRotation = Quaternion.AngleAxis(m_rotationSpeed * Time.deltaTime, rotationAxs);
-                // Multiplying on the right applies the extra turn about the rotated axis.
-                m_rb.MoveRotation(m_myTransform.rotation * deltaRotation);
+                // Multiplying on the left applies the extra turn about the world axis.
+                m_rb.MoveRotation(deltaRotation * m_myTransform.rotation);
             }
         }
     }

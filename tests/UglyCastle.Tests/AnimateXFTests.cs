@@ -39,6 +39,24 @@ public class AnimateXFTests : EngineTest
         Assert.True(Vector3.Distance(new Vector3(x, 0f, z), anim.transform.position) < 0.01f, anim.transform.position.ToString());
     }
 
+    [Theory]
+    [InlineData(Space.World)]
+    [InlineData(Space.Self)]
+    public void BodyWithRigidbodyTurnsAboutTheSameAxisAsWithout(Space space)
+    {
+        AnimateXF[] anims = { Make(Vector3.zero), Make(Vector3.zero) };
+        anims[1].gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        foreach (AnimateXF anim in anims)
+        {
+            anim.m_rotationAxis = Vector3.right;
+            anim.m_rotationSpace = space;
+            anim.m_rotationSpeed = 90f;
+            anim.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        }
+        RunSeconds(1f);
+        Assert.True(anims[0].transform.rotation == anims[1].transform.rotation, anims[1].transform.rotation.eulerAngles.ToString());
+    }
+
     [Fact]
     public void BodyWithRigidbodyMovesOnceAFrameThroughPhysics()
     {
