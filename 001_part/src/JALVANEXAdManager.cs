@@ -226,7 +226,7 @@ public class JALVANEXAdManager : AutoCreatedSingleton<JALVANEXAdManager>, IUnity
 		
 		float totalWeight = RecalcWeights(adtype);
 		
-		if (totalWeight == 0)
+		if (bShow && totalWeight == 0)
 		{
 			return;
 		}

@@ -70,6 +70,10 @@ public class AdManagerTests : PluginTest
         video.MarkPreloaded();
         m_ads.ShowAd("Video", true);
         Assert.Equal(new[] { "show rewarded" }, m_log);
+        // Shown, the unit waits for its next preload; hiding the location still hides it.
+        video.MarkNone();
+        m_ads.ShowAd("Video", false);
+        Assert.Equal(new[] { "show rewarded", "hide rewarded" }, m_log);
     }
 
     [Fact]
