@@ -199,9 +199,10 @@ public class JALVANEXAnalytics : AutoCreatedSingleton<JALVANEXAnalytics> {
 			}
 		}
 
-		// Unboxing as double throws if the config has no "bUseSwrve" entry or holds another type;
-		// values above zero turn Swrve on.
-		var useSwrve = (double)swrveOverride > 0.0;
+		// With no "bUseSwrve" entry Swrve stays as it is; a number above zero turns it on.
+		if (swrveOverride == null)
+			return;
+		var useSwrve = Convert.ToDouble(swrveOverride, System.Globalization.CultureInfo.InvariantCulture) > 0.0;
 		
 		//Swrve disable/enable handling
 		if (m_swrve == null && useSwrve)
