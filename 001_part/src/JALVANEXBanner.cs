@@ -107,7 +107,7 @@ public class JALVANEXBanner:SingletonResource<JALVANEXBanner>
 				m_urlIdx = (m_urlIdx + 1) % m_imageUrls.Length;
 			
 
-			if (m_customActions[ m_urlIdx ] == "adduplex")
+			if (m_urlIdx < m_customActions.Length && m_customActions[ m_urlIdx ] == "adduplex")
 			{
 				AutoCreatedSingleton<JALVANEXMetroBridge>.Instance.ShowBannerAdDuplex(true);
 				// The banner hides itself when the ad slot goes to the other banner; it rotates
@@ -124,7 +124,8 @@ public class JALVANEXBanner:SingletonResource<JALVANEXBanner>
 			}
 
 
-			analyticsParams["dest"] = m_customActions[m_urlIdx];
+			// An image with no action of its own logs as "default", as its click does.
+			analyticsParams["dest"] = m_urlIdx < m_customActions.Length ? m_customActions[m_urlIdx] : "default";
 		}
 		else
 		{

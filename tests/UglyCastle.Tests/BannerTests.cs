@@ -84,6 +84,21 @@ public class BannerTests : PluginTest
     }
 
     [Fact]
+    public void ABTestBannersRotateAlsoPastTheLastAction()
+    {
+        JALVANEXBanner.ShowBanner(true);
+        WWWTexture image = JALVANEXBanner.Instance.GetComponent<WWWTexture>();
+        RRGABTestManager.Instance.ReceiveABTestData(new Dictionary<string, Dictionary<string, string>>
+        {
+            { "JALVANEXBanner", new Dictionary<string, string> { { "description", m_imageA + "|" + m_imageB }, { "action", "shop" } } }
+        });
+        LocalServer.FramesUntil(() => image.RemoteTexture != null);
+        RunSeconds(20);
+        LocalServer.FramesUntil(() => image.m_serverPath == m_imageB);
+        Assert.Equal(m_imageB, image.m_serverPath);
+    }
+
+    [Fact]
     public void AdDuplexEntryHandsTheSlotOverAndHidesTheBanner()
     {
         JALVANEXBanner.ShowBanner(true);
