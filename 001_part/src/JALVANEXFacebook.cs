@@ -359,9 +359,10 @@ public class JALVANEXFacebook:AutoCreatedSingleton<JALVANEXFacebook>
 			return;
 		}
 
-		// The token stays in place; only the user is cleared, which IsLoggedIn already treats as
-		// logged out.
+		// The token stays in place; the user and their friends are cleared, which IsLoggedIn
+		// already treats as logged out.
 		CurrentUser= null;
+		m_cachedFriends = null;
 
 		if (_metroSignOut!=null)
 		{
@@ -400,10 +401,8 @@ public class JALVANEXFacebook:AutoCreatedSingleton<JALVANEXFacebook>
 			Dictionary<string, object> response = new Dictionary<string, object>();
 			response[ "error"] = www.error;
 			
-			// On failure the user delegate is dropped, so handlers cannot report back to the
-			// caller. getScores and postScore still report, because their handlers call the
-			// closed-over callback directly.
-			internalDelegate( false, response, null );
+			// On failure the handlers report back to the caller too.
+			internalDelegate( false, response, userDelegate );
 		}
 	}
 	

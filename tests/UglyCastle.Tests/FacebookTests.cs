@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.Phone.Controls;
 using ValsaVia.Pages;
@@ -21,6 +22,8 @@ public class FacebookTests : PluginTest
         m_home = Frame.Content;
         m_fb = JALVANEXFacebook.Instance;
         m_fb.Init("123456789");
+        // The host's part, as the start does: Facebook's Graph answers on this machine.
+        UnityEngine.WWW.RegisterHost("graph.facebook.com", FacebookGraph.Answer);
     }
 
     public override void Dispose()
@@ -44,6 +47,8 @@ public class FacebookTests : PluginTest
     {
         Assert.True(m_fb.LoginWithRequestedPermissions((ok, token) => { m_signedIn = ok; m_token = token; }, "email,user_friends"));
         Pump();
+        // A sign-in ends once the user's details have come.
+        LocalServer.FramesUntil(() => m_signedIn == false || m_fb.CurrentUser != null);
     }
 
     private string Sessions()
@@ -84,6 +89,27 @@ public class FacebookTests : PluginTest
         Assert.Equal(1, changed);
         Assert.DoesNotContain(m_token, Sessions());
         Assert.Same(m_home, Frame.Content);
+    }
+
+    [Fact]
+    public void FriendsAreOfTheSignedInUserAndAFailedFetchIsReported()
+    {
+        SignIn();
+        bool? fetched = null;
+        List<object> friends = null;
+        Action<bool, List<object>> done = (ok, list) => { fetched = ok; friends = list; };
+        m_fb.GetFriends(done);
+        LocalServer.FramesUntil(() => fetched != null);
+        Assert.True(fetched);
+        Assert.NotEmpty(friends);
+
+        m_fb.Logout();
+        Pump();
+        fetched = null;
+        m_fb.GetFriends(done);
+        LocalServer.FramesUntil(() => fetched != null);
+        Assert.False(fetched);
+        Assert.Null(friends);
     }
 
     [Fact]
