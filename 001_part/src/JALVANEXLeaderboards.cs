@@ -323,8 +323,7 @@ public class JALVANEXLeaderboards : Singleton<JALVANEXLeaderboards>
     /// </summary>
     public PlayerRec FindNextClosestScore(string leaderboard, int score)
     {
-        // A board cleared to null still passes this check.
-        if (!m_leaderboards.ContainsKey(leaderboard))
+        if (!m_leaderboards.ContainsKey(leaderboard) || m_leaderboards[leaderboard] == null)
             return null; 
 
         List<PlayerRec> recs = m_leaderboards[leaderboard];
@@ -338,14 +337,14 @@ public class JALVANEXLeaderboards : Singleton<JALVANEXLeaderboards>
         }
 
         // Falls back to the lowest record when no score is at or below the given one, or when even
-        // the last is above it.
+        // the last is above it; none is above a score at or over the top one.
         if (firstIndex >= recs.Count || recs[recs.Count-1].score > score)
         {
             return recs[recs.Count - 1];
         }
 
 
-        return recs[firstIndex-1];
+        return firstIndex > 0 ? recs[firstIndex-1] : null;
     }
 
     /// <summary>
@@ -462,10 +461,11 @@ public class JALVANEXLeaderboards : Singleton<JALVANEXLeaderboards>
 
 
 
-        // With no provider submitting, SubmitDone is called directly so listeners still fire; this
-        // takes the count to -1.
+        // With no provider submitting, SubmitDone is called directly so listeners still fire; the
+        // count is raised first so it comes back to 0.
         if (m_submitCount <= 0)
         {
+            m_submitCount++;
             SubmitDone(leaderboard);
         }
         return true;
@@ -585,7 +585,7 @@ public class JALVANEXLeaderboards : Singleton<JALVANEXLeaderboards>
 
 	public void DebugShowScores(string lbid)
 	{
-		if (m_leaderboards.ContainsKey(lbid))
+		if (m_leaderboards.ContainsKey(lbid) && m_leaderboards[lbid] != null)
 		{
 			List<PlayerRec> list = m_leaderboards[lbid];
 			for (int i=0; i<list.Count; i++)

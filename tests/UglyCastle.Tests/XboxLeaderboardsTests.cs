@@ -76,6 +76,26 @@ public class XboxLeaderboardsTests : XboxLiveTest
         Pump();
         Assert.Equal(1, updated);
         Assert.Equal(new[] { "001. Brick Layer   3000 False", "002. Test Gamer   1200 True", "003. Tower Keeper   800 False" }, boards.GetTop("Overall", 5).Select(r => r + " " + r.IsMe));
+        // The score to beat next: none above the top one, and none on a board cleared for a new fetch.
+        Assert.Equal("Brick Layer", boards.FindNextClosestScore("Overall", 1200).displayName);
+        Assert.Null(boards.FindNextClosestScore("Overall", 3000));
+        boards.Clear("Overall");
+        Assert.Null(boards.FindNextClosestScore("Overall", 1200));
+    }
+
+    [Fact]
+    public void AScoreSubmittedWhileSignedOutDoesNotEndALaterSubmitEarly()
+    {
+        JALVANEXLeaderboards boards = Boards();
+        boards.SubmitHighScore("Overall", 700);
+        SignIn();
+        int submitted = 0;
+        boards.m_SubmitsDone = () => submitted++;
+        boards.SubmitHighScore("Overall", 900);
+        Assert.True(boards.IsSubmitting);
+        Pump();
+        Assert.Equal(1, submitted);
+        Assert.False(boards.IsSubmitting);
     }
 
     [Fact]
