@@ -15,9 +15,9 @@ public class JALVANEXMiscTools
 			num = 0;
 		}
 		// Takes the text between the last slash and the last dot, so "a/b/level.png" gives
-		// "level". A path with no dot, or a dot only before the last slash, makes the length
-		// negative and throws.
-		return path.Substring(num, path.LastIndexOf('.') - num);
+		// "level". A path with no dot after the last slash gives the whole file name.
+		int dot = path.LastIndexOf('.');
+		return path.Substring(num, (dot < num ? path.Length : dot) - num);
 	}
 
 	public static string StringFormat(string baseStr, params object[] args)
@@ -110,11 +110,12 @@ public class JALVANEXMiscTools
 		{
 			'.'
 		});
+		// Parts the running version lacks read as 0, so "1.2.1" is newer than "1.2".
+		Array.Resize(ref array2, Math.Max(array.Length, array2.Length));
 		for (int i = 0; i < array2.Length; i++)
 		{
-			// Parts past the end of inVer are skipped, so equal prefixes, or a longer inVer, give
-			// false.
-			if (array.Length >= i + 1 && array[i] != array2[i])
+			// Parts past the end of inVer are skipped, so equal prefixes give false.
+			if (array.Length >= i + 1 && array[i] != (array2[i] ?? "0"))
 			{
 				int num;
 				// A part that fails to parse reads as 0.

@@ -49,6 +49,14 @@ public class SystemMiscTests : PluginTest
     }
 
     [Fact]
+    public void AVersionWithAnotherPartIsNewerUnlessThePartIsZero()
+    {
+        string running = JALVANEXMiscTools.GetBundleVersion();
+        Assert.True(JALVANEXMiscTools.CompareVersions(running + ".1"));
+        Assert.False(JALVANEXMiscTools.CompareVersions(running + ".0"));
+    }
+
+    [Fact]
     public void PopupTellsTheGameOnItsOwnThreadWhenClosed()
     {
         bool closed = false;
