@@ -42,7 +42,7 @@ public class RRGUITools
         // calculate pixel position
         Vector3 screenPos = Camera.main.WorldToScreenPoint(pos);
         // on GUI, y starts from 0 on the top so the y is inverse of the pixel position from bottom
-        screenPos.y = Camera.main.pixelHeight - screenPos.y;
+        screenPos.y = Screen.height - screenPos.y;
         // screenPos now has y measured from the top, which is what ScreenToHUDPosition expects.
         return ScreenToHUDPosition(screenPos);
     }

@@ -43,4 +43,14 @@ public class SfxCameraPanTests : EngineTest
         EngineLoop.Frame();
         Assert.Equal(1f, pan.audio.pan, 3);
     }
+
+    [Fact]
+    public void TheViewsCentreIsTheHUDsCentreAlsoWithBandsAboveAndBelow()
+    {
+        GameObject cameraObject = new GameObject("camera");
+        cameraObject.tag = "MainCamera";
+        cameraObject.AddComponent<Camera>();
+        RRGUITools.AdjustCamerasToAspectRatios(Screen.width, Screen.height, 1f, 1f);
+        Assert.Equal(0f, RRGUITools.WorldToHUDPosition(new Vector3(0f, 0f, 10f)).y, 3);
+    }
 }
