@@ -38,9 +38,7 @@ public class AnimateMatColor : MonoBehaviour
         m_currTime = m_animTime + m_delayTime;
         if (!m_bApplyToChildren)
         {
-            // The check is on _Color while the read uses m_colorChannel, so a different channel is
-            // only captured when _Color also exists.
-            if (renderer.material.HasProperty("_Color"))
+            if (renderer.material.HasProperty(m_colorChannel))
             {
                 m_origColors = new Color[1];
                 m_origColors[0] = renderer.material.GetColor(m_colorChannel);
@@ -54,7 +52,7 @@ public class AnimateMatColor : MonoBehaviour
             m_origColors = new Color[m_renderers.Length];
             for(int i = 0; i < m_renderers.Length; i++)
             {
-                if (m_renderers[i].material.HasProperty("_Color"))
+                if (m_renderers[i].material.HasProperty(m_colorChannel))
                 {
                     m_origColors[i] = m_renderers[i].material.GetColor(m_colorChannel);
                 }
