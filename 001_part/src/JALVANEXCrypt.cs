@@ -14,7 +14,7 @@ public class JALVANEXCrypt
     {
 
         hashcode = string.Empty;
-        if (inFile.StartsWith(HASH_TAG))
+        if (inFile.StartsWith(HASH_TAG) && inFile.IndexOf('\n') >= 0)
         {
             hashcode = inFile.Substring(HASH_TAG.Length, inFile.IndexOf('\n') - HASH_TAG.Length);
             inFile = inFile.Substring(inFile.IndexOf('\n') + 1);

@@ -16,6 +16,7 @@ public class JALVANEXCurrency : Singleton<JALVANEXCurrency>
 	public static void SetupCurrencies(string [] inCurrencies )
 	{
 		ms_currencies = inCurrencies;
+		ms_currencyMap.Clear();
 		for (int i=0; i < inCurrencies.Length; i++)
 		{
 			// With a duplicate name the later index wins, and both indices then share that name's

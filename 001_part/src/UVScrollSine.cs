@@ -24,15 +24,13 @@ public class UVScrollSine : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		// The accumulators advance once per material, so two materials make the sway run twice as
-		// fast.
+		// The accumulators advance once a frame, so every material sways alike.
+		m_xScrollAccum += m_xScrollRate * Time.deltaTime;
+		m_yScrollAccum += m_yScrollRate * Time.deltaTime;
 		foreach( Material mat in renderer.materials )
 		{
 			Vector2 texOffset = mat.GetTextureOffset(m_texChannel);
 
-			m_xScrollAccum += m_xScrollRate * Time.deltaTime;
-			m_yScrollAccum += m_yScrollRate * Time.deltaTime;
-	
 			// Offsets swing between -amount and +amount, replacing the previous offset rather than
 			// adding to it.
 			texOffset.x = Mathf.Sin( m_xScrollAccum ) * m_xScrollAmount;
