@@ -962,8 +962,9 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
     {
         if (m_bHasRotatedSprites)
         {
-            // The rotation is truncated to an int to build the name, e.g. "_90" or "_270".
-            int zRot = (int)transform.localRotation.eulerAngles.z;
+            // The rotation is rounded to whole degrees to build the name, e.g. "_90" or "_270"; a
+            // reading just below 360 names "_0".
+            int zRot = Mathf.RoundToInt(transform.localRotation.eulerAngles.z) % 360;
             
             for (int i = 0; i < m_blocks.Length; i++)
             {

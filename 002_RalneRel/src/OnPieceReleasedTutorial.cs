@@ -66,14 +66,16 @@ public class OnPieceReleasedTutorial : TutorialBasic, ICheckPiecePosition
 				switch(allowance)
 				{
 				case RotationAllowance.ALLOW_EXACT:
-					if(Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z) < 1f)
+					// Angles wrap, so a piece reading 359.5 matches a target of 0.
+					float exactdiff = Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z);
+					if(exactdiff < 1f || exactdiff > 359f)
 						return true;
 					break;
 				case RotationAllowance.ALLOW_180:
-					float rotdiff = Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z);
 					// Accepts either facing, e.g. a target of 90 also accepts 270, since |90-270|
-					// - 180 = 0.
-					if(rotdiff < 1f || Mathf.Abs(rotdiff - 180f) < 1f)
+					// % 180 = 0, and a target of 0 also accepts 359.5, since 359.5 % 180 = 179.5.
+					float rotdiff = Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z) % 180f;
+					if(rotdiff < 1f || rotdiff > 179f)
 						return true;
 					break;
 				case RotationAllowance.ALLOW_ANY:

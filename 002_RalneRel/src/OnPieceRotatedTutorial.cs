@@ -34,9 +34,10 @@ public class OnPieceRotatedTutorial : TutorialBasic
 	{
 		if(p != null)
 		{
-			// Only the Z angle is checked, to within one degree, and the piece's position is
-			// ignored.
-			if(Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z) < 1f)
+			// Only the Z angle is checked, to within one degree either way round the circle (a
+			// piece reading 359.5 matches a target of 0), and the piece's position is ignored.
+			float rotdiff = Mathf.Abs(rotation - p.transform.localRotation.eulerAngles.z);
+			if(rotdiff < 1f || rotdiff > 359f)
 				CompleteTutorial();
 		}
 	}

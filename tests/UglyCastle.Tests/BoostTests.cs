@@ -296,6 +296,42 @@ public class BoostTests : LevelTest
         Assert.Equal("Take it", Text("TipTitle"));
     }
 
+    /// <summary>Turned round in quarter turns, a piece can read just short of a whole angle, as 359.99 for 0.</summary>
+    [Fact]
+    public void APieceWhoseTurnReadsJustShortOfAWholeAngleCountsAsTurnedToIt()
+    {
+        // The plank across the river at the mark, which takes it either way round, then only upright.
+        Enter(2);
+        SkipIntro();
+        OnPieceReleasedTutorial released = GameObject.Find("Released").GetComponent<OnPieceReleasedTutorial>();
+        Stick("plank", 7, 2, 3.99999f);
+        Assert.False(released.enabled);
+        AutoCreatedSingleton<JALVANEXLevelResetManager>.Instance.Reset();
+        EngineLoop.Frames(2);
+        SkipIntro();
+        released.m_rotationAllowance = OnPieceReleasedTutorial.RotationAllowance.ALLOW_EXACT;
+        Stick("plank", 7, 2, 3.99999f);
+        Assert.False(released.enabled);
+
+        // The first steps' turn, to an upright mark; the turned sprites are named for 0.
+        BlockManager bm = Enter(0);
+        BlockDeliveryBase.Instance.StopSpawning();
+        Transform basics = GameObject.Find("BasicsTutorial").transform;
+        OnPieceRotatedTutorial turn = basics.Find("Rotated").GetComponent<OnPieceRotatedTutorial>();
+        turn.m_objPos.transform.localRotation = Quaternion.identity;
+        basics.Find("Click").GetComponent<TutorialBasic>().NextTutorial();
+        BlockPiece bar = bm.SpawnPiece(LevelPrefabs.Piece("bar").gameObject).GetComponent<BlockPiece>();
+        bar.m_bHasRotatedSprites = true;
+        bar.transform.localPosition = bm.GetLocalGridPos(9, 10);
+        EngineLoop.Frame();
+        bar.transform.localRotation = Quaternion.Euler(0f, 0f, 269.999f);
+        bar.ActivatePiece();
+        bm.GrabPiece(bar);
+        bm.TryRotatePiece();
+        Assert.False(turn.enabled);
+        Assert.Equal("bar_0", bar.GetBlockAt(0).m_sprite.spriteName);
+    }
+
     [Fact]
     public void TheAcademyHandsEachBoostAChargeAndTakesOnlyTheMarkedSquare()
     {

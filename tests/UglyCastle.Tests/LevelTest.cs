@@ -58,7 +58,7 @@ public abstract class LevelTest : GameStartTest
     /// Brings a piece of the kind onto the board, turned a number of quarter turns, and holds it
     /// at a cell until it sticks, through the calls a held drag makes.
     /// </summary>
-    protected static BlockPiece Stick(string piece, int x, int y, int turns = 0)
+    protected static BlockPiece Stick(string piece, int x, int y, float turns = 0f)
     {
         BlockManager bm = BlockManager.Instance;
         BlockPiece p = bm.SpawnPiece(LevelPrefabs.Piece(piece).gameObject).GetComponent<BlockPiece>();
