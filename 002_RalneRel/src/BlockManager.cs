@@ -1609,7 +1609,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
                 GoalMatchConstruct.PieceMatch match = new GoalMatchConstruct.PieceMatch();
                 match.piece = piece;
                 match.blockPieceID = pieceID;
-                match.rotation = Mathf.RoundToInt( piece.transform.localRotation.eulerAngles.z );
+                match.rotation = Mathf.RoundToInt( piece.transform.localRotation.eulerAngles.z ) % 360;
                 ClampToGrid( piece.AdjLocalPosition, out match.gridX, out match.gridY );
 
                 if ( !pieceLocations.ContainsKey( match.GetGridHash() ) ) {

@@ -734,9 +734,9 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 	}
 	
 	private bool TryScoreTorch(SpecialPiece p) {
-		// Only unrotated pieces (z angle rounding to 0) can earn placement bonuses. The same gate
-		// appears in every TryScore method.
-		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) != 0) {
+		// Only unrotated pieces (z angle rounding to 0, or to 360 from just below it) can earn
+		// placement bonuses. The same gate appears in every TryScore method.
+		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) % 360 != 0) {
 			return false;
 		}
 		if (!p.IsValid) {
@@ -766,7 +766,7 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 	}
 	
 	private bool TryScoreGate(SpecialPiece p) {
-		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) != 0) {
+		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) % 360 != 0) {
 			return false;
 		}
 		if (!p.IsValid) {
@@ -796,7 +796,7 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 	}
 
 	private bool TryScoreArch(SpecialPiece p) {
-		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) != 0) {
+		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) % 360 != 0) {
 			return false;
 		}
 		if (!p.IsValid) {
@@ -825,7 +825,7 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 	}
 
 	private bool TryScoreWindowAboveGround(SpecialPiece p) {
-		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) != 0) {
+		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) % 360 != 0) {
 			return false;
 		}
 		if (!p.IsValid) {
@@ -860,7 +860,7 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 	}
 
 	private bool TryScoreGargoyle(SpecialPiece p) {
-		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) != 0) {
+		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) % 360 != 0) {
 			return false;
 		}
 		if (!p.IsValid) {
@@ -896,7 +896,7 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 	}
 
 	private bool TryScoreFlag(BlockPiece p, int topNonFlagY) {
-		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) != 0) {
+		if (Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z) % 360 != 0) {
 			return false;
 		}
 		if (!p.IsValid) {

@@ -336,6 +336,23 @@ public class LevelTests : LevelTest
         Assert.Equal(allowance, level == 1 ? Mathf.CeilToInt(Hud.Timer) : Hud.PieceCount);
     }
 
+    /// <summary>Turned round in quarter turns, a piece can read just short of a full turn, as 359.99 for 0.</summary>
+    [Fact]
+    public void ASpecialPieceReadingJustShortOfAFullTurnCountsAsUpright()
+    {
+        // A gate on the ground scores its bonus: twice its 50.
+        Enter(4);
+        SkipIntro();
+        Stick("gate", 6, 3, 3.99999f);
+        Assert.True(RunUntil(() => Hud.ScoreInfo.Score == 100, 3f));
+        // A window on a gate makes the match.
+        BlockManager bm = Enter(5);
+        SkipIntro();
+        Stick("gate", 9, 3, 3.99999f);
+        Stick("window", 9, 4, 3.99999f);
+        Assert.Equal(BlockManager.eState.WON, bm.m_state);
+    }
+
     [Fact]
     public void ProgressIsStillInTheProfileAfterTheProgramStartsAgain()
     {
