@@ -225,11 +225,11 @@ public class GhostPiece : BlockPiece
 		}
 		
 		// If the piece hangs off the left edge, it is shifted right by the number of columns it
-		// overhangs.
+		// overhangs; off the right edge, left by as many.
 		if( bounds.xMin < 0 )
 			AdjLocalPosition +=  Vector3.right * BlockManager.Instance.m_blockSize * -bounds.xMin;
 		else if( bounds.xMax >= BlockManager.Instance.m_gridSizeX )
-			AdjLocalPosition +=  Vector3.right * BlockManager.Instance.m_blockSize * ( bounds.xMax - BlockManager.Instance.m_gridSizeX - 1 );
+			AdjLocalPosition +=  Vector3.right * BlockManager.Instance.m_blockSize * ( BlockManager.Instance.m_gridSizeX - 1 - bounds.xMax );
 	}
 	
 	

@@ -106,6 +106,26 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void AGhostDraggedPastTheRightEdgeComesBackOntoTheBoard()
+    {
+        BlockManager bm = Enter(2);
+        SkipIntro();
+        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
+        ghost.transform.localPosition = bm.GetLocalGridPos(12, 10);
+        ghost.transform.localRotation = Quaternion.identity;
+        ghost.ActivatePiece();
+        EngineLoop.Frame();
+        // Both its blocks dragged off the board, two columns past its edge.
+        Vector2 down = At(ghost);
+        Touch(0, down);
+        Touch(1, down + Cell(bm.m_gridSizeX + 1, 10) - Cell(12, 10));
+        Touch(2, down + Cell(bm.m_gridSizeX + 1, 10) - Cell(12, 10));
+        EngineLoop.Frame();
+        Assert.All(Enumerable.Range(0, ghost.m_blocks.Length).Select(ghost.GetBlockAt), b => Assert.InRange(b.m_gridInfo.m_gridX, 0, bm.m_gridSizeX - 1));
+        Assert.False(ghost.IsUnsafePlacement);
+    }
+
+    [Fact]
     public void AGhostOnTheSlideLevelLeavesTheHoldToThePiecesAfterIt()
     {
         BlockManager bm = Enter(1);
