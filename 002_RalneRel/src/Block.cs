@@ -406,7 +406,8 @@ public class Block : MonoBehaviour, IComparable<Block>
     
     public void UnCrack()
     {
-        m_brokenSprite.enabled = false;
+        if ( m_brokenSprite != null )
+            m_brokenSprite.enabled = false;
         m_gridInfo.m_crackedCounter = -1;
         m_gridInfo.m_crackedTimer = -1f;
     }

@@ -174,6 +174,21 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void ACrackedBlockWithoutACrackOverlayMendsOnceReinforced()
+    {
+        Boost(Type.REINFORCE).Unlock();
+        BlockManager bm = Enter(3);
+        SkipIntro();
+        Stick("bar", 9, 3, 1);
+        bm.GetBlockAt(8, 3).m_brokenSprite = null;
+        Stick("bar", 12, 3, 1);
+        Assert.True(bm.GetBlockAt(8, 3).m_gridInfo.IsCracked);
+        Run("tap ReinforceButton");
+        Tap(8, 3);
+        Assert.False(bm.GetBlockAt(8, 3).m_gridInfo.IsCracked);
+    }
+
+    [Fact]
     public void SlowMotionEndsWithItsBoostAndASecondUseRunsItsOwnTime()
     {
         Boost(Type.SLOW_MO).Unlock();
