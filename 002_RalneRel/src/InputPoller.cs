@@ -152,7 +152,7 @@ public class InputPoller : AutoCreatedSingleton<InputPoller>
 				{
 					switch( Input.touches[secondTouch].phase )
 					{
-						case TouchPhase.Began: m_simulatedMouseState[1] = eState.PRESSED; break;
+						case TouchPhase.Began: m_simulatedMouseState[1] = eState.PRESSED; m_secondaryTouchID = Input.touches[secondTouch].fingerId; break;
 						case TouchPhase.Stationary: case TouchPhase.Moved: m_simulatedMouseState[1] = eState.HELD; break;
 						default: 
 						m_simulatedMouseState[1] = eState.RELEASED;

@@ -202,6 +202,22 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
+    public void ASecondFingerHeldBesideTheFirstStaysDownUntilItLifts()
+    {
+        Enter(1);
+        InputPoller poller = AutoCreatedSingleton<InputPoller>.Instance;
+        Touch(0, Cell(12, 12));
+        UnityPlayer.UnityApp.GetManipulationHandler()(1, 0, 1000f, 300f);
+        EngineLoop.Frame();
+        Assert.True(poller.GetMouseButtonDown(1));
+        EngineLoop.Frames(3);
+        Assert.True(poller.GetMouseButton(1));
+        UnityPlayer.UnityApp.GetManipulationHandler()(1, 2, 1000f, 300f);
+        EngineLoop.Frame();
+        Assert.True(poller.GetMouseButtonUp(1));
+    }
+
+    [Fact]
     public void AFastDropStopsOnTheBlocksBelow()
     {
         BlockManager bm = Enter(7);
