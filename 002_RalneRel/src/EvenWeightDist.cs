@@ -39,12 +39,14 @@ public class EvenWeightDist : MonoBehaviour
 		else
 		{
 			int len = bp.m_blocks.Length;
+			int count = 0;
 			for (int i = 0; i < len; ++i)
 			{
 				Block block = bp.GetBlockAt(i);
 				if (block != null)
 				{
 					_weight += block.m_gridInfo.m_weight;
+					++count;
 				}
 			}
 			
@@ -53,8 +55,9 @@ public class EvenWeightDist : MonoBehaviour
 				Block block = bp.GetBlockAt(i);
 				if (block != null)
 				{
-					// Every block gets the average, e.g. weights 1, 2 and 3 become 2 each.
-					block.m_gridInfo.m_weight = _weight / len;
+					// Every block gets the average over the blocks still there, e.g. weights 1, 2
+					// and 3 become 2 each, also beside an empty slot.
+					block.m_gridInfo.m_weight = _weight / count;
 				}
 			}
 		}

@@ -201,14 +201,16 @@ public class TipsPanelController : MonoSingleton<TipsPanelController>, JALVANEXN
         m_childPanel.SetActive(false);
         m_childPanelLong.SetActive(false);
         // The head of the queue is assumed to be the tip that just left. Its callback runs before
-        // the next tip is shown.
+        // the next tip is shown; a tip the callback spawns into the emptied queue is shown by
+        // SpawnTip itself, so only a tip already waiting is shown here.
         Tip t = m_tips.Dequeue();
+        bool waiting = m_tips.Count > 0;
         if(t.onComplete != null)
         {
             t.onComplete();
         }
 
-        if(m_tips.Count > 0)
+        if(waiting)
         {
             t = m_tips.Peek();
             TransitionIn(t);
