@@ -515,6 +515,7 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
             if (m_onSetPieceFXInst != null)
             {
                 JALVANEXGlobalVFXContainer.StopGlobalVFX(m_onSetPieceFXInst);
+                m_onSetPieceFXInst = null;
             }
             SingletonResource<BlockSFXManager>.Instance.RemoveSFX(this);
         }

@@ -8,6 +8,7 @@ using UnityEngine;
 public class BlockXStack : BlockXChoice
 {
    private bool wasRoulette = false;
+   private bool m_stopped = false;
 
    public Vector3 m_nextPieceOffset = new Vector3(10, 10, 0);
    public Vector3 m_nextPieceScale = new Vector3(0.3f, 0.3f, 1.0f);
@@ -85,6 +86,7 @@ public class BlockXStack : BlockXChoice
    public override void OnResetAfterWait()
    {
       base.OnResetAfterWait();
+      m_stopped = false;
       for(int i = 0; i < m_blockPieces.Count; i++)
       {
          MakeNextPiece(m_blockPieces[i]);
@@ -157,6 +159,12 @@ public class BlockXStack : BlockXChoice
    public void DropDone(object which)
    {
       BlockPiece p = (BlockPiece)which;
+      // A preview still dropping when spawning stopped is not offered, and gets no preview.
+      if(m_stopped)
+      {
+         p.DestroyMe(0f);
+         return;
+      }
       m_blockPieces.Add(p);
       MakeNextPiece(p);
    }
@@ -171,6 +179,7 @@ public class BlockXStack : BlockXChoice
    public override void StopSpawning()
    {
       base.StopSpawning();
+      m_stopped = true;
 
       foreach(var kvp in m_nextPieceMap)
       {

@@ -30,7 +30,7 @@ public class ObjectSpawner : MonoBehaviour, JALVANEXNotifyReset {
 		// interval's backlog is caught up.
 		if (m_timer > m_spawnEvery)
 		{
-			while (m_timer >= m_spawnEvery)
+			while (m_timer >= m_spawnEvery && enabled)
 			{
 				m_timer -= m_spawnEvery;
 				GameObject go = Object.Instantiate(m_objToSpawn, transform.position, transform.rotation) as GameObject;

@@ -375,6 +375,7 @@ public class ScoreVisual : SingletonResource<ScoreVisual> {
             m_inspector.GetComponentInChildren<TweenPosition>().Play(false);
             // After the slide-out ends, DestroyBuildingInspector only deactivates the inspector so
             // ShowBuildingInspector can reuse it.
+            m_inspector.GetComponentInChildren<TweenPosition>().eventReceiver = this.gameObject;
             m_inspector.GetComponentInChildren<TweenPosition>().callWhenFinished = "DestroyBuildingInspector";
             SingletonResource<ScoreManager>.Instance.m_context.InspectorAnim = string.Empty;
         }
@@ -657,7 +658,9 @@ public class ScoreVisual : SingletonResource<ScoreVisual> {
         // Waits one frame so goals reported in the same frame join the queue before it is drained.
         yield return 0;
         while(m_goalFX.Count > 0) {
-            Goal goal = m_goalFX.Dequeue();
+            // The goal stays at the head of the queue while its effect plays, so a goal that
+            // arrives meanwhile waits for this loop instead of starting another.
+            Goal goal = m_goalFX.Peek();
             if(goal.IsComplete && BlockManager.Exists() && BlockManager.Instance.m_state == BlockManager.eState.TUTORIAL) {
                 GameObject fx = m_goalFXPrefabs[(int)goal.GoalType];
                 GameObject vfxInst = JALVANEXGlobalVFXContainer.SpawnGlobalVFX(fx);
@@ -684,6 +687,7 @@ public class ScoreVisual : SingletonResource<ScoreVisual> {
                     }
                 }
             }
+            m_goalFX.Dequeue();
         }
     }
 }
