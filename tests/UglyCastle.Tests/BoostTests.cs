@@ -106,6 +106,26 @@ public class BoostTests : LevelTest
     }
 
     [Fact]
+    public void AGhostDraggedPastTheRightEdgeComesBackOntoTheBoard()
+    {
+        BlockManager bm = Enter(2);
+        SkipIntro();
+        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
+        ghost.transform.localPosition = bm.GetLocalGridPos(12, 10);
+        ghost.transform.localRotation = Quaternion.identity;
+        ghost.ActivatePiece();
+        EngineLoop.Frame();
+        // Both its blocks dragged off the board, two columns past its edge.
+        Vector2 down = At(ghost);
+        Touch(0, down);
+        Touch(1, down + Cell(bm.m_gridSizeX + 1, 10) - Cell(12, 10));
+        Touch(2, down + Cell(bm.m_gridSizeX + 1, 10) - Cell(12, 10));
+        EngineLoop.Frame();
+        Assert.All(Enumerable.Range(0, ghost.m_blocks.Length).Select(ghost.GetBlockAt), b => Assert.InRange(b.m_gridInfo.m_gridX, 0, bm.m_gridSizeX - 1));
+        Assert.False(ghost.IsUnsafePlacement);
+    }
+
+    [Fact]
     public void AGhostOnTheSlideLevelLeavesTheHoldToThePiecesAfterIt()
     {
         BlockManager bm = Enter(1);
@@ -151,6 +171,21 @@ public class BoostTests : LevelTest
         FailBase.ExternalLose();
         Assert.Equal(3, Boost(Type.SLOW_MO).Charges);
         Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void ACrackedBlockWithoutACrackOverlayMendsOnceReinforced()
+    {
+        Boost(Type.REINFORCE).Unlock();
+        BlockManager bm = Enter(3);
+        SkipIntro();
+        Stick("bar", 9, 3, 1);
+        bm.GetBlockAt(8, 3).m_brokenSprite = null;
+        Stick("bar", 12, 3, 1);
+        Assert.True(bm.GetBlockAt(8, 3).m_gridInfo.IsCracked);
+        Run("tap ReinforceButton");
+        Tap(8, 3);
+        Assert.False(bm.GetBlockAt(8, 3).m_gridInfo.IsCracked);
     }
 
     [Fact]
@@ -294,6 +329,42 @@ public class BoostTests : LevelTest
         EngineLoop.Frames(120);
         Assert.True(GameObject.Find("Grabbed").GetComponent<TutorialBasic>().enabled);
         Assert.Equal("Take it", Text("TipTitle"));
+    }
+
+    /// <summary>Turned round in quarter turns, a piece can read just short of a whole angle, as 359.99 for 0.</summary>
+    [Fact]
+    public void APieceWhoseTurnReadsJustShortOfAWholeAngleCountsAsTurnedToIt()
+    {
+        // The plank across the river at the mark, which takes it either way round, then only upright.
+        Enter(2);
+        SkipIntro();
+        OnPieceReleasedTutorial released = GameObject.Find("Released").GetComponent<OnPieceReleasedTutorial>();
+        Stick("plank", 7, 2, 3.99999f);
+        Assert.False(released.enabled);
+        AutoCreatedSingleton<JALVANEXLevelResetManager>.Instance.Reset();
+        EngineLoop.Frames(2);
+        SkipIntro();
+        released.m_rotationAllowance = OnPieceReleasedTutorial.RotationAllowance.ALLOW_EXACT;
+        Stick("plank", 7, 2, 3.99999f);
+        Assert.False(released.enabled);
+
+        // The first steps' turn, to an upright mark; the turned sprites are named for 0.
+        BlockManager bm = Enter(0);
+        BlockDeliveryBase.Instance.StopSpawning();
+        Transform basics = GameObject.Find("BasicsTutorial").transform;
+        OnPieceRotatedTutorial turn = basics.Find("Rotated").GetComponent<OnPieceRotatedTutorial>();
+        turn.m_objPos.transform.localRotation = Quaternion.identity;
+        basics.Find("Click").GetComponent<TutorialBasic>().NextTutorial();
+        BlockPiece bar = bm.SpawnPiece(LevelPrefabs.Piece("bar").gameObject).GetComponent<BlockPiece>();
+        bar.m_bHasRotatedSprites = true;
+        bar.transform.localPosition = bm.GetLocalGridPos(9, 10);
+        EngineLoop.Frame();
+        bar.transform.localRotation = Quaternion.Euler(0f, 0f, 269.999f);
+        bar.ActivatePiece();
+        bm.GrabPiece(bar);
+        bm.TryRotatePiece();
+        Assert.False(turn.enabled);
+        Assert.Equal("bar_0", bar.GetBlockAt(0).m_sprite.spriteName);
     }
 
     [Fact]

@@ -202,6 +202,22 @@ public class LevelTests : LevelTest
     }
 
     [Fact]
+    public void ASecondFingerHeldBesideTheFirstStaysDownUntilItLifts()
+    {
+        Enter(1);
+        InputPoller poller = AutoCreatedSingleton<InputPoller>.Instance;
+        Touch(0, Cell(12, 12));
+        UnityPlayer.UnityApp.GetManipulationHandler()(1, 0, 1000f, 300f);
+        EngineLoop.Frame();
+        Assert.True(poller.GetMouseButtonDown(1));
+        EngineLoop.Frames(3);
+        Assert.True(poller.GetMouseButton(1));
+        UnityPlayer.UnityApp.GetManipulationHandler()(1, 2, 1000f, 300f);
+        EngineLoop.Frame();
+        Assert.True(poller.GetMouseButtonUp(1));
+    }
+
+    [Fact]
     public void AFastDropStopsOnTheBlocksBelow()
     {
         BlockManager bm = Enter(7);
@@ -343,6 +359,23 @@ public class LevelTests : LevelTest
         EngineLoop.Frame();
         Assert.Equal(BlockManager.eState.PLAYING, bm.m_state);
         Assert.Equal(allowance, level == 1 ? Mathf.CeilToInt(Hud.Timer) : Hud.PieceCount);
+    }
+
+    /// <summary>Turned round in quarter turns, a piece can read just short of a full turn, as 359.99 for 0.</summary>
+    [Fact]
+    public void ASpecialPieceReadingJustShortOfAFullTurnCountsAsUpright()
+    {
+        // A gate on the ground scores its bonus: twice its 50.
+        Enter(4);
+        SkipIntro();
+        Stick("gate", 6, 3, 3.99999f);
+        Assert.True(RunUntil(() => Hud.ScoreInfo.Score == 100, 3f));
+        // A window on a gate makes the match.
+        BlockManager bm = Enter(5);
+        SkipIntro();
+        Stick("gate", 9, 3, 3.99999f);
+        Stick("window", 9, 4, 3.99999f);
+        Assert.Equal(BlockManager.eState.WON, bm.m_state);
     }
 
     [Fact]
