@@ -208,6 +208,9 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 			// but mark it stiky with us :)
 			PlayerData["XBL"].SetValue(1);
 			SetDirty();
+			
+			m_bDontNotifyChange = false;
+			JALVANEXMetroBridge._bMetroBlockUI--;
 		});
 		
 		// Runs right after LoadPlayer returns, so it deletes the local "0" profile file after the

@@ -77,6 +77,9 @@ public class XboxSignInTests : XboxLiveTest
         Assert.Contains("taken over " + HashOf(GamerXuid), m_events);
         Assert.True(File.Exists(SaveFile(HashOf(GamerXuid))));
         Assert.False(File.Exists(SaveFile("0")));
+        Assert.Equal(0, JALVANEXMetroBridge._bMetroBlockUI);
+        player.LoadPlayer(HashOf(GamerXuid), null);
+        Assert.Contains("changed " + HashOf(GamerXuid), m_events);
     }
 
     [Fact]
