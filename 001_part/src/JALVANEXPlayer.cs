@@ -302,9 +302,7 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 	
 	public void SetLocalPlayer()
 	{
-		SetLocalPlayer(delegate {
-			CreateNewPlayer("0", true);
-		});
+		SetLocalPlayer(null);
 	}
 	
 	/// <summary>

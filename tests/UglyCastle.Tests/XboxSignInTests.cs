@@ -100,12 +100,14 @@ public class XboxSignInTests : XboxLiveTest
     [Fact]
     public void ASaveBoundToXboxLiveSignsInAndFallsBackToTheLocalProfileWhenThatFails()
     {
+        SavedPlayer("0", 9, false);
         JALVANEXPlayer player = SavedPlayer(HashOf(GamerXuid), 3, true);
         XboxLiveServer.SignInAnswers.Enqueue(SignInAnswer.Fail(ConnectionLost));
         player.LoadLastPlayer();
         Assert.Equal(RRGXBoxLiveBridge.eSigninState.SigningIn, Bridge.Status);
         Pump(4);
         Assert.Equal("0", player.PID);
+        Assert.Equal(9, player.PlayerExtra["stars"].AsInt());
         Assert.Equal("0", PlayerPrefs.GetString("lastPlayer"));
     }
 
