@@ -546,8 +546,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 	//----------------------
 	public void CheckData()
 	{
-		// Returns at once when a player id is present, so the rest only runs for an empty player.
-		if(PID != string.Empty)
+		// Returns at once for an empty player, which has nothing to save.
+		if(PID == string.Empty)
 			return;
 		
 		if(!dataDirty && EvvolorNode.bIsEvvolorDirty)

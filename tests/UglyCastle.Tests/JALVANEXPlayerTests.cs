@@ -81,6 +81,15 @@ public class JALVANEXPlayerTests : PluginTest
     }
 
     [Fact]
+    public void PeriodicCheckSavesTheLoadedPlayersChange()
+    {
+        JALVANEXPlayer player = SavedPlayer("42", 7);
+        player.PlayerExtra["stars"].SetValue(8);
+        player.CheckData();
+        Assert.Contains("\"stars\":\"8\"", ReadSave(SaveFile("42"))[0]);
+    }
+
+    [Fact]
     public void FirstRunStartsTheLocalProfileAndSavesIt()
     {
         JALVANEXPlayer player = JALVANEXPlayer.Instance;
