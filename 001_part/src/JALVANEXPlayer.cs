@@ -203,6 +203,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 			JALVANEXAchievements.RefreshAchievements();
 			
 		}, delegate {
+			// the failed load reset the achievements; the old data stays, so read them back before it saves
+			JALVANEXAchievements.RefreshAchievements();
 			// going to become the user we think it is, this will stick them to us locally, (suggestive of continuing from a shelved session)
 			TakeOverPlayer(hashedXUID, true);
 			// but mark it stiky with us :)
@@ -270,6 +272,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 						{
 							RRGXBoxLiveBridge.OnSigninFail += OnXBLoadedPlayerFail;
 							AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.SignIn();
+							// the profile stays while the gamer signs in, so its achievements are read now
+							JALVANEXAchievements.RefreshAchievements();
 							return;
 						}
 						else if(AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.HashedXUID != pid)

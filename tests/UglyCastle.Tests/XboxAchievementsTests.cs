@@ -59,4 +59,25 @@ public class XboxAchievementsTests : XboxLiveTest
         Pump();
         Assert.Equal("5* 1 2 3 4 6 7 8 9 10 11 12", Listed());
     }
+
+    [Fact]
+    public void ACountIsKeptThroughTheFirstSignInAndWhenTheGamersProfileLoadsBeforeSignIn()
+    {
+        RRGXBoxLiveBridge.OnSigninSuccess += JALVANEXPlayer.Instance.OnXBLogIn;
+        JALVANEXAchievements.AchievementDef gargling = new JALVANEXAchievements.AchievementDef(5, 25);
+        JALVANEXPlayer player = JALVANEXPlayer.Instance;
+        player.CreateNewPlayer("0", false);
+        gargling.Add(7);
+        player.SaveData();
+        SignIn();
+        Assert.Equal(7, player.PlayerExtra[gargling.DataString].AsInt());
+
+        Bridge.SignOut();
+        Pump();
+        player.LoadLastPlayer();
+        Pump(4);
+        player.SaveData();
+        Assert.Equal(HashOf(GamerXuid), player.PID);
+        Assert.Equal(7, player.PlayerExtra[gargling.DataString].AsInt());
+    }
 }
