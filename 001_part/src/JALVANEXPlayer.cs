@@ -270,6 +270,7 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 						// local "0" profile is used instead.
 						if(!AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.IsSignedIn)
 						{
+							RRGXBoxLiveBridge.OnSigninFail -= OnXBLoadedPlayerFail;
 							RRGXBoxLiveBridge.OnSigninFail += OnXBLoadedPlayerFail;
 							AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.SignIn();
 							// the profile stays while the gamer signs in, so its achievements are read now
@@ -673,6 +674,7 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 					sw.Write(kvp.Key);	// key
 					sw.Write(string.Empty);// val
 					sw.Write(0);
+					cksmString += kvp.Key + "0";
 				}
 				else
 				{
@@ -695,7 +697,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 				Debug.LogWarning("WARN: extras key " + kvp.Key + " is null");
 				sw.Write(kvp.Key);	// key
 				sw.Write(string.Empty);// val
-				sw.Write((byte)0);
+				sw.Write(0);
+				cksmString += kvp.Key + "0";
 			}
 			else
 			{
@@ -879,6 +882,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 	public static void DeleteData(string pid, bool bBackupToo)
 	{
 		AutoCreatedSingleton<JALVANEXMetroBridge>.Instance.DeleteFile(pid + ".data");
+		if(bBackupToo)
+			AutoCreatedSingleton<JALVANEXMetroBridge>.Instance.DeleteFile(pid + ".data.backup");
 	}
 	
 	/// <summary>
