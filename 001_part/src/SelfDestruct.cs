@@ -28,6 +28,7 @@ public class SelfDestruct : MonoBehaviour, JALVANEXNotifyReset
 	public void OnReset()
 	{
 		m_deathTime = m_initialDeathTime;
+		enabled = true;
 	}
 
 	private void Update()
@@ -45,14 +46,14 @@ public class SelfDestruct : MonoBehaviour, JALVANEXNotifyReset
 		{
 			if (m_del != null)
 			{
-				// Runs before hiding or removal, every frame while the timer stays at or below
-				// zero.
+				// Runs before hiding or removal; a hidden object then stops counting until a reset.
 				m_del();
 			}
 
 			if (m_bHideOnly && renderer != null)
 			{
 				renderer.enabled = false;
+				enabled = false;
 			}
 			else
 			{

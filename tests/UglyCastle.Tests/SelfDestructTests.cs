@@ -29,10 +29,13 @@ public class SelfDestructTests : EngineTest
     {
         SelfDestruct timer = Make(0.1f);
         timer.m_bHideOnly = true;
+        int calls = 0;
+        timer.SetOnDestroyDelegate(() => calls++);
         Renderer shape = timer.gameObject.AddComponent<MeshRenderer>();
         RunSeconds(0.2f);
         Assert.False(shape.enabled);
         Assert.True(timer.gameObject.activeSelf);
+        Assert.Equal(1, calls);
     }
 
     [Fact]
