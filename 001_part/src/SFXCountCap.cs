@@ -37,9 +37,9 @@ public class SFXCountCap : MonoBehaviour
 		if( script != null )
 		{
 			int i = (int)script.m_capGroup;
-			// A group is refused only once its count exceeds its cap, so CRACKS (cap 3) admits
-			// four. No token is taken here; OnEnable takes it.
-			if( ms_cappedSFX[i] > ms_caps[i] )
+			// A group is refused once its count reaches its cap. No token is taken here; OnEnable
+			// takes it.
+			if( ms_cappedSFX[i] >= ms_caps[i] )
 			{
 				return null;
 			}
@@ -70,7 +70,8 @@ public class SFXCountCap : MonoBehaviour
 		}
 		
 		newFx = Instantiate(prefab, pos, rot) as GameObject;
-		newFx.GetComponent<SFXCountCap>().m_myPrefab = prefab;
+		if( script != null )
+			newFx.GetComponent<SFXCountCap>().m_myPrefab = prefab;
 		return newFx;
 	}
 	
@@ -101,17 +102,18 @@ public class SFXCountCap : MonoBehaviour
 	
 	private void Release()
 	{
+		// Pooled whether or not it got a token, so a spawn made while capped or silent is reused.
+		if(m_myPrefab != null)
+		{
+			ms_sfxCache[m_myPrefab].Push(gameObject);
+		}
+		
 		if( m_bHasToken == false )
 		{
 			return;
 		}
 		
 		ReleasePermission(m_capGroup);
-		
-		if(m_myPrefab != null)
-		{
-			ms_sfxCache[m_myPrefab].Push(gameObject);
-		}
 		
 		m_bHasToken = false;
 		
@@ -134,7 +136,7 @@ public class SFXCountCap : MonoBehaviour
 		if(JALVANEXOptionsHandler.IsSFXOn == false)
 			return false;
 		
-		if( ms_cappedSFX[(int)capgroup] > ms_caps[(int)capgroup] )
+		if( ms_cappedSFX[(int)capgroup] >= ms_caps[(int)capgroup] )
 		{
 			return false;
 		}

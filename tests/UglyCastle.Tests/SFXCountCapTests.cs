@@ -40,9 +40,8 @@ public class SFXCountCapTests : EngineTest
     {
         GameObject prefab = Prefab(SFXCountCap.eCapGroups.VO);
         GameObject first = Spawn(prefab);
-        GameObject second = Spawn(prefab);
         Assert.Null(Spawn(prefab));
-        Assert.True(second.GetComponent<SFXCountCap>().HasPermission);
+        Assert.True(first.GetComponent<SFXCountCap>().HasPermission);
         EngineLoop.Frame();
         first.SetActive(false);
         GameObject again = SFXCountCap.TrySpawnSFX(prefab, new Vector3(2f, 0f, 0f), Quaternion.identity);
@@ -59,7 +58,7 @@ public class SFXCountCapTests : EngineTest
         {
             SFXCountCap.ReleasePermission(SFXCountCap.eCapGroups.VO);
         }
-        Assert.Equal(2, CountAdmitted(Prefab(SFXCountCap.eCapGroups.VO)));
+        Assert.Equal(1, CountAdmitted(Prefab(SFXCountCap.eCapGroups.VO)));
     }
 
     [Fact]
@@ -75,10 +74,19 @@ public class SFXCountCapTests : EngineTest
     }
 
     [Fact]
-    public void GrantsNoTokenWhileSfxIsOff()
+    public void GrantsNoTokenWhileSfxIsOffAndStillReusesTheInstance()
     {
         JALVANEXOptionsHandler.IsSFXOn = false;
-        GameObject fx = Spawn(Prefab(SFXCountCap.eCapGroups.FX));
+        GameObject prefab = Prefab(SFXCountCap.eCapGroups.FX);
+        GameObject fx = Spawn(prefab);
         Assert.False(fx.GetComponent<SFXCountCap>().HasPermission);
+        fx.SetActive(false);
+        Assert.Same(fx, Spawn(prefab));
+    }
+
+    [Fact]
+    public void SpawnsAnEffectThatHasNoCap()
+    {
+        Assert.NotNull(Spawn(new GameObject("uncapped")));
     }
 }
