@@ -27,6 +27,8 @@ public class WWWTexture : MonoBehaviour
     private static Dictionary<string, Texture2D> ms_texCache = new Dictionary<string, Texture2D>();
 
     public List<Renderer> m_interestedRenderers = new List<Renderer>();
+    // Each renderer's shared material from before its copy was made, which ResetTexture restores.
+    private Dictionary<Renderer, Material> m_sharedMaterials = new Dictionary<Renderer, Material>();
     
 
 	public virtual void Start () 
@@ -50,6 +52,9 @@ public class WWWTexture : MonoBehaviour
                 // Stop Current download
                 StopAllCoroutines();
                 m_bIsDownloading = false;
+                if (m_bWaitingForTex)
+                    ms_numActive--;
+                m_bWaitingForTex = false;
             }
             else
             {
@@ -103,6 +108,21 @@ public class WWWTexture : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        // Hiding stops the download's coroutine: its stream is given back, and it starts again on
+        // enable.
+        if (m_bIsDownloading)
+        {
+            StopAllCoroutines();
+            m_bIsDownloading = false;
+            m_bNeedsDownloadOnEnable = true;
+            if (m_bWaitingForTex)
+                ms_numActive--;
+            m_bWaitingForTex = false;
+        }
+    }
+
 
 	private void StartDownload()
 	{
@@ -128,20 +148,21 @@ public class WWWTexture : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
         }
 
-        // Decremented only after the request finishes; stopping the coroutine mid-request leaves
-        // the count raised and blocks all later downloads.
+        // Decremented after the request finishes, or where the download is stopped mid-request.
         ms_numActive++;
+        m_bWaitingForTex = true;
 
         WWW  cachedData = new WWW(url);
 
 		yield return cachedData;
         ms_numActive--;
+        m_bWaitingForTex = false;
         m_bIsDownloading = false;
         
 		if (string.IsNullOrEmpty(cachedData.error))
 		{
 			// Responses starting with this marker are rejected and not cached.
-			if (cachedData.text.Substring(0, 7) == "GIF89a2")
+			if (cachedData.text.StartsWith("GIF89a2", StringComparison.Ordinal))
 			{
 				Debug.LogError("No good: " + url);
 			}
@@ -174,12 +195,12 @@ public class WWWTexture : MonoBehaviour
 	{
 		if(renderer != null)
 		{
-			renderer.material.mainTexture = RemoteTexture;
+			OwnMaterial(renderer).mainTexture = RemoteTexture;
 		}
 
 		foreach (Renderer rend in m_interestedRenderers)
 		{
-			rend.material.mainTexture = RemoteTexture;
+			OwnMaterial(rend).mainTexture = RemoteTexture;
 		}
 
 		if (m_onNewTextureEvent != null)
@@ -195,7 +216,7 @@ public class WWWTexture : MonoBehaviour
     {
         if (RemoteTexture != null)
         {
-            rend.material.mainTexture = RemoteTexture;
+            OwnMaterial(rend).mainTexture = RemoteTexture;
         }
         else
         {
@@ -203,25 +224,37 @@ public class WWWTexture : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The renderer's own copy of its material, its shared one remembered first.
+    /// </summary>
+    private Material OwnMaterial(Renderer rend)
+    {
+        if (!m_sharedMaterials.ContainsKey(rend))
+            m_sharedMaterials[rend] = rend.sharedMaterial;
+        return rend.material;
+    }
+
 	/// <summary>
 	/// Restores shared materials and destroys the per-renderer copies that material access created.
 	/// </summary>
 	public virtual void ResetTexture()
 	{
-		if(renderer != null)
+		if(renderer != null && m_sharedMaterials.ContainsKey(renderer))
 		{
 			var origMat = renderer.material;
 
-			renderer.material = renderer.sharedMaterial;
+			renderer.sharedMaterial = m_sharedMaterials[renderer];
 
 			Destroy( origMat);
 		}
 
 		foreach (Renderer rend in m_interestedRenderers)
 		{
+			if (!m_sharedMaterials.ContainsKey(rend))
+				continue;
 			var origMat = rend.material;
 			
-			rend.material = rend.sharedMaterial;
+			rend.sharedMaterial = m_sharedMaterials[rend];
 			
 			Destroy( origMat);
 		}

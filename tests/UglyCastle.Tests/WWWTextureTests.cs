@@ -39,7 +39,8 @@ public class WWWTextureTests : EngineTest
         string url = WriteFile("poster.png", 4);
         GameObject go = new GameObject("poster");
         MeshRenderer rend = go.AddComponent<MeshRenderer>();
-        rend.sharedMaterial = new Material(Shader.Find("Diffuse"));
+        Material shared = new Material(Shader.Find("Diffuse"));
+        rend.sharedMaterial = shared;
         WWWTexture poster = go.AddComponent<WWWTexture>();
         poster.m_serverPath = url;
         poster.m_bDownloadAtStart = true;
@@ -48,6 +49,9 @@ public class WWWTextureTests : EngineTest
         LocalServer.FramesUntil(() => told != null);
         Assert.Equal(4, told.width);
         Assert.Same(told, rend.material.mainTexture);
+        poster.ResetTexture();
+        Assert.Same(shared, rend.sharedMaterial);
+        Assert.Null(shared.mainTexture);
 
         File.Delete(new Uri(url).LocalPath);
         WWWTexture again = new GameObject("again").AddComponent<WWWTexture>();
@@ -65,6 +69,26 @@ public class WWWTextureTests : EngineTest
         go.SetActive(true);
         LocalServer.FramesUntil(() => tex.RemoteTexture != null);
         Assert.Equal(8, tex.RemoteTexture.width);
+    }
+
+    [Fact]
+    public void ADownloadCutOffByANewAddressOrByHidingGivesItsStreamBack()
+    {
+        WWWTexture tex = new GameObject("poster").AddComponent<WWWTexture>();
+        tex.Download(WriteFile("old.png", 4));
+        tex.Download(WriteFile("new.png", 6));
+        LocalServer.FramesUntil(() => tex.RemoteTexture != null);
+        Assert.Equal(6, tex.RemoteTexture.width);
+
+        WWWTexture hidden = new GameObject("hidden").AddComponent<WWWTexture>();
+        hidden.Download(WriteFile("hidden.png", 8));
+        hidden.gameObject.SetActive(false);
+        tex.Download(WriteFile("next.png", 5));
+        LocalServer.FramesUntil(() => tex.RemoteTexture.width == 5);
+        Assert.Equal(5, tex.RemoteTexture.width);
+        hidden.gameObject.SetActive(true);
+        LocalServer.FramesUntil(() => hidden.RemoteTexture != null);
+        Assert.Equal(8, hidden.RemoteTexture.width);
     }
 
     [Fact]
