@@ -203,11 +203,16 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 			JALVANEXAchievements.RefreshAchievements();
 			
 		}, delegate {
+			// the failed load reset the achievements; the old data stays, so read them back before it saves
+			JALVANEXAchievements.RefreshAchievements();
 			// going to become the user we think it is, this will stick them to us locally, (suggestive of continuing from a shelved session)
 			TakeOverPlayer(hashedXUID, true);
 			// but mark it stiky with us :)
 			PlayerData["XBL"].SetValue(1);
 			SetDirty();
+			
+			m_bDontNotifyChange = false;
+			JALVANEXMetroBridge._bMetroBlockUI--;
 		});
 		
 		// Runs right after LoadPlayer returns, so it deletes the local "0" profile file after the
@@ -265,8 +270,11 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 						// local "0" profile is used instead.
 						if(!AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.IsSignedIn)
 						{
+							RRGXBoxLiveBridge.OnSigninFail -= OnXBLoadedPlayerFail;
 							RRGXBoxLiveBridge.OnSigninFail += OnXBLoadedPlayerFail;
 							AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.SignIn();
+							// the profile stays while the gamer signs in, so its achievements are read now
+							JALVANEXAchievements.RefreshAchievements();
 							return;
 						}
 						else if(AutoCreatedSingleton<RRGXBoxLiveBridge>.Instance.HashedXUID != pid)
@@ -299,9 +307,7 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 	
 	public void SetLocalPlayer()
 	{
-		SetLocalPlayer(delegate {
-			CreateNewPlayer("0", true);
-		});
+		SetLocalPlayer(null);
 	}
 	
 	/// <summary>
@@ -545,8 +551,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 	//----------------------
 	public void CheckData()
 	{
-		// Returns at once when a player id is present, so the rest only runs for an empty player.
-		if(PID != string.Empty)
+		// Returns at once for an empty player, which has nothing to save.
+		if(PID == string.Empty)
 			return;
 		
 		if(!dataDirty && EvvolorNode.bIsEvvolorDirty)
@@ -668,6 +674,7 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 					sw.Write(kvp.Key);	// key
 					sw.Write(string.Empty);// val
 					sw.Write(0);
+					cksmString += kvp.Key + "0";
 				}
 				else
 				{
@@ -690,7 +697,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 				Debug.LogWarning("WARN: extras key " + kvp.Key + " is null");
 				sw.Write(kvp.Key);	// key
 				sw.Write(string.Empty);// val
-				sw.Write((byte)0);
+				sw.Write(0);
+				cksmString += kvp.Key + "0";
 			}
 			else
 			{
@@ -874,6 +882,8 @@ public class JALVANEXPlayer : AutoCreatedSingleton<JALVANEXPlayer> , IUnitySeria
 	public static void DeleteData(string pid, bool bBackupToo)
 	{
 		AutoCreatedSingleton<JALVANEXMetroBridge>.Instance.DeleteFile(pid + ".data");
+		if(bBackupToo)
+			AutoCreatedSingleton<JALVANEXMetroBridge>.Instance.DeleteFile(pid + ".data.backup");
 	}
 	
 	/// <summary>
