@@ -27,6 +27,15 @@ public class BoostTests : LevelTest
         Touch(2, Cell(x, y));
     }
 
+    /// <summary>A ghost piece brought onto the board at a cell and let go.</summary>
+    private static BlockPiece Ghost(BlockManager bm, int x, int y)
+    {
+        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
+        ghost.transform.localPosition = bm.GetLocalGridPos(x, y);
+        ghost.ActivatePiece();
+        return ghost;
+    }
+
     /// <summary>Where a piece in play is touched on the screen: at its centre.</summary>
     private static Vector2 At(BlockPiece p)
     {
@@ -86,9 +95,7 @@ public class BoostTests : LevelTest
     {
         BlockManager bm = Enter(2);
         SkipIntro();
-        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
-        ghost.transform.localPosition = bm.GetLocalGridPos(3, 8);
-        ghost.ActivatePiece();
+        BlockPiece ghost = Ghost(bm, 3, 8);
         Assert.True(RunUntil(() => ghost.AdjLocalPosition.y < bm.GetLocalGridPos(3, 3).y, 5f));
         Assert.True(ghost.IsUnsafePlacement);
         // Touched, it falls no more.
@@ -110,10 +117,7 @@ public class BoostTests : LevelTest
     {
         BlockManager bm = Enter(2);
         SkipIntro();
-        BlockPiece ghost = bm.SpawnPiece(LevelPrefabs.Piece("ghost").gameObject).GetComponent<BlockPiece>();
-        ghost.transform.localPosition = bm.GetLocalGridPos(12, 10);
-        ghost.transform.localRotation = Quaternion.identity;
-        ghost.ActivatePiece();
+        BlockPiece ghost = Ghost(bm, 12, 10);
         EngineLoop.Frame();
         // Both its blocks dragged off the board, two columns past its edge.
         Vector2 down = At(ghost);
