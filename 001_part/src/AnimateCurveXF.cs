@@ -139,10 +139,10 @@ public class AnimateCurveXF : MonoBehaviour, JALVANEXNotifyReset
                     m_time -= 2 * m_animTime;
             }
             //value stored in anim time variable is total time the animation should take.
-            float deltaTime = m_time / m_animTime;
-            localScale = Vector3.Lerp(m_initialLocalScale, m_targetLocalScale, Mathf.Clamp01(m_scaleCurve.Evaluate(deltaTime)));
-            color = Color.Lerp(m_initialColor, m_targetColor, Mathf.Clamp01(m_colorCurve.Evaluate(deltaTime)));
-            position = Vector3.Lerp(m_initialPosition, m_targetPosition, Mathf.Clamp01(m_positionCurve.Evaluate(deltaTime)));
+            float curveTime = m_time / m_animTime;
+            localScale = Vector3.Lerp(m_initialLocalScale, m_targetLocalScale, Mathf.Clamp01(m_scaleCurve.Evaluate(curveTime)));
+            color = Color.Lerp(m_initialColor, m_targetColor, Mathf.Clamp01(m_colorCurve.Evaluate(curveTime)));
+            position = Vector3.Lerp(m_initialPosition, m_targetPosition, Mathf.Clamp01(m_positionCurve.Evaluate(curveTime)));
         }
         
     }
@@ -163,10 +163,10 @@ public class AnimateCurveXF : MonoBehaviour, JALVANEXNotifyReset
                         m_time -= 2 * m_animTime;
                 }
                 //value stored in anim time variable is total time the animation should take.
-                float deltaTime = m_time / m_animTime;
-                localScale = Vector3.Lerp(m_initialLocalScale, m_targetLocalScale, Mathf.Clamp01(m_scaleCurve.Evaluate(deltaTime)));
-                color = Color.Lerp(m_initialColor, m_targetColor, Mathf.Clamp01(m_colorCurve.Evaluate(deltaTime)));
-                position = Vector3.Lerp(m_initialPosition, m_targetPosition, Mathf.Clamp01(m_positionCurve.Evaluate(deltaTime)));
+                float curveTime = m_time / m_animTime;
+                localScale = Vector3.Lerp(m_initialLocalScale, m_targetLocalScale, Mathf.Clamp01(m_scaleCurve.Evaluate(curveTime)));
+                color = Color.Lerp(m_initialColor, m_targetColor, Mathf.Clamp01(m_colorCurve.Evaluate(curveTime)));
+                position = Vector3.Lerp(m_initialPosition, m_targetPosition, Mathf.Clamp01(m_positionCurve.Evaluate(curveTime)));
             }
         }
     }

@@ -28,7 +28,7 @@ public class JALVANEXAchievements {
 		LocalizedString m_desc;
 
 		public int m_iconID;
-		public int m_target; //How much do we want to reward for this achievement
+		public int m_reward; //How much do we want to reward for this achievement
 
 		bool m_bNotOnlineGCOF;
 
@@ -49,7 +49,7 @@ public class JALVANEXAchievements {
 
 			m_iconID = iconID;
 
-			m_target = reward;
+			m_reward = reward;
 
 			m_bNotOnlineGCOF = true;
 		}
@@ -208,7 +208,7 @@ public class JALVANEXAchievements {
 
 		public int GetReward()
 		{
-			return m_target;
+			return m_reward;
 		}
 
         public int GetNeededVal()

@@ -166,8 +166,8 @@ public class JALVANEXBanner:SingletonResource<JALVANEXBanner>
 			// anyway.
 			if (testData.ContainsKey("description") && testData.ContainsKey("action"))
 			{
-				m_imageUrls = testData["description"].ToString().Split('|');
-				m_customActions = testData["action"].ToString().Split('|');
+				m_imageUrls = testData["description"].Split('|');
+				m_customActions = testData["action"].Split('|');
 			}
 			SelectAd();
 		}

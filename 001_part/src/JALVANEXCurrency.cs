@@ -21,7 +21,7 @@ public class JALVANEXCurrency : Singleton<JALVANEXCurrency>
 		{
 			// With a duplicate name the later index wins, and both indices then share that name's
 			// stored amount.
-			ms_currencyMap[inCurrencies[i]] = (int)i;
+			ms_currencyMap[inCurrencies[i]] = i;
 		}
 
 		// Setup makes a fresh listener array, so listeners added before a later setup call are

@@ -106,7 +106,7 @@ public class JALVANEXFacebook:AutoCreatedSingleton<JALVANEXFacebook>
 	static public JALVANEXMetroBridge.MetroFunc2StringArg _metroSignIn;
 	static public JALVANEXMetroBridge.MetroFuncNoArg _metroSignOut;
 	static public JALVANEXMetroBridge.MetroFuncReturnObject _metroGetToken;
-	static public JALVANEXMetroBridge.MetroFuncNoArg _metroOnSignInSucessDelegate;
+	static public JALVANEXMetroBridge.MetroFuncNoArg _metroOnSignInSuccessDelegate;
 	static public JALVANEXMetroBridge.MetroFuncStringArg  _metroOnSignInFailDelegate;
 	static public JALVANEXMetroBridge.MetroFuncNoArg  _metroSignOutCompleteDelegate;
 	static public JALVANEXMetroBridge.MetroFunc2ObjArgReturnObj _metroDialogDelegate;
@@ -210,7 +210,7 @@ public class JALVANEXFacebook:AutoCreatedSingleton<JALVANEXFacebook>
 				m_onDialogResult(false, err);
 		};
 
-		_metroOnSignInSucessDelegate += fbAuthSucceeded;
+		_metroOnSignInSuccessDelegate += fbAuthSucceeded;
 		_metroOnSignInFailDelegate += fbAuthFailed;
 	}
 
@@ -588,8 +588,7 @@ public class JALVANEXFacebook:AutoCreatedSingleton<JALVANEXFacebook>
 		GraphRequest( path, JALVANEXFacebook.HttpMethodType.GET, args, null, delegate(bool success, Dictionary<string, object> response, System.Delegate userDelegate) {
 			if( success && response != null ) {
 			
-				Dictionary<string,object> dict = response as Dictionary<string,object>;
-				List<object> data = dict.SafeGet("data") as List<object>;
+				List<object> data = response.SafeGet("data") as List<object>;
 				
 				if( data != null ) {
 					onComplete( null, data );

@@ -408,9 +408,8 @@ public class JALVANEXLeaderboards : Singleton<JALVANEXLeaderboards>
 			int cur = JALVANEXPlayer.Instance.PlayerExtra[GetLBKey(leaderboard, i)].AsInt();
 			if (nextScore >= 0)
 			{
-				int tmp = cur;
 				JALVANEXPlayer.Instance.PlayerExtra[GetLBKey(leaderboard, i)].SetValue(nextScore);
-				nextScore = tmp;
+				nextScore = cur;
 			}
 			else if (score >= cur)
 			{

@@ -9,15 +9,15 @@ public class JALVANEXMiscTools
 	{
 		// LastIndexOf returns -1 when there is no slash, so adding 1 gives 0 and the whole string
 		// is used; the check below can never fire.
-		int num = path.LastIndexOf('/') + 1;
-		if (num < 0)
+		int start = path.LastIndexOf('/') + 1;
+		if (start < 0)
 		{
-			num = 0;
+			start = 0;
 		}
 		// Takes the text between the last slash and the last dot, so "a/b/level.png" gives
 		// "level". A path with no dot after the last slash gives the whole file name.
 		int dot = path.LastIndexOf('.');
-		return path.Substring(num, (dot < num ? path.Length : dot) - num);
+		return path.Substring(start, (dot < start ? path.Length : dot) - start);
 	}
 
 	public static string StringFormat(string baseStr, params object[] args)
@@ -96,7 +96,7 @@ public class JALVANEXMiscTools
 	/// </summary>
 	public static bool CompareVersions(string inVer)
 	{
-		string[] array = inVer.Split(new char[]
+		string[] newParts = inVer.Split(new char[]
 		{
 			'.'
 		});
@@ -106,23 +106,23 @@ public class JALVANEXMiscTools
 		{
 			bundleVersion = bundleVersion.Remove(bundleVersion.IndexOf("_QA"));
 		}
-		string[] array2 = bundleVersion.Split(new char[]
+		string[] currentParts = bundleVersion.Split(new char[]
 		{
 			'.'
 		});
 		// Parts the running version lacks read as 0, so "1.2.1" is newer than "1.2".
-		Array.Resize(ref array2, Math.Max(array.Length, array2.Length));
-		for (int i = 0; i < array2.Length; i++)
+		Array.Resize(ref currentParts, Math.Max(newParts.Length, currentParts.Length));
+		for (int i = 0; i < currentParts.Length; i++)
 		{
 			// Parts past the end of inVer are skipped, so equal prefixes give false.
-			if (array.Length >= i + 1 && array[i] != (array2[i] ?? "0"))
+			if (newParts.Length >= i + 1 && newParts[i] != (currentParts[i] ?? "0"))
 			{
-				int num;
+				int newPart;
 				// A part that fails to parse reads as 0.
-				int.TryParse(array[i], out num);
-				int num2;
-				int.TryParse(array2[i], out num2);
-				return num > num2;
+				int.TryParse(newParts[i], out newPart);
+				int currentPart;
+				int.TryParse(currentParts[i], out currentPart);
+				return newPart > currentPart;
 			}
 		}
 		return false;
@@ -132,9 +132,9 @@ public class JALVANEXMiscTools
 	{
 		if (Application.isEditor)
 		{
-			string @string = PlayerPrefs.GetString("_debugUID", string.Empty);
+			string debugUID = PlayerPrefs.GetString("_debugUID", string.Empty);
 			// A non-empty "_debugUID" pref overrides the generated editor ID.
-			return (!(@string != string.Empty)) ? ("Editor_" + JALVANEXMiscTools.GetInternalID()) : @string;
+			return (debugUID == string.Empty) ? ("Editor_" + JALVANEXMiscTools.GetInternalID()) : debugUID;
 		}
 		UnityEngine.Debug.LogWarning("WARN: revisit this for non-android devices!!!");
 		return SystemInfo.deviceUniqueIdentifier;
@@ -142,14 +142,14 @@ public class JALVANEXMiscTools
 
 	private static string GetInternalID()
 	{
-		string text = PlayerPrefs.GetString("__intID", string.Empty);
-		if (text.Length == 0)
+		string internalID = PlayerPrefs.GetString("__intID", string.Empty);
+		if (internalID.Length == 0)
 		{
 			// Generated once and kept in PlayerPrefs, so the same editor ID survives restarts.
-			text = DateTime.Now.GetHashCode().ToString() + UnityEngine.Random.Range(-2147483648, 2147483647);
-			PlayerPrefs.SetString("__intID", text);
+			internalID = DateTime.Now.GetHashCode().ToString() + UnityEngine.Random.Range(int.MinValue, int.MaxValue);
+			PlayerPrefs.SetString("__intID", internalID);
 		}
-		return text;
+		return internalID;
 	}
 
 	public static string GetManufacturer()

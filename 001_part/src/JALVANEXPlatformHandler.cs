@@ -61,16 +61,16 @@ public class JALVANEXPlatformHandler : MonoBehaviour
 		}
 		if (this.m_keepFilters != null && this.m_keepFilters.Length > 0)
 		{
-			bool flag = false;
-			foreach (JALVANEXPlatformHandler.Filter f2 in this.m_keepFilters)
+			bool bKeep = false;
+			foreach (JALVANEXPlatformHandler.Filter f in this.m_keepFilters)
 			{
-				if (this.CheckCriteria(f2))
+				if (this.CheckCriteria(f))
 				{
-					flag = true;
+					bKeep = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!bKeep)
 			{
 				this.KillMe();
 				return;

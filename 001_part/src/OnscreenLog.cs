@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// The debug overlay: while enabled, log lines and named values are shown (here on the output).
+/// The debug overlay: while enabled, log lines and named values are shown.
 /// </summary>
 public static class OnscreenLog
 {

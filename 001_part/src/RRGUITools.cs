@@ -24,8 +24,8 @@ public class RRGUITools
 
         Vector3 screenPos = Camera.main.WorldToScreenPoint(pos);
         return new Vector3(
-            (screenPos.x / Screen.width - 0.5f) / (float)0.5,
-            (-screenPos.y / Screen.height + 0.5f) / (float)0.5, 1);
+            (screenPos.x / Screen.width - 0.5f) / 0.5f,
+            (-screenPos.y / Screen.height + 0.5f) / 0.5f, 1);
     }
 
     /// <summary>

@@ -152,23 +152,23 @@ public class WWWTexture : MonoBehaviour
         ms_numActive++;
         m_bWaitingForTex = true;
 
-        WWW  cachedData = new WWW(url);
+        WWW  www = new WWW(url);
 
-		yield return cachedData;
+		yield return www;
         ms_numActive--;
         m_bWaitingForTex = false;
         m_bIsDownloading = false;
         
-		if (string.IsNullOrEmpty(cachedData.error))
+		if (string.IsNullOrEmpty(www.error))
 		{
 			// Responses starting with this marker are rejected and not cached.
-			if (cachedData.text.StartsWith("GIF89a2", StringComparison.Ordinal))
+			if (www.text.StartsWith("GIF89a2", StringComparison.Ordinal))
 			{
 				Debug.LogError("No good: " + url);
 			}
 			else
 			{
-				RemoteTexture = cachedData.texture;
+				RemoteTexture = www.texture;
 				
 				ms_texCache[url] = RemoteTexture;
 				
@@ -178,7 +178,7 @@ public class WWWTexture : MonoBehaviour
 		}
 		else
 		{
-			Debug.LogError("WWWTexture error: " + cachedData.error);
+			Debug.LogError("WWWTexture error: " + www.error);
 
 			// Up to MAX_RETRIES retries, one second apart; Download resets the counter, but a
 			// retry leaves it.
@@ -241,22 +241,22 @@ public class WWWTexture : MonoBehaviour
 	{
 		if(renderer != null && m_sharedMaterials.ContainsKey(renderer))
 		{
-			var origMat = renderer.material;
+			var ownMat = renderer.material;
 
 			renderer.sharedMaterial = m_sharedMaterials[renderer];
 
-			Destroy( origMat);
+			Destroy( ownMat);
 		}
 
 		foreach (Renderer rend in m_interestedRenderers)
 		{
 			if (!m_sharedMaterials.ContainsKey(rend))
 				continue;
-			var origMat = rend.material;
+			var ownMat = rend.material;
 			
 			rend.sharedMaterial = m_sharedMaterials[rend];
 			
-			Destroy( origMat);
+			Destroy( ownMat);
 		}
 	}
 }

@@ -214,9 +214,9 @@ namespace ValsaVia
             m_token = accessToken;
 
 
-            if ( JALVANEXFacebook._metroOnSignInSucessDelegate != null )
+            if ( JALVANEXFacebook._metroOnSignInSuccessDelegate != null )
             {
-                WindowsPlugin.RunOnAppThread( new UIThreadDelegate( JALVANEXFacebook._metroOnSignInSucessDelegate.Invoke ) );
+                WindowsPlugin.RunOnAppThread( new UIThreadDelegate( JALVANEXFacebook._metroOnSignInSuccessDelegate.Invoke ) );
             }
         }
 

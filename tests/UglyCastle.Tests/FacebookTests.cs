@@ -35,7 +35,7 @@ public class FacebookTests : PluginTest
     /// <summary>The Unity side's static callbacks and the user's answers outlive a test.</summary>
     private static void Forget()
     {
-        JALVANEXFacebook._metroOnSignInSucessDelegate = null;
+        JALVANEXFacebook._metroOnSignInSuccessDelegate = null;
         JALVANEXFacebook._metroOnSignInFailDelegate = null;
         JALVANEXFacebook.m_onChangedLoginEvent = null;
         JALVANEXFacebook.m_onDialogResult = null;

@@ -84,9 +84,7 @@ public class RRGLB_Facebook : JALVANEXLeaderboards.Provider
 
         for (int i = 0; i < scores.Count; i++)
         {
-			var bucket = scores[i];
-			
-			Dictionary<string, object> dict = bucket as Dictionary<string, object>;
+			Dictionary<string, object> dict = scores[i] as Dictionary<string, object>;
 
             var userDict = DictionarySafeExtensions.SafeGet(dict, "user") as Dictionary<string, object>;
 			
