@@ -251,10 +251,8 @@ public class Block : MonoBehaviour, IComparable<Block>
 		// Blocks in the same piece always connect, without any type or side checks.
 		if ( m_owningPiece == b.m_owningPiece )
 			return true;
-		// The names are swapped: otherRotatedConns belongs to this block and thisRotatedConns to
-		// b. The index pairs below are written against that naming.
-		bool[] otherRotatedConns = GetRotatedConnections();
-		bool[] thisRotatedConns = b.GetRotatedConnections();
+		bool[] myRotatedConns = GetRotatedConnections();
+		bool[] otherRotatedConns = b.GetRotatedConnections();
 
 		int myX = this.m_gridInfo.m_gridX;
 		int myY = this.m_gridInfo.m_gridY;
@@ -304,16 +302,16 @@ public class Block : MonoBehaviour, IComparable<Block>
 		if ( myY == otherY )
 		{
 			if ( myX == otherX-1 )
-				return ((otherRotatedConns.Length == 0 || otherRotatedConns[0]) && (thisRotatedConns.Length == 0 || thisRotatedConns[2]));
+				return ((myRotatedConns.Length == 0 || myRotatedConns[0]) && (otherRotatedConns.Length == 0 || otherRotatedConns[2]));
 			else if ( myX == otherX+1 )
-				return ((otherRotatedConns.Length == 0 || otherRotatedConns[2]) && (thisRotatedConns.Length == 0 || thisRotatedConns[0]) );
+				return ((myRotatedConns.Length == 0 || myRotatedConns[2]) && (otherRotatedConns.Length == 0 || otherRotatedConns[0]) );
 		}
 		else if ( myX == otherX )
 		{
 			if ( myY == otherY-1 )
-				return ((otherRotatedConns.Length == 0 || otherRotatedConns[1]) && (thisRotatedConns.Length == 0 || thisRotatedConns[3]));
+				return ((myRotatedConns.Length == 0 || myRotatedConns[1]) && (otherRotatedConns.Length == 0 || otherRotatedConns[3]));
 			else if ( myY == otherY+1 )
-				return ((otherRotatedConns.Length == 0 || otherRotatedConns[3]) && (thisRotatedConns.Length == 0 || thisRotatedConns[1]));
+				return ((myRotatedConns.Length == 0 || myRotatedConns[3]) && (otherRotatedConns.Length == 0 || otherRotatedConns[1]));
 		}
 		
 		return false;

@@ -113,7 +113,6 @@ public class BlockAssemlyLine : BlockFloatingPieceBase
 		var min = new Vector3(float.MaxValue, float.MaxValue, 0);
 		var max = new Vector3(float.MinValue, float.MinValue, 0);
 		
-		var qFlat = bp.transform.localRotation;
 		for( var i=0; i<bp.m_blocks.Length; i++ )
 		{
 			var block = bp.GetBlockAt(i);

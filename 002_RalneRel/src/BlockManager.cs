@@ -265,7 +265,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     public void CreateScoreGoal() {
         if ( !m_addedScoreGoal ) {
             GameObject scoreG = new GameObject( "GoalScore" );
-            GoalScore g = scoreG.AddComponent<GoalScore>();
+            scoreG.AddComponent<GoalScore>();
         }
     }
 
@@ -421,7 +421,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     /// <summary>
     /// An empty subset keeps the full array. A leading "-" gives an empty array. Otherwise the
     /// comma-separated indices pick entries in list order, and out-of-range or non-numeric ones are
-    /// skipped. Despite the variable name the listed pieces are kept, not removed, and "1,1" lists
+    /// skipped. The listed pieces are kept, and "1,1" lists
     /// piece 1 twice, which doubles its odds.
     /// </summary>
     private BlockPiece[] ConstructLimitedSet( BlockPiece[] inPieces, string subSet, bool isSpecial ) {
@@ -429,7 +429,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
             return new BlockPiece[] { };
         }
 
-        List<BlockPiece> removeTheseFromInPieces = new List<BlockPiece>();
+        List<BlockPiece> keptPieces = new List<BlockPiece>();
         if ( subSet != string.Empty ) {
             Debug.LogWarning( "*** notice: you are overriding the block list(s) in this scene" );
             string[] subSetIndex = subSet.Split( new char[] { ',' } );
@@ -437,22 +437,22 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
                 int result;
                 if ( int.TryParse( subSetIndex[i], out result ) ) {
                     if ( result >= 0 && result < inPieces.Length ) {
-                        removeTheseFromInPieces.Add( inPieces[result] );
+                        keptPieces.Add( inPieces[result] );
                     }
                 }
             }
         }
 
-        if ( removeTheseFromInPieces.Count == 0 ) {
+        if ( keptPieces.Count == 0 ) {
             return inPieces;
         }
-        return removeTheseFromInPieces.ToArray();
+        return keptPieces.ToArray();
     }
 
     private BlockPiece PlacePreplacedPiece( BlockPiece bp, Vector2 where ) {
         Vector3 newPos = new Vector3(
-                        LeftX + ( (float)where.x * m_blockSize + m_blockSize / 2 ),
-                        BottomY + ( (float)where.y * m_blockSize + m_blockSize / 2 ),
+                        LeftX + ( where.x * m_blockSize + m_blockSize / 2 ),
+                        BottomY + ( where.y * m_blockSize + m_blockSize / 2 ),
                         m_topLeft.localPosition.z );
 
         GameObject obj = SpawnPiece( bp.gameObject );
@@ -922,7 +922,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         if ( Application.isPlaying ) {
             this.AccelerateDropFactor = 1f;
 
-            if ( UC_Debug.bShowGrid > 0 ) {
+            if ( UC_Debug.showGridMode > 0 ) {
                 ShowGrid();
             }
             if ( HandleCracked() ) {
@@ -940,7 +940,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
 
     private void ShowGrid() {
         string gridType = string.Empty;
-        switch ( UC_Debug.bShowGrid ) {
+        switch ( UC_Debug.showGridMode ) {
             case 1:
                 gridType = "dist to ground";
                 break;
@@ -961,11 +961,11 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         for ( int y = m_gridSizeY - 1; y >= 0; --y ) {
             string gridLine = string.Empty;
             for ( int x = 0; x < m_gridSizeX; ++x ) {
-                if ( UC_Debug.bShowGrid == 4 ) {
+                if ( UC_Debug.showGridMode == 4 ) {
                     gridLine += " " + ( (m_grid[x, y] == null ) ? "__.__" : ( m_grid[x, y].GetMaxSupportedWeight() / m_grid[x, y].m_type.m_supportMaxWeight ).ToString( "00.00" ) );
-                } else if ( UC_Debug.bShowGrid == 3 ) {
+                } else if ( UC_Debug.showGridMode == 3 ) {
                     gridLine += " " + (( m_grid[x, y] == null ) ? "__" : m_grid[x, y].m_gridInfo.m_numPaths.ToString( "00" )  );
-                } else if ( UC_Debug.bShowGrid == 2 ) {
+                } else if ( UC_Debug.showGridMode == 2 ) {
                     gridLine += " " + ( ( m_grid[x, y] == null ) ? "__" : m_grid[x, y].Weight.ToString( "00" ) );
                 } else {
                     if ( m_grid[x, y] == null ) {
@@ -1868,16 +1868,16 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     }
 
     /// <summary>
-    /// Overwrites in place and appends only past the end. j is the running count of castle blocks,
+    /// Overwrites in place and appends only past the end. castleCount is the running count of castle blocks,
     /// and the caller has already cleared the list.
     /// </summary>
-    private void MarkAsCastleBlock( Block b, ref int j ) {
-        if ( j >= m_liveBlocksLargestGroup.Count ) {
+    private void MarkAsCastleBlock( Block b, ref int castleCount ) {
+        if ( castleCount >= m_liveBlocksLargestGroup.Count ) {
             m_liveBlocksLargestGroup.Add( b );
         } else {
-            m_liveBlocksLargestGroup[j] = b;
+            m_liveBlocksLargestGroup[castleCount] = b;
         }
-        ++j;
+        ++castleCount;
         b.IsCastlePart = true;
         b.m_gridInfo.m_step = Block.GridInfo.ProcessingStep.CASTLE_GROUP_PROCESSED;
     }
@@ -1890,8 +1890,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     private void ProcessCastleAttachedToThrone( List<Block> blocks ) {
         Stack<Block> depthStack = new Stack<Block>();
 
-        List<int> groupCount = new List<int>();
-        int curGroup = 0;
+        int castleCount = 0;
 
         m_liveBlocksLargestGroup.Clear();
 
@@ -1907,7 +1906,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
                 continue;
             }
 
-            MarkAsCastleBlock( b, ref curGroup );
+            MarkAsCastleBlock( b, ref castleCount );
             int x = b.m_gridInfo.m_gridX;
             int y = b.m_gridInfo.m_gridY;
 
@@ -2101,7 +2100,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
         }
         b.m_gridInfo.m_structuralStrengthMultBonus = 0;
 
-        int numSameNeigh = 0;
+        int numSmallerNeigh = 0;
         int smallerNeighTot = 0;
 
         int midX = b.m_gridInfo.m_gridX;
@@ -2109,21 +2108,21 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
 
         List<Block> sameDist = new List<Block>();
 
-        OrganizeNeighbors( midX - 1, midY, b, sameDist, ref numSameNeigh, ref smallerNeighTot );
-        OrganizeNeighbors( midX + 1, midY, b, sameDist, ref numSameNeigh, ref smallerNeighTot );
-        OrganizeNeighbors( midX, midY - 1, b, sameDist, ref numSameNeigh, ref smallerNeighTot );
-        OrganizeNeighbors( midX, midY + 1, b, sameDist, ref numSameNeigh, ref smallerNeighTot );
+        OrganizeNeighbors( midX - 1, midY, b, sameDist, ref numSmallerNeigh, ref smallerNeighTot );
+        OrganizeNeighbors( midX + 1, midY, b, sameDist, ref numSmallerNeigh, ref smallerNeighTot );
+        OrganizeNeighbors( midX, midY - 1, b, sameDist, ref numSmallerNeigh, ref smallerNeighTot );
+        OrganizeNeighbors( midX, midY + 1, b, sameDist, ref numSmallerNeigh, ref smallerNeighTot );
 
         b.m_gridInfo.m_weight = b.m_type.m_weight + b.m_gridInfo.m_weightFromNeighbors;
         b.m_gridInfo.m_weightFromNeighbors = 0;
 
         if ( b.m_owningPiece != null ) {
-            DistributeWeightToNeighbors( midX - 1, midY, b, numSameNeigh, smallerNeighTot, GameConfig.Instance.m_horizontalScalar * scalar );
-            DistributeWeightToNeighbors( midX + 1, midY, b, numSameNeigh, smallerNeighTot, GameConfig.Instance.m_horizontalScalar * scalar );
-            DistributeWeightToNeighbors( midX, midY + 1, b, numSameNeigh, smallerNeighTot, GameConfig.Instance.m_hangingScalar * scalar );
+            DistributeWeightToNeighbors( midX - 1, midY, b, numSmallerNeigh, smallerNeighTot, GameConfig.Instance.m_horizontalScalar * scalar );
+            DistributeWeightToNeighbors( midX + 1, midY, b, numSmallerNeigh, smallerNeighTot, GameConfig.Instance.m_horizontalScalar * scalar );
+            DistributeWeightToNeighbors( midX, midY + 1, b, numSmallerNeigh, smallerNeighTot, GameConfig.Instance.m_hangingScalar * scalar );
             // The straight-down neighbor gets the full share (scalar 1). If there is no closer
             // block beneath, the block gets the unsupported penalty.
-            if ( !DistributeWeightToNeighbors( midX, midY - 1, b, numSameNeigh, smallerNeighTot, 1 ) ) {
+            if ( !DistributeWeightToNeighbors( midX, midY - 1, b, numSmallerNeigh, smallerNeighTot, 1 ) ) {
                 b.m_gridInfo.m_structuralStrengthMultBonus += b.m_type.m_unsupportedSupportNeg;
             }
         }
@@ -2365,8 +2364,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     }
 
     public List<Block> GetCastleBlocksCopy() {
-        List<Block> ret = new List<Block>( m_liveBlocksLargestGroup );
-        return ret;
+        return new List<Block>( m_liveBlocksLargestGroup );
     }
 
     public List<Vector2> GetCrackedLocations() {

@@ -454,8 +454,8 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
             m_blockInst[i] = block;
 
             BlockSprite sprite = blockObj.GetComponentInChildren<BlockSprite>();
-            float width = (float)(m_pieceRect.width);
-            float height = (float)(m_pieceRect.height);
+            float width = m_pieceRect.width;
+            float height = m_pieceRect.height;
 
             if ((sprite != null) && (m_atlas != null) && (m_pieceSpriteName != string.Empty))
             {
@@ -687,9 +687,9 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
 
             adjacentBlock = null;
 
-            bool retVal2 = bm.CheckSpace(block, xs[i], ys[i], out adjacentBlock, isOnSeam);
-            retVal = retVal2 && retVal;
-            if (!retVal2 && adjacentBlock != null)
+            bool blockFits = bm.CheckSpace(block, xs[i], ys[i], out adjacentBlock, isOnSeam);
+            retVal = blockFits && retVal;
+            if (!blockFits && adjacentBlock != null)
             {
                 badBlocks.Add(adjacentBlock);
             }
@@ -1050,10 +1050,10 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
                                 if (bTEMPFirstMove && transform.position.y >= bm.m_dropPoint.position.y)
                                 {
                                     FailBase.ExternalLose();
-                                    int context = SingletonResource<LevelsManager>.Instance.GetContext().CurrentLevel;
+                                    int level = SingletonResource<LevelsManager>.Instance.GetContext().CurrentLevel;
                                     JALVANEXAnalytics.LogEventWithParameters( "Game.FailCondition", new Dictionary<string, string>
                                     {
-                                     { "level_" + context, "NoSpace" }
+                                     { "level_" + level, "NoSpace" }
                                     }, false, false );
                                     return;
                                 }
@@ -1149,8 +1149,8 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
     {
         get
         {
-            Vector3 size = new Vector3( float.MaxValue, float.MaxValue, 0 );
-            Vector3 size2 = new Vector3( float.MinValue, float.MinValue, 0 );
+            Vector3 min = new Vector3( float.MaxValue, float.MaxValue, 0 );
+            Vector3 max = new Vector3( float.MinValue, float.MinValue, 0 );
 
             Quaternion adjRotation = transform.localRotation;
 
@@ -1162,17 +1162,17 @@ public class BlockPiece : MonoBehaviour, JALVANEXNotifyReset
                     // Rotate each block's local position and take the middle of the resulting
                     // bounding box. This is not the average of the blocks.
                     Vector3 pos = adjRotation * block.transform.localPosition;
-                    if ( pos.x < size.x )
-                        size.x = pos.x;
-                    if ( pos.y < size.y )
-                        size.y = pos.y;
-                    if ( pos.x > size2.x )
-                        size2.x = pos.x;
-                    if ( pos.y > size2.y )
-                        size2.y = pos.y;
+                    if ( pos.x < min.x )
+                        min.x = pos.x;
+                    if ( pos.y < min.y )
+                        min.y = pos.y;
+                    if ( pos.x > max.x )
+                        max.x = pos.x;
+                    if ( pos.y > max.y )
+                        max.y = pos.y;
                 }
             }
-            return transform.localPosition + Vector3.Lerp( size, size2, 0.5f );
+            return transform.localPosition + Vector3.Lerp( min, max, 0.5f );
         }
     }
 }

@@ -39,7 +39,6 @@ public class BlockXChoice : BlockFloatingPieceBase
 			var min = new Vector3(float.MaxValue, float.MaxValue, 0);
 			var max = new Vector3(float.MinValue, float.MinValue, 0);
 			
-			var qFlat = bp.transform.localRotation;
 			for( var j=0; j<bp.m_blocks.Length; j++ )
 			{
 				var block = bp.GetBlockAt(j);

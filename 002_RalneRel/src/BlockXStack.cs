@@ -124,15 +124,15 @@ public class BlockXStack : BlockXChoice
 
    private void ScaleNextPiece(BlockPiece p)
 	{
-      BlockPiece bp5;
-      if(!m_nextPieceMap.TryGetValue(p, out bp5))
+      BlockPiece nextPiece;
+      if(!m_nextPieceMap.TryGetValue(p, out nextPiece))
       {
          // Falls back to spawning a fresh preview at the expected spot so the stack still refills.
          Debug.LogError("WTF... no next piece?");
          
          GameObject newGameObject = BlockManager.Instance.SpawnPiece(null);
-         bp5 = newGameObject.GetComponent<BlockPiece>();
-         bp5.transform.localPosition = GetNextPieceLocalPos(p);
+         nextPiece = newGameObject.GetComponent<BlockPiece>();
+         nextPiece.transform.localPosition = GetNextPieceLocalPos(p);
       }
       else
       {
@@ -141,16 +141,16 @@ public class BlockXStack : BlockXChoice
 
       // DropDone adds the preview to the offered pieces only when the move finishes, so it cannot
       // be grabbed mid-drop.
-      iTween.MoveTo(bp5.gameObject,
+      iTween.MoveTo(nextPiece.gameObject,
                     iTween.Hash("position",    
-                                 BlockManager.Instance.Block2WorldCoordinates(bp5.transform.localPosition - m_nextPieceOffset), 
+                                 BlockManager.Instance.Block2WorldCoordinates(nextPiece.transform.localPosition - m_nextPieceOffset), 
                                 "time",        m_dropTime,
                                 "easetype",    iTween.EaseType.easeInExpo,
                                 "oncompletetarget",     gameObject,
                                 "oncomplete",  "DropDone",
-                                "oncompleteparams", bp5));
+                                "oncompleteparams", nextPiece));
 
-      iTween.ScaleTo(bp5.gameObject,
+      iTween.ScaleTo(nextPiece.gameObject,
                      iTween.Hash("scale", Vector3.one,
                                  "time", m_dropTime,
                                  "easetype", iTween.EaseType.easeInExpo));

@@ -58,7 +58,7 @@ public abstract class Boost : MonoBehaviour {
 	#region overridable Unity methods
 	protected virtual void Awake(){
 		// Free charges are read here, so the A/B test data must be available by Awake.
-		m_context = new BoostContext (){ m_boost = this, SpriteName = m_spriteName, IncCharges = GetFreeCharges(),Name = (string)m_storeItem.m_displayName};
+		m_context = new BoostContext (){ m_boost = this, SpriteName = m_spriteName, IncCharges = GetFreeCharges(),Name = m_storeItem.m_displayName};
 		m_context.SetStoreItem(m_storeItem);
 		SetBoostType ();
 	}

@@ -121,7 +121,7 @@ public class BoostContext : Context
             }
             else if (((SlowMo)inGame).CanDeactivateSlowMo())
             {
-                ((SlowMo)inGame).DeactiveInGameBoostPlayEndSound();
+                ((SlowMo)inGame).DeactivateInGameBoostPlayEndSound();
             }
         }
         else if (P_Charges <= 0)

@@ -32,10 +32,10 @@ public class BoostRegistry : SingletonResource<BoostRegistry>
 	{
 		InitBoostDict();
 
-		Boost temp;
-		if (m_boostDictionary.TryGetValue(type, out temp))
+		Boost boost;
+		if (m_boostDictionary.TryGetValue(type, out boost))
 		{
-			return temp;
+			return boost;
 		}
 		
 		return null;

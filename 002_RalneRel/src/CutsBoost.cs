@@ -111,15 +111,15 @@ public class Scaffolding : InGameGridBoost {
 				HashSet<string> gridNames = new HashSet<string>();
 				var squares = GetGridSquares(m_curX, curY);
 				for (int i = 0; i < squares.Count; i++) {
-					int curY2 = Mathf.RoundToInt(squares[i].y);
-					if (m_curMinY == -1 || m_curMinY > curY2)
-						m_curMinY = curY2;
-					if (m_curMaxY == -1 || m_curMaxY < curY2)
-						m_curMaxY = curY2;
+					int squareY = Mathf.RoundToInt(squares[i].y);
+					if (m_curMinY == -1 || m_curMinY > squareY)
+						m_curMinY = squareY;
+					if (m_curMaxY == -1 || m_curMaxY < squareY)
+						m_curMaxY = squareY;
 					
 					// Preview children are matched by name, offset by 8. For example, row 10
 					// enables the child named "Grid 0,2".
-					gridNames.Add("Grid 0,"+ (curY2 - 8));
+					gridNames.Add("Grid 0,"+ (squareY - 8));
 				}
 				var count = VisualHolder.transform.childCount;
 				for (int i = 0; i < count; i++) {
@@ -225,7 +225,7 @@ public class SlowMo : InGameBoost {
 		base.DeactivateInGameBoost();
 	}
 
-	public void DeactiveInGameBoostPlayEndSound() {
+	public void DeactivateInGameBoostPlayEndSound() {
 		if (m_context.P_IsActivated)
 			Instantiate(m_sfxEnd);
 		DeactivateInGameBoost();
@@ -267,9 +267,9 @@ public class SlowMo : InGameBoost {
 	/// Counts capped real time and skips paused frames, so the countdown is not stretched by the
 	/// slowdown itself. Each frame adds at most 10.
 	/// </summary>
-	IEnumerator Delay(float f) { // SlowMo Time
+	IEnumerator Delay(float seconds) { // SlowMo Time
 		var durationAccumulator = 0.0f;
-		while (durationAccumulator < f) {
+		while (durationAccumulator < seconds) {
 			yield return 0;        
 			if (JALVANEXTime.IsPaused() == false) {
 				durationAccumulator += JALVANEXTime.RealDeltaTimeCapped(10f);

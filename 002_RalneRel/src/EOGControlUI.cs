@@ -20,7 +20,7 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 		if (MonoSingleton<ViewModel>.Exists())
 		{
 			// Opens this panel whenever a level ends; OnDestroy removes the same handler.
-			MonoSingleton<ViewModel>.Instance.Context.m_LevelEndedDelegate += new System.Action(this.TransitionIn);
+			MonoSingleton<ViewModel>.Instance.Context.m_LevelEndedDelegate += this.TransitionIn;
 		}
 		base.Start();
 	}
@@ -29,7 +29,7 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 	{
 		if (MonoSingleton<ViewModel>.Exists())
 		{
-			MonoSingleton<ViewModel>.Instance.Context.m_LevelEndedDelegate -= new System.Action(this.TransitionIn);
+			MonoSingleton<ViewModel>.Instance.Context.m_LevelEndedDelegate -= this.TransitionIn;
 		}
 	}
 
@@ -40,17 +40,13 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 	public override void TransitionIn()
 	{
 		base.TransitionIn();
-		GameObject[] array = this.m_stars;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < this.m_stars.Length; i++)
 		{
-			GameObject gameObject = array[i];
-			gameObject.SetActive(false);
+			this.m_stars[i].SetActive(false);
 		}
-		GameObject[] array2 = this.m_buttons;
-		for (int j = 0; j < array2.Length; j++)
+		for (int j = 0; j < this.m_buttons.Length; j++)
 		{
-			GameObject gameObject2 = array2[j];
-			gameObject2.SetActive(false);
+			this.m_buttons[j].SetActive(false);
 		}
 		this.ScreenDimHUDOn();
 		if (MonoSingleton<PopupManager>.Exists())
@@ -68,17 +64,13 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 	public override void OnReset()
 	{
 		base.OnReset();
-		GameObject[] stars = this.m_stars;
-		for (int i = 0; i < stars.Length; i++)
+		for (int i = 0; i < this.m_stars.Length; i++)
 		{
-			GameObject gameObject = stars[i];
-			gameObject.SetActive(false);
+			this.m_stars[i].SetActive(false);
 		}
-		GameObject[] buttons = this.m_buttons;
-		for (int j = 0; j < buttons.Length; j++)
+		for (int j = 0; j < this.m_buttons.Length; j++)
 		{
-			GameObject gameObject2 = buttons[j];
-			gameObject2.SetActive(false);
+			this.m_buttons[j].SetActive(false);
 		}
 	}
 
@@ -91,11 +83,10 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 	private IEnumerator OnLevelButtonsShow()
 	{
 		yield return new WaitForSeconds(0.5f);
-		bool bShowReplaybutton = false;
 		// The replay button at index 2 appears only when the selected level is at least two below
 		// the highest unlocked one; e.g. with max unlocked 10, level 8 shows it and level 9 does
 		// not.
-		bShowReplaybutton = SingletonResource<LevelsManager>.Instance.GetContext().LevelCollection.SelectedItem.LevelNum < SingletonResource<LevelsManager>.Instance.GetContext().P_MaxUnlockedLevel - 1;
+		bool bShowReplaybutton = SingletonResource<LevelsManager>.Instance.GetContext().LevelCollection.SelectedItem.LevelNum < SingletonResource<LevelsManager>.Instance.GetContext().P_MaxUnlockedLevel - 1;
 		for (int i = 0; i < this.m_buttons.Length; i++)
 		{
 			bool showButton = false;
@@ -163,17 +154,15 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 			// size, so unearned stars stay as near-invisible placeholders.
 			for (int i = 0; i < this.m_stars.Length; i++)
 			{
-				GameObject star;
-				GameObject starFX;
-				star = (starFX = this.m_stars[i]);
-				starFX.transform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
+				GameObject star = this.m_stars[i];
+				star.transform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
 				star.SetActive(true);
 				if (i < numStars)
 				{
 					// starSFX must hold at least as many entries as stars can be earned, since the
 					// star index picks the sound.
 					UnityEngine.Object.Instantiate(starSFX[i]);
-					starFX = (UnityEngine.Object.Instantiate(this.m_starGainedFX) as GameObject);
+					GameObject starFX = UnityEngine.Object.Instantiate(this.m_starGainedFX) as GameObject;
 					starFX.transform.parent = star.transform;
 					starFX.transform.localScale = Vector3.one;
 					starFX.transform.localPosition = Vector3.zero;
@@ -210,17 +199,16 @@ public class EOGControlUI : PopupPanelTemplateUI, IUnitySerializable
 		// for OnUnlockPanelOKPressed.
 		if (MonoSingleton<ViewModel>.Instance.Context.m_UnlockDelegate != null && bp != null)
 		{
-			EvvolorNode isBlockUnlocked;
 			// The unlock flag is keyed by the block's string ID plus "_Unlocked" in saved player
 			// data, so each block is revealed only once.
-			EvvolorNode node = isBlockUnlocked = AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerData[bp.BlockStringID + "_Unlocked"];
-			if (!node.AsBool())
+			EvvolorNode isBlockUnlocked = AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerData[bp.BlockStringID + "_Unlocked"];
+			if (!isBlockUnlocked.AsBool())
 			{
 				yield return new WaitForSeconds(0.5f);
 				SpecialPiece sp = bp as SpecialPiece;
 				// Special pieces supply their own sprite name; rotatable pieces use the "_0"
 				// variant of their base sprite.
-				MonoSingleton<InGameViewModel>.Instance.Context.UnlockBlockInfo.SpriteName = ((!(sp != null)) ? (bp.m_pieceSpriteName + ((!bp.m_bHasRotatedSprites) ? string.Empty : "_0")) : sp.GetSpriteName());
+				MonoSingleton<InGameViewModel>.Instance.Context.UnlockBlockInfo.SpriteName = ((sp == null) ? (bp.m_pieceSpriteName + (bp.m_bHasRotatedSprites ? "_0" : string.Empty)) : sp.GetSpriteName());
 				MonoSingleton<InGameViewModel>.Instance.Context.UnlockBlockInfo.Name = bp.m_blockName;
 				MonoSingleton<InGameViewModel>.Instance.Context.UnlockBlockInfo.Desc = SingletonResource<LevelsManager>.Instance.m_blockUnlockDesc;
 				MonoSingleton<InGameViewModel>.Instance.Context.UnlockBlockInfo.Desc2 = bp.m_blockDesc;

@@ -10,29 +10,29 @@ public class EvenWeightDist : MonoBehaviour
 	/// </summary>
 	public void PostWeightDistribution(BlockPiece bp)
 	{
-		float _weight = 0.0f;
+		float totalWeight = 0.0f;
 		// Without a blocks array, scaffold children are used instead.
 		if (bp.m_blocks == null)
 		{
-			ScaffoldBlock[] _s = bp.gameObject.GetComponentsInChildren<ScaffoldBlock>();
-			int slen = _s.Length;
+			ScaffoldBlock[] scaffoldBlocks = bp.gameObject.GetComponentsInChildren<ScaffoldBlock>();
+			int slen = scaffoldBlocks.Length;
 			for (int s = 0; s < slen; ++s)
 			{
-				Block block = _s[s];
+				Block block = scaffoldBlocks[s];
 				if (block != null)
 				{
-					_weight += block.m_gridInfo.m_weight;
+					totalWeight += block.m_gridInfo.m_weight;
 				}
 			}
 			
 			for (int s = 0; s < slen; ++s)
 			{
-				Block block = _s[s];
+				Block block = scaffoldBlocks[s];
 				if (block != null)
 				{
 					// Dividing by the full count includes null entries. For example, weights 2 and
 					// 4 give 3 each. With no scaffold blocks the loop does not run.
-					block.m_gridInfo.m_weight = _weight / slen;
+					block.m_gridInfo.m_weight = totalWeight / slen;
 				}
 			}
 		}
@@ -45,7 +45,7 @@ public class EvenWeightDist : MonoBehaviour
 				Block block = bp.GetBlockAt(i);
 				if (block != null)
 				{
-					_weight += block.m_gridInfo.m_weight;
+					totalWeight += block.m_gridInfo.m_weight;
 					++count;
 				}
 			}
@@ -57,7 +57,7 @@ public class EvenWeightDist : MonoBehaviour
 				{
 					// Every block gets the average over the blocks still there, e.g. weights 1, 2
 					// and 3 become 2 each, also beside an empty slot.
-					block.m_gridInfo.m_weight = _weight / count;
+					block.m_gridInfo.m_weight = totalWeight / count;
 				}
 			}
 		}

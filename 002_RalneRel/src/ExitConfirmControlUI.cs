@@ -59,7 +59,7 @@ public class ExitConfirmControlUI : PopupPanelTemplateUI, IUnitySerializable
 
 	public void PlayButtonPressed()
 	{
-		this.m_transitionOutDel = new ExitConfirmControlUI.transitionOutDelegate(this.m_pauseControl.OpenPanelNoPause);
+		this.m_transitionOutDel = this.m_pauseControl.OpenPanelNoPause;
 		this.TransitionOut();
 	}
 

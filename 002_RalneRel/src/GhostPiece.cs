@@ -54,7 +54,7 @@ public class GhostPiece : BlockPiece
 	
 	public void MovedPiece()
 	{
-		// Once moved, the automatic drop in Update stops for this ghost; nothing shown clears
+		// Once moved, the automatic drop in Update stops for this ghost; nothing clears
 		// hasMovedPiece again.
 		m_lastMovedTimeStamp = Time.timeSinceLevelLoad;
 		hasMovedPiece = true;
@@ -73,12 +73,11 @@ public class GhostPiece : BlockPiece
 		{
 			BlockManager bm = BlockManager.Instance;
 			
-			Vector3 v = AdjLocalPosition;
-			Vector3 pos = v;
+			Vector3 pos = AdjLocalPosition;
 			
 			float fDropSpeed = bm.m_mode == BlockManager.MoveMode.DRAG ? Singleton<GameConfig>.Instance.m_startingDropSpeedDrag : Singleton<GameConfig>.Instance.m_startingDropSpeedOther;
 			float movement = fDropSpeed * Time.deltaTime * bm.AccelerateDropFactor;
-			float bo2 = bm.m_blockSize / 2.0f;
+			float halfBlock = bm.m_blockSize / 2.0f;
 			
 			// Outside DRAG mode the ghost only advances while the accumulated counter stays below
 			// one block; once a step would reach a full block it stops. In DRAG mode it always
@@ -93,7 +92,7 @@ public class GhostPiece : BlockPiece
 					// Movement is applied in steps of at most half a block so a large frame delta
 					// cannot skip over a grid row. For example a blockSize of 32 and movement of
 					// 40 gives steps of 16, 16 and 8.
-					float m = Mathf.Min( bo2, movement );
+					float m = Mathf.Min( halfBlock, movement );
 					movement -= m;
 					
 					pos.y -= m;
@@ -115,7 +114,7 @@ public class GhostPiece : BlockPiece
 			}			
 		}
 		
-		// A disabled piece is never flagged unsafe; otherwise this is true whenever any block
+		// A locked piece is never flagged unsafe; otherwise this is true whenever any block
 		// lands on an occupied or invalid square.
 		IsUnsafePlacement = m_state != eBlockState.LOCKED && !UpdateBlockPositions();
 		
@@ -157,8 +156,8 @@ public class GhostPiece : BlockPiece
 	
 		BlockManager manager = BlockManager.Instance;
 	
-		int xid_unused;
-		int yid_unused;
+		int ox;
+		int oy;
 	
 		// Assumes index 0 exists; CreateBlocks above is relied on to fill an empty or null array.
 		Block root = m_blockInst[0];
@@ -170,7 +169,7 @@ public class GhostPiece : BlockPiece
 		bool isPlacementSafe = manager.CheckGridSquare( this, root.m_gridInfo.m_gridX, root.m_gridInfo.m_gridY, out placedBlock );
 		
 		Vector2 o = GetRotationOffsetInBlocks;
-		m_blocks[0].GetRotatedXY( o, transform.rotation , out xid_unused, out yid_unused );
+		m_blocks[0].GetRotatedXY( o, transform.rotation , out ox, out oy );
 		
 		for( int i = 1; i < m_blocks.Length ; ++i )
 		{
@@ -178,8 +177,8 @@ public class GhostPiece : BlockPiece
 			m_blocks[i].GetRotatedXY( o, transform.rotation , out block.m_gridInfo.m_gridX, out block.m_gridInfo.m_gridY );
 			// Each block's rotated cell is shifted by the root's rotated offset so all cells are
 			// relative to the root's clamped grid cell.
-			block.m_gridInfo.m_gridX += ( root.m_gridInfo.m_gridX - xid_unused );
-			block.m_gridInfo.m_gridY += ( root.m_gridInfo.m_gridY - yid_unused );
+			block.m_gridInfo.m_gridX += ( root.m_gridInfo.m_gridX - ox );
+			block.m_gridInfo.m_gridY += ( root.m_gridInfo.m_gridY - oy );
 			
 			// Every block is still given grid coordinates even after one check fails, because
 			// those coordinates are stored on the blocks.
@@ -201,9 +200,9 @@ public class GhostPiece : BlockPiece
 		BlockManager.Instance.ClampToGrid( rootpos, out xid, out yid );
 		Vector2 o = GetRotationOffsetInBlocks;
 				
-		int xid_unused;
-		int yid_unused;
-		m_blocks[0].GetRotatedXY( o, transform.rotation , out xid_unused, out yid_unused );
+		int ox;
+		int oy;
+		m_blocks[0].GetRotatedXY( o, transform.rotation , out ox, out oy );
 		
 		bounds.yMin =  bounds.yMax = yid;
 		
@@ -212,8 +211,8 @@ public class GhostPiece : BlockPiece
 		for( int i = 1; i < m_blocks.Length ; ++i )
 		{
 			m_blocks[i].GetRotatedXY( o, transform.rotation ,out bx, out by );
-			bx += ( xid - xid_unused );
-			by += ( yid - yid_unused );
+			bx += ( xid - ox );
+			by += ( yid - oy );
 			
 			bounds.yMin = Mathf.Min( by, bounds.yMin );
 			bounds.yMax = Mathf.Max (by, bounds.yMax );

@@ -59,7 +59,7 @@ public class GoalFill : Goal
 				m_fillInside.Add(key, inside);
 			}
 		}
-		if (!(MonoSingleton<BlockManager>.Instance.m_goalFillBorderPrefab != null))
+		if (MonoSingleton<BlockManager>.Instance.m_goalFillBorderPrefab == null)
 		{
 			return;
 		}
@@ -198,10 +198,10 @@ public class GoalFill : Goal
 			{
 				filledCount++;
 			}
-			GameObject inside = null;
+			GameObject inside;
 			if (m_fillInside.TryGetValue(key, out inside))
 			{
-				m_fillInside[key].SetActive(!isFilled);
+				inside.SetActive(!isFilled);
 			}
 		}
 		m_context.CurrentVal = filledCount;

@@ -69,12 +69,10 @@ public class GoalMatchConstruct : Goal
 		}
 		PieceMatch pieceMatch = default(PieceMatch);
 		pieceMatch.piece = p;
-		PieceMatch built = pieceMatch;
-		built.blockPieceID = p.BlockStringID;
+		pieceMatch.blockPieceID = p.BlockStringID;
 		// Rotation is rounded degrees and must equal m_pieceRotations exactly, so 0 and 360 do not
 		// match.
-		built.rotation = Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z);
-		pieceMatch = built;
+		pieceMatch.rotation = Mathf.RoundToInt(p.transform.localRotation.eulerAngles.z);
 		MonoSingleton<BlockManager>.Instance.ClampToGrid(p.AdjLocalPosition, out pieceMatch.gridX, out pieceMatch.gridY);
 		HashSet<FullMatch> result = new HashSet<FullMatch>();
 		List<int> hashes = new List<int>();

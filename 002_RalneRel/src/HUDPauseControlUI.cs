@@ -77,7 +77,7 @@ public class HUDPauseControlUI : MonoBehaviour, JALVANEXNotifyReset
         MonoSingleton<InGameViewModel>.Instance.ScreenDimHUD(false, "PausePanel");
         // Unpauses after 0.3 real seconds, so the closing panel and undimmed HUD settle before
         // play resumes; realtime is needed because game time is paused here.
-        StartCoroutine(JALVANEXTime.IWaitForRealtimeSeconds(0.3f, new System.Action(this.ResumeGame)));
+        StartCoroutine(JALVANEXTime.IWaitForRealtimeSeconds(0.3f, this.ResumeGame));
     }
 
     public void ResumeGame()

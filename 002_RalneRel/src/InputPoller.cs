@@ -17,26 +17,26 @@ public class InputPoller : AutoCreatedSingleton<InputPoller>
 	
 	public	bool	CurrentEventIsTouch				{ get { return m_primaryEventID >= 0; } }
 	
-	public	bool	GetMouseButtonDown				( int a )
+	public	bool	GetMouseButtonDown				( int button )
 	{
 		// Touch emulates buttons 0 to 2; higher buttons, and the mouse mode, read Input directly.
-		return m_primaryEventID == -1 || a >= m_simulatedMouseState.Length ? 
-			Input.GetMouseButtonDown( a ) :
-			m_simulatedMouseState[a] == eState.PRESSED;
+		return m_primaryEventID == -1 || button >= m_simulatedMouseState.Length ? 
+			Input.GetMouseButtonDown( button ) :
+			m_simulatedMouseState[button] == eState.PRESSED;
 	}
 	
-	public	bool	GetMouseButton					( int a )
+	public	bool	GetMouseButton					( int button )
 	{
-		return m_primaryEventID == -1 || a >= m_simulatedMouseState.Length ? 
-			Input.GetMouseButton( a ) :
-			m_simulatedMouseState[a] == eState.HELD || m_simulatedMouseState[a] == eState.PRESSED;
+		return m_primaryEventID == -1 || button >= m_simulatedMouseState.Length ? 
+			Input.GetMouseButton( button ) :
+			m_simulatedMouseState[button] == eState.HELD || m_simulatedMouseState[button] == eState.PRESSED;
 	}
 
-	public	bool	GetMouseButtonUp				( int a )
+	public	bool	GetMouseButtonUp				( int button )
 	{
-		return m_primaryEventID == -1 || a >= m_simulatedMouseState.Length ? 
-			Input.GetMouseButtonUp( a ) :
-			m_simulatedMouseState[a] == eState.RELEASED;
+		return m_primaryEventID == -1 || button >= m_simulatedMouseState.Length ? 
+			Input.GetMouseButtonUp( button ) :
+			m_simulatedMouseState[button] == eState.RELEASED;
 	}
 	
 	public	Vector3	mousePosition
@@ -110,18 +110,18 @@ public class InputPoller : AutoCreatedSingleton<InputPoller>
 			{ // just regular mouse input
 			
 				// checks and clears mouse input on release
-				bool b = false;
+				bool anyButtonActive = false;
 				for( int i = 0; i < 3; ++i )
 				{
 					// Mouse mode is kept until the frame after every button is up, so
 					// GetMouseButtonUp still reports the release.
 					if( Input.GetMouseButtonUp( i ) || Input.GetMouseButton( i ) )
 					{
-						b = true;
+						anyButtonActive = true;
 					}
 				}
 				
-				if( !b )
+				if( !anyButtonActive )
 				{
 					m_primaryEventID = -2;
 				}
@@ -131,28 +131,28 @@ public class InputPoller : AutoCreatedSingleton<InputPoller>
 			default:
 			{ // first touch input
 				
-				int touchid = -1;
-				int secondTouch = -1;
+				int primaryIndex = -1;
+				int secondaryIndex = -1;
 				for( int i = 0; i < Input.touchCount; ++i )
 				{
 					Touch t = Input.touches[i];
 				
 					if( t.fingerId == m_primaryEventID )
 					{
-						touchid = i;
+						primaryIndex = i;
 					}
 					else if( ( m_secondaryTouchID == -1 && t.phase == TouchPhase.Began ) || ( t.fingerId == m_secondaryTouchID ) )
 					{
-						secondTouch = i;	
+						secondaryIndex = i;	
 					}
 				}
 			
 				
-				if( secondTouch >= 0 )
+				if( secondaryIndex >= 0 )
 				{
-					switch( Input.touches[secondTouch].phase )
+					switch( Input.touches[secondaryIndex].phase )
 					{
-						case TouchPhase.Began: m_simulatedMouseState[1] = eState.PRESSED; m_secondaryTouchID = Input.touches[secondTouch].fingerId; break;
+						case TouchPhase.Began: m_simulatedMouseState[1] = eState.PRESSED; m_secondaryTouchID = Input.touches[secondaryIndex].fingerId; break;
 						case TouchPhase.Stationary: case TouchPhase.Moved: m_simulatedMouseState[1] = eState.HELD; break;
 						default: 
 						m_simulatedMouseState[1] = eState.RELEASED;
@@ -167,9 +167,9 @@ public class InputPoller : AutoCreatedSingleton<InputPoller>
 				}
 				
 				
-				if( touchid >= 0 )
+				if( primaryIndex >= 0 )
 				{
-					Touch primaryTouch = Input.touches[touchid];
+					Touch primaryTouch = Input.touches[primaryIndex];
 					m_simulatedMousePosition = primaryTouch.position;
 					
 					switch( primaryTouch.phase )

@@ -41,8 +41,7 @@ public class Input_DragPiece : MonoBehaviour
 		// pause.
 		if(m_bPieceGrabbed&&MonoSingleton<InGameViewModel>.Exists()&&MonoSingleton<InGameViewModel>.Instance.Context.IsGamePaused)
 		{
-			BlockManager bm = MonoSingleton<BlockManager>.Instance;
-			bm.ReleasePiece();
+			MonoSingleton<BlockManager>.Instance.ReleasePiece();
 			m_bPieceGrabbed = false;
 		}
 		if (m_bNGUIFellthrough && inputPoller.GetMouseButtonDown(0) && !m_bPieceGrabbed)
@@ -70,12 +69,10 @@ public class Input_DragPiece : MonoBehaviour
 				// we're no longer pressing the mouse but we're holding a piece
 				if(!m_bBeyondTapThresh) // rotate only if it wasn't a drag (only if it was a tap)
 				{
-					BlockManager bm = MonoSingleton<BlockManager>.Instance;
-					bm.TryRotatePiece();
+					MonoSingleton<BlockManager>.Instance.TryRotatePiece();
 				}
 				// put it back in without rotating
-				BlockManager bm2 = MonoSingleton<BlockManager>.Instance;
-				bm2.ReleasePiece();
+				MonoSingleton<BlockManager>.Instance.ReleasePiece();
 				m_bPieceGrabbed = false;
 			}
 		}
@@ -126,7 +123,7 @@ public class Input_DragPiece : MonoBehaviour
 			{
 				if(piece.m_connectedBoost == BoostContext.eBoostType.BLOCK_GHOST)
 				{
-					((piece as GhostPiece)).MovedPiece();
+					(piece as GhostPiece).MovedPiece();
 					// A ghost piece is always grabbed even when only ghosts were requested.
 					ghostOnly = false;
 				}
@@ -148,18 +145,18 @@ public class Input_DragPiece : MonoBehaviour
 		if(!bm.IsGrabbedPiece && bm.CanMovePieces)
 		{
 			BlockDeliveryBase bdb = MonoSingleton<BlockDeliveryBase>.Instance;
-			BlockPiece piece2 = bdb.TryGrabPiece(pos, m_sqrRad, ghostOnly);
-			if(piece2 != null) // found a piece
+			BlockPiece deliveryPiece = bdb.TryGrabPiece(pos, m_sqrRad, ghostOnly);
+			if(deliveryPiece != null) // found a piece
 			{
-				if(piece2.m_connectedBoost == BoostContext.eBoostType.BLOCK_GHOST)
+				if(deliveryPiece.m_connectedBoost == BoostContext.eBoostType.BLOCK_GHOST)
 				{
-					((piece2 as GhostPiece)).MovedPiece();
+					(deliveryPiece as GhostPiece).MovedPiece();
 				}
-				else if(!piece2.UpdateGridForAllBlocks())
+				else if(!deliveryPiece.UpdateGridForAllBlocks())
 				{
-					piece2.MoveToGrid(); // snap it back to the grid.
+					deliveryPiece.MoveToGrid(); // snap it back to the grid.
 				}
-				m_lastPos = piece2.AdjLocalPosition;
+				m_lastPos = deliveryPiece.AdjLocalPosition;
 				m_offset = pos - m_lastPos;
 				m_bPieceGrabbed = true;
 			}

@@ -20,7 +20,7 @@ public class KillPlaneChecker : MonoBehaviour
 			// Ignore contact with our own trigger.
 			if (other != null && other.gameObject != gameObject)
 			{
-				if (other.gameObject.layer == 9)
+				if (other.gameObject.layer == Block.kKillTriggerLayer)
 				{
 					// Only kill the one that triggered, not the parent and children
 					if (other.transform.GetComponent<Block>() == null)

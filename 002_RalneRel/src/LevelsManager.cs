@@ -347,11 +347,10 @@ public class LevelsManager : SingletonResource<LevelsManager> {
 	}
 
 	private void ConstructLeaderboards( int count) {
-		UCLevelLeaderboard lb = null;
 		for ( int i = 0; i < count; ++i) {
 			// The objects are created only for their construction side effects. The reference is
 			// not kept.
-			lb = new UCLevelLeaderboard( GetLeaderboardNameFor(i));
+			new UCLevelLeaderboard( GetLeaderboardNameFor(i));
 		}
 	}
 
@@ -496,8 +495,8 @@ public class LevelsManager : SingletonResource<LevelsManager> {
 			var localNode = EvvolorNode.CreateFromGenericDictionary(localDict);
 
 			// 1) take bigger of ach counts
-			var liveAchi = liveNode["extra"] as EvvolorNode;
-			var localAchi = localNode["extra"] as EvvolorNode;
+			var liveAchi = liveNode["extra"];
+			var localAchi = localNode["extra"];
 			if (liveAchi != null && localAchi != null && localAchi.Value is Dictionary<string, EvvolorNode>) {
 				if (!(liveAchi.Value is Dictionary<string, EvvolorNode>)) {
 					liveAchi.SetValue(new Dictionary<string, EvvolorNode>());
@@ -535,8 +534,7 @@ public class LevelsManager : SingletonResource<LevelsManager> {
 
 			// Every merge step has written into liveNode or the properties by now, so its
 			// dictionary form is the result.
-			var finalData = (Dictionary<string, object>)liveNode.AsGenericDictionary();
-			return finalData;
+			return liveNode.AsGenericDictionary();
 		}
 		return liveDictObj;
 	}

@@ -251,7 +251,7 @@ public class MapControlUI : MonoSingleton<MapControlUI>
 		GameObject cachedArea = newLevelTransform.parent.gameObject;
 		//temporarily unparent so we can get the local levelMarker Position
 		newLevelTransform.transform.parent = cachedArea.transform.parent;
-		Vector3 m_newLevelMarkerPos = newLevelTransform.localPosition;
+		Vector3 newLevelMarkerPos = newLevelTransform.localPosition;
 		m_cachedLevelPos = new Vector3(0f, -newLevelTransform.localPosition.y, 0f);
 		
 		//Reparent back
@@ -286,10 +286,10 @@ public class MapControlUI : MonoSingleton<MapControlUI>
 			}
 		}
 		
-		Vector3 m_currentLevelMarkerPos = m_playerMarker.transform.localPosition;
-		m_newLevelMarkerPos += m_playerMarkerOffset;
+		Vector3 currentLevelMarkerPos = m_playerMarker.transform.localPosition;
+		newLevelMarkerPos += m_playerMarkerOffset;
 	
-		nodes.Add(m_currentLevelMarkerPos);
+		nodes.Add(currentLevelMarkerPos);
 
 		if(inBetweenNodes.Count > 0)
 		{
@@ -301,7 +301,7 @@ public class MapControlUI : MonoSingleton<MapControlUI>
 			}
 		}
 
-		nodes.Add(m_newLevelMarkerPos);
+		nodes.Add(newLevelMarkerPos);
 		
 		// Finishes through DoneMovingToNewLevel by name, so that method must keep this exact name.
 		iTween.MoveTo(m_playerMarker, iTween.Hash(

@@ -89,8 +89,7 @@ public class MenuControlUI : MonoSingleton<MenuControlUI>, JALVANEXNotifyReset
 
     private void OnEnable()
     {
-        MusicControl _musicControl = SingletonResource<MusicControl>.Instance;
-        _musicControl.MapMusic();
+        SingletonResource<MusicControl>.Instance.MapMusic();
 
         // Unity stops coroutines when the object is disabled, so the request loop is resumed here
         // only if it had been started before; Start launches it on first activation.
@@ -189,8 +188,7 @@ public class MenuControlUI : MonoSingleton<MenuControlUI>, JALVANEXNotifyReset
         JALVANEXAnalytics.OnMenuShown("Title");
         PopupManager popupManager = PopupManager.Instance;
         popupManager.DismissLevelInfoPanel();
-        UIRootManager r_ui = AutoCreatedSingleton<UIRootManager>.Instance;
-        r_ui.SetActiveUIRoot(null);
+        AutoCreatedSingleton<UIRootManager>.Instance.SetActiveUIRoot(null);
     }
 
   
@@ -210,7 +208,7 @@ public class MenuControlUI : MonoSingleton<MenuControlUI>, JALVANEXNotifyReset
         if (!JALVANEXMiscTools.IsOnline())
         {
             JALVANEXMetroBridge bridge = AutoCreatedSingleton<JALVANEXMetroBridge>.Instance;
-            bridge.ShowPopup((string)UCRequests.m_noInternetTitleText, (string)UCRequests.m_noInternetText, () => { });
+            bridge.ShowPopup(UCRequests.m_noInternetTitleText, UCRequests.m_noInternetText, () => { });
             return;
         }
 

@@ -41,7 +41,7 @@ public class PopupManager : MonoSingleton<PopupManager>
     /// Same counting as m_dimmers: the back button stays disabled until every source that disabled
     /// it has enabled it again.
     /// </summary>
-    private HashSet<string> m_backButtonDisableScources = new HashSet<string>();
+    private HashSet<string> m_backButtonDisableSources = new HashSet<string>();
 
 
     protected override void Awake()
@@ -92,7 +92,7 @@ public class PopupManager : MonoSingleton<PopupManager>
         DisableScreenDim();
         DisableInputBlocker();
         m_dimmers.Clear();
-        m_backButtonDisableScources.Clear();
+        m_backButtonDisableSources.Clear();
         JALVANEX_UIDeviceBackButton.sIsBackButtonEnabled = true;
     }
 
@@ -157,16 +157,16 @@ public class PopupManager : MonoSingleton<PopupManager>
     {
         if (!enable)
         {
-            if (m_backButtonDisableScources.Count == 0)
+            if (m_backButtonDisableSources.Count == 0)
             {
                 JALVANEX_UIDeviceBackButton.sIsBackButtonEnabled = false;
             }
 
-            m_backButtonDisableScources.Add(source);
+            m_backButtonDisableSources.Add(source);
         }
-        else if (m_backButtonDisableScources.Remove(source))
+        else if (m_backButtonDisableSources.Remove(source))
         {
-            if (m_backButtonDisableScources.Count == 0)
+            if (m_backButtonDisableSources.Count == 0)
             {
                 JALVANEX_UIDeviceBackButton.sIsBackButtonEnabled = true;
             }
@@ -262,8 +262,8 @@ public class PopupManager : MonoSingleton<PopupManager>
         // Subscribes the selected level's handler before the leaderboard request so the
         // update-done callback is not missed. Each show adds one more subscription.
         Singleton<JALVANEXLeaderboards>.Instance.m_UpdatesDone += ViewModel.Instance.Context.LevelsInfo.LevelCollection.SelectedItem.LBUpdateDone;
-        int n = ViewModel.Instance.Context.LevelsInfo.LevelCollection.SelectedItem.LevelNum;
-        Singleton<JALVANEXLeaderboards>.Instance.CombineLeaderboards(LevelsManager.GetLeaderboardNameFor(n), true);
+        int currentLevel = ViewModel.Instance.Context.LevelsInfo.LevelCollection.SelectedItem.LevelNum;
+        Singleton<JALVANEXLeaderboards>.Instance.CombineLeaderboards(LevelsManager.GetLeaderboardNameFor(currentLevel), true);
     }
 
     public void DismissLevelInfoPanel()

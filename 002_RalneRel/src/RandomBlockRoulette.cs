@@ -21,13 +21,9 @@ public class RandomBlockRoulette : MonoBehaviour {
 		// piece list would make Random.Range return 0 and the indexing below fail.
 		m_index					= Random.Range(0, m_pieces.Count);
 		
-		const float kScale 		= 2f;
 		const float kZOffset 	= -0.1f;
 		
 		float blockSize = MonoSingleton<BlockManager>.Instance.m_blockSize;
-		
-		// Computed but not read below.
-		float localScaleX		= blockSize * transform.localScale.x * kScale;
 		
 		// Offsets by half a block so the roulette sits centred on the block's corner origin.
 		transform.localPosition = new Vector3(-blockSize/2.0f, -blockSize/2.0f,kZOffset);

@@ -180,18 +180,18 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 					// Both window checks run before the branch, so a window that qualifies twice
 					// shows one combined effect and takes one delay. TryScoreWindowFramed always
 					// returns false here, so val comes only from the above-ground part.
-					bool win1 = TryScoreWindowAboveGround(sp);
-					bool win2 = TryScoreWindowFramed(sp);
-					if( win1 || win2 )
+					bool bAboveGround = TryScoreWindowAboveGround(sp);
+					bool bFramed = TryScoreWindowFramed(sp);
+					if( bAboveGround || bFramed )
 					{
 						SingletonResource<ScoreVisual>.Instance.NotifyDinocratesIsSuperExcited();
 						yield return StartCoroutine(JALVANEXMiscTools.Delay(0.8f));
 						int val = 0;
-						if(win1)
+						if(bAboveGround)
 						{
 							val += Mathf.RoundToInt(justAdded.Score * (scoreMultiplierWindowAboveGround - 1.0f));
 						}
-						if(win2)
+						if(bFramed)
 						{
 							val += Mathf.RoundToInt(justAdded.Score * (scoreMultiplierWindowFramed - 1.0f));
 						}
@@ -415,69 +415,69 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 		bool bScored = false;
 		
 		Vector3 pos = MonoSingleton<BlockManager>.Instance.GetLocalGridPos(2,2);
-		GameObject obj = null;
-		int num = 0;
+		GameObject scoreFx = null;
+		int extraScore = 0;
 		IEnumerator e;
 		switch(MonoSingleton<InGameViewModel>.Instance.Context.FailCondition_InCode) {
 		case InGameContext.eFailCondition.PIECES:
 			m_context.ScoringLabel = m_ExtraPieces;
-			var piece = gp.PieceCountProperty;
+			var pieceCount = gp.PieceCountProperty;
 			// These loops drain the remaining count in the shared context down to zero, so a
 			// second call awards nothing.
-			while(piece.GetValue() > 0) {
+			while(pieceCount.GetValue() > 0) {
 				bScored = true;
 				score.SetValue(score.GetValue() + scoreFailExtraPieces);
-				piece.SetValue(piece.GetValue() - 1);
-				num += scoreFailExtraPieces;
+				pieceCount.SetValue(pieceCount.GetValue() - 1);
+				extraScore += scoreFailExtraPieces;
 	
 				Instantiate(SingletonResource<ScoreVisual>.Instance.m_scoreAllCount);
 
 				// The special sound plays only on the last step of the count.
-				if( piece.GetValue() <= 0 ) {
+				if( pieceCount.GetValue() <= 0 ) {
 					Instantiate(SingletonResource<ScoreVisual>.Instance.m_scoreSpecialCount);
 				}
 				// A single effect object is created and then updated with the running total, so
 				// only one popup appears per fail condition.
-				if(obj == null) {
-					obj = SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(pos, num, ScoreVisual.ScoreType.FailCond, false);
+				if(scoreFx == null) {
+					scoreFx = SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(pos, extraScore, ScoreVisual.ScoreType.FailCond, false);
 				} else {
-					SingletonResource<ScoreVisual>.Instance.UpdateFxObject(obj, num);
+					SingletonResource<ScoreVisual>.Instance.UpdateFxObject(scoreFx, extraScore);
 				}
 				e = LocalDelay(blockCountDelay, false);
 				while (e.MoveNext()) {
 					yield return e.Current;
 				}
 			}
-			if(obj != null) {
-				SingletonResource<ScoreVisual>.Instance.ZoomToPosition(obj, ScoreVisual.ScoreType.FailCond, num);
+			if(scoreFx != null) {
+				SingletonResource<ScoreVisual>.Instance.ZoomToPosition(scoreFx, ScoreVisual.ScoreType.FailCond, extraScore);
 			}
 			break;
 		case InGameContext.eFailCondition.BROKEN_BLOCKS:
 			m_context.ScoringLabel = m_ExtraBrokenBlocks;
-			var blocks = gp.BrokenBlockCountProperty;
-			while(blocks.GetValue() > 0) {
+			var brokenBlockCount = gp.BrokenBlockCountProperty;
+			while(brokenBlockCount.GetValue() > 0) {
 				bScored = true;
 				score.SetValue(score.GetValue() + scoreFailExtraBlocks);
-				blocks.SetValue(blocks.GetValue() - 1);
-				num += scoreFailExtraBlocks;
+				brokenBlockCount.SetValue(brokenBlockCount.GetValue() - 1);
+				extraScore += scoreFailExtraBlocks;
 	
 				Instantiate(SingletonResource<ScoreVisual>.Instance.m_scoreAllCount);
 	
-				if( blocks.GetValue() <= 0 ) {
+				if( brokenBlockCount.GetValue() <= 0 ) {
 					Instantiate(SingletonResource<ScoreVisual>.Instance.m_scoreSpecialCount);
 				}
-				if(obj == null) {
-					obj = SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(pos, num, ScoreVisual.ScoreType.FailCond, false);
+				if(scoreFx == null) {
+					scoreFx = SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(pos, extraScore, ScoreVisual.ScoreType.FailCond, false);
 				} else {
-					SingletonResource<ScoreVisual>.Instance.UpdateFxObject(obj, num);
+					SingletonResource<ScoreVisual>.Instance.UpdateFxObject(scoreFx, extraScore);
 				}
 				e = LocalDelay(blockCountDelay, false);
 				while (e.MoveNext()) {
 					yield return e.Current;
 				}
 			}
-			if(obj != null) {
-				SingletonResource<ScoreVisual>.Instance.ZoomToPosition(obj, ScoreVisual.ScoreType.FailCond, num);
+			if(scoreFx != null) {
+				SingletonResource<ScoreVisual>.Instance.ZoomToPosition(scoreFx, ScoreVisual.ScoreType.FailCond, extraScore);
 			}
 			break;
 		case InGameContext.eFailCondition.TIMER:
@@ -488,25 +488,25 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 				bScored = true;
 				score.SetValue(score.GetValue() + scoreFailExtraTime);
 				gp.Timer = Mathf.Max(gp.Timer - 5.0f,0);
-				num += scoreFailExtraTime;
+				extraScore += scoreFailExtraTime;
 	
 				Instantiate(SingletonResource<ScoreVisual>.Instance.m_scoreAllCount);
 	
 				if( gp.Timer <= 0 ) {
 					Instantiate(SingletonResource<ScoreVisual>.Instance.m_scoreSpecialCount);
 				}
-				if(obj == null) {
-					obj = SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(pos, num, ScoreVisual.ScoreType.FailCond, false);
+				if(scoreFx == null) {
+					scoreFx = SingletonResource<ScoreVisual>.Instance.CreateScoreFXObj(pos, extraScore, ScoreVisual.ScoreType.FailCond, false);
 				} else {
-					SingletonResource<ScoreVisual>.Instance.UpdateFxObject(obj, num);
+					SingletonResource<ScoreVisual>.Instance.UpdateFxObject(scoreFx, extraScore);
 				}
 				e = LocalDelay(blockCountDelay, false);
 				while (e.MoveNext()) {
 					yield return e.Current;
 				}
 			}
-			if(obj != null) {
-				SingletonResource<ScoreVisual>.Instance.ZoomToPosition(obj, ScoreVisual.ScoreType.FailCond, num);
+			if(scoreFx != null) {
+				SingletonResource<ScoreVisual>.Instance.ZoomToPosition(scoreFx, ScoreVisual.ScoreType.FailCond, extraScore);
 			}
 			break;
 		}
@@ -569,7 +569,6 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 		m_context.ScoringLabel = string.Empty;
 		
 		bool bScored = false;
-		var kap = JALVANEXPlayer.Instance.PlayerData;
 		IEnumerator e;
 		for( int a=0; a<blocks.Count; ++a ) {
 			// The HashSet stops a special piece with several blocks from earning its bonuses more
@@ -874,7 +873,6 @@ public class ScoreManager : SingletonResource<ScoreManager>, IUnitySerializable 
 				// Go from each space and check for water below. (score once per spout)
 				// Gargoyles must be placed on top of a solid block
 				//  such that water could spurt out of the X column it occupies.
-				BlockManager bm = MonoSingleton<BlockManager>.Instance;
 				// Each column is checked only once, so a gargoyle several blocks tall does not
 				// scan the same column twice. Any water anywhere below in a column is enough.
 				HashSet<int> cols = new HashSet<int>();

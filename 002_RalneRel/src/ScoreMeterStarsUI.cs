@@ -33,7 +33,7 @@ public class ScoreMeterStarsUI : MonoBehaviour, JALVANEXNotifyReset
 
     public void UpdateMeter()
     {
-        float m = m_meterTop.transform.localPosition.y - m_meterBottom.transform.localPosition.y;
+        float meterHeight = m_meterTop.transform.localPosition.y - m_meterBottom.transform.localPosition.y;
 
         InGameContext ic = InGameViewModel.Instance.Context;
 
@@ -44,12 +44,12 @@ public class ScoreMeterStarsUI : MonoBehaviour, JALVANEXNotifyReset
 		float star2 = (float)ic.LevelsInfo.LevelCollection.SelectedItem.Star2;
 		float star1 = (float)ic.LevelsInfo.LevelCollection.SelectedItem.Star1;
 
-        float star2ypos = star2 / maxScore * m + m_meterBottom.transform.localPosition.y;
-		float star3ypos = star1 / maxScore * m + m_meterBottom.transform.localPosition.y;
+        float star2ypos = star2 / maxScore * meterHeight + m_meterBottom.transform.localPosition.y;
+		float star1ypos = star1 / maxScore * meterHeight + m_meterBottom.transform.localPosition.y;
 
         // Marker 0 takes the Star1 height and marker 1 the Star2 height. Only y changes; x and z
         // are kept.
-        m_starMarkers[0].transform.localPosition = new Vector3(m_starMarkers[0].transform.localPosition.x, star3ypos, m_starMarkers[0].transform.localPosition.z);
+        m_starMarkers[0].transform.localPosition = new Vector3(m_starMarkers[0].transform.localPosition.x, star1ypos, m_starMarkers[0].transform.localPosition.z);
         m_starMarkers[1].transform.localPosition = new Vector3(m_starMarkers[1].transform.localPosition.x, star2ypos, m_starMarkers[1].transform.localPosition.z);
     }
 }

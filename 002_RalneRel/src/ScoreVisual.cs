@@ -252,12 +252,12 @@ public class ScoreVisual : SingletonResource<ScoreVisual> {
 			tp.onFinished = delegate(UITweener tween) { 
 				GameObject.Destroy(tween.gameObject);
 				if(m_scoreArriveFXPrefabs[(int)t] != null) {
-					Transform t2 = m_FXHolder.transform;
+					Transform fxHolder = m_FXHolder.transform;
 					GameObject fx = Instantiate(m_scoreArriveFXPrefabs[(int)t]) as GameObject;
 					// The prefab's own scale is kept across the reparent, which would otherwise
 					// alter it.
 					Vector3 scale= fx.transform.localScale;
-					fx.transform.parent = t2;
+					fx.transform.parent = fxHolder;
 					fx.transform.localScale = scale;
 					fx.transform.localPosition = localPos;
 				}
@@ -285,7 +285,7 @@ public class ScoreVisual : SingletonResource<ScoreVisual> {
 
     public GameObject CreateScoreFXObj(Vector3 localpos, int score, ScoreType t, bool zoom = true) {
         // spawn little tag.
-        Transform t2 = m_FXHolder.transform;
+        Transform fxHolder = m_FXHolder.transform;
         // In the tutorial an extra prefab is spawned for each score type; a Cracked score also
         // switches to the SpecialPieceExtra tag prefab.
         if(BlockManager.Exists() && BlockManager.Instance.m_state == BlockManager.eState.TUTORIAL) {
@@ -316,7 +316,7 @@ public class ScoreVisual : SingletonResource<ScoreVisual> {
         // Scale is saved before reparenting and written back afterwards so the tag keeps its
         // prefab scale under the FX holder.
         Vector3 scale = go.transform.localScale;
-        go.transform.parent = t2;
+        go.transform.parent = fxHolder;
         go.transform.localScale = scale;
         go.transform.localPosition = localpos;
         UILabel lbl = go.GetComponentInChildren<UILabel>();

@@ -22,8 +22,7 @@ public class SetGoalPostCenter : MonoBehaviour
 
 	private void OnReposition()
 	{
-		JALVANEX_UICenterChildren[] componentsInChildren = base.transform.GetComponentsInChildren<JALVANEX_UICenterChildren>();
-		foreach (JALVANEX_UICenterChildren child in componentsInChildren)
+		foreach (JALVANEX_UICenterChildren child in transform.GetComponentsInChildren<JALVANEX_UICenterChildren>())
 		{
 			if (child.objRef == null)
 			{

@@ -426,13 +426,13 @@ public class Ui : EZData.Context
     public System.Action m_onResetInfo;
     public Ui()
     {
-        LevelsInfoEzVariableContext = new EZData.VariableContext<LevelsManagerContext>((LevelsManagerContext)null);
-        PlayerInfoEzVariableContext = new EZData.VariableContext<PlayerContext>((PlayerContext)null);
-        SocialEzVariableContext = new EZData.VariableContext<JALVANEX_SocialContext>((JALVANEX_SocialContext)null);
-        RequestsEzVariableContext = new EZData.VariableContext<UCRequests.Context>((UCRequests.Context)null);
-        SelectedBoostEzVariableContext = new EZData.VariableContext<BoostContext>((BoostContext)null);
+        LevelsInfoEzVariableContext = new EZData.VariableContext<LevelsManagerContext>(null);
+        PlayerInfoEzVariableContext = new EZData.VariableContext<PlayerContext>(null);
+        SocialEzVariableContext = new EZData.VariableContext<JALVANEX_SocialContext>(null);
+        RequestsEzVariableContext = new EZData.VariableContext<UCRequests.Context>(null);
+        SelectedBoostEzVariableContext = new EZData.VariableContext<BoostContext>(null);
         _privateIsWin8Property = new EZData.Property<bool>();
-        GateInfoEzVariableContext = new EZData.VariableContext<SocialGateManagerContext>((SocialGateManagerContext)null);
+        GateInfoEzVariableContext = new EZData.VariableContext<SocialGateManagerContext>(null);
         _privateIsProcessingProperty = new EZData.Property<bool>();
     }
     /// <summary>

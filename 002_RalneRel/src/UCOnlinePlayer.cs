@@ -615,14 +615,14 @@ public class UCOnlinePlayer : AutoCreatedSingleton<UCOnlinePlayer>
         // merge the progress: did the player unlock a level locally after UC last sync?
         var localMax = AutoCreatedSingleton<JALVANEXPlayer>.Instance.PlayerData["maxUnlockedLevel"].AsInt();
         // Checks whether a gate sits at the local maximum level.
-        var isGateUnlocked = AutoCreatedSingleton<SocialGateManager>.Instance.m_context.GetGate(localMax) != null;      // is there a gate in the way?
+        var isGateInTheWay = AutoCreatedSingleton<SocialGateManager>.Instance.m_context.GetGate(localMax) != null;      // is there a gate in the way?
         bool dirty = false;
         // Local progress is merged into the cloud profile, only ever raising it, and saved if
         // anything changed.
-        if (isGateUnlocked && CurrentPlayer.lastLevel < localMax) {
+        if (isGateInTheWay && CurrentPlayer.lastLevel < localMax) {
             CurrentPlayer.lastLevel = localMax;
             dirty = true;
-        } else if (!isGateUnlocked && CurrentPlayer.lastLevel < localMax - 1) {
+        } else if (!isGateInTheWay && CurrentPlayer.lastLevel < localMax - 1) {
             CurrentPlayer.lastLevel = localMax - 1;
             dirty = true;
         }

@@ -102,7 +102,7 @@ public class UCRequests : Singleton<UCRequests>
                 OnAskForLife,
                 OnAskForUnblock,
                 OnReceiveLife,
-                OnReceiveUnlock,
+                OnReceiveUnblock,
                 OnReceiveBoostExtend,
                 OnReceiveBoostRandom,
                 OnReceiveBoostSupport,
@@ -186,13 +186,13 @@ public class UCRequests : Singleton<UCRequests>
             
             // AllSelected only changes when every item agrees; a mixed selection leaves the
             // previous value in place.
-            bool what = ActiveRequests.GetItem(0).IsSelected;
+            bool firstSelected = ActiveRequests.GetItem(0).IsSelected;
             for (int i = 0; i < ActiveRequests.Count; ++i)
             {
-                if (ActiveRequests.GetItem(i).IsSelected != what)
+                if (ActiveRequests.GetItem(i).IsSelected != firstSelected)
                     return;
             }
-            AllSelected = what;
+            AllSelected = firstSelected;
         }
 
         //what is last state of the selected property?
@@ -452,7 +452,7 @@ public class UCRequests : Singleton<UCRequests>
                 newReq.fbname = r.fromName;
                 newReq.fbreqid = r.id;
 
-                string sCheckedUser = r.data;
+                string sRequestType = r.data;
                 // The Facebook request is deleted before its type is parsed, so an unparseable
                 // request is lost rather than retried.
                 r.Delete(); //cleanup facebook
@@ -461,7 +461,7 @@ public class UCRequests : Singleton<UCRequests>
                 {
                     // Data must be an eRequestType name (case-insensitive); a numeric string also
                     // parses, even one outside the enum range.
-                    newReq.reqtype = (int)System.Enum.Parse(typeof(UCRequests.eRequestType), sCheckedUser, true);
+                    newReq.reqtype = (int)System.Enum.Parse(typeof(UCRequests.eRequestType), sRequestType, true);
 
                     // Example key "12345/3": only the first request per friend and type in this
                     // batch is stored; later duplicates are already deleted from Facebook.
@@ -727,9 +727,9 @@ public class UCRequests : Singleton<UCRequests>
         // Only the two ask types open a dialog; other values do nothing.
         if (t == eRequestType.AskForLife || t == eRequestType.AskForUnblock)
         {
-            string what = m_genericFriend;
+            string who = m_genericFriend;
             if (AutoCreatedSingleton<JALVANEXFacebook>.Instance.CurrentUser != null)
-                what = AutoCreatedSingleton<JALVANEXFacebook>.Instance.CurrentUser.m_name;
+                who = AutoCreatedSingleton<JALVANEXFacebook>.Instance.CurrentUser.m_name;
 
 
             Dictionary<string, string> stats = new Dictionary<string, string>();
@@ -739,7 +739,7 @@ public class UCRequests : Singleton<UCRequests>
 
             // Null recipients lets the player pick friends; the type name is sent as data and
             // parsed back by ConsumeFBRequests on the receiving side.
-            AutoCreatedSingleton<JALVANEXFacebook>.Instance.SendAppRequests(null, GetTitleFor(t), GetTextFor(t,what), t.ToString());
+            AutoCreatedSingleton<JALVANEXFacebook>.Instance.SendAppRequests(null, GetTitleFor(t), GetTextFor(t,who), t.ToString());
         }
     }
 
@@ -836,7 +836,7 @@ public class UCRequests : Singleton<UCRequests>
             UC_GameInfo.achievement_AHelpingHand.Add(1);
         }
     }
-    bool OnReceiveUnlock(Requests r, string fbids = null)
+    bool OnReceiveUnblock(Requests r, string fbids = null)
     {
         Debug.Log("Accepted friends unlock blockage", "FB");
         int got = 0;

@@ -8,7 +8,7 @@ public class UCWallPosts
     static LocalizedString m_finishedLevelMsg = new LocalizedString("Got {0} stars with a {1} point castle!");
 
     static LocalizedString m_title = new LocalizedString("Ugly Castle");
-    static LocalizedString m_kingDomUnlockedMsg = new LocalizedString("Unlocked Kingdom {0}!");
+    static LocalizedString m_kingdomUnlockedMsg = new LocalizedString("Unlocked Kingdom {0}!");
     static LocalizedString m_thingUnlockedMsg = new LocalizedString("Unlocked {0}!");
 
 
@@ -34,8 +34,7 @@ public class UCWallPosts
     {
 		if (AutoCreatedSingleton<JALVANEXFacebook>.Instance.IsLoggedIn())
         {
-			LevelsManager lm = SingletonResource<LevelsManager>.Instance;
-            string msg = JALVANEXMiscTools.StringFormat(m_kingDomUnlockedMsg, which);
+            string msg = JALVANEXMiscTools.StringFormat(m_kingdomUnlockedMsg, which);
 
             AutoCreatedSingleton<JALVANEXFacebook>.Instance.PostMessageWithLinkAndLinkToImage(null, msg, m_defaultDestURL, m_title, m_defaultImageURL, string.Empty);
         }
@@ -45,7 +44,6 @@ public class UCWallPosts
     {
 		if (AutoCreatedSingleton<JALVANEXFacebook>.Instance.IsLoggedIn())
 		{
-			LevelsManager lm = SingletonResource<LevelsManager>.Instance;
             string msg = JALVANEXMiscTools.StringFormat(m_thingUnlockedMsg, what);
 
             AutoCreatedSingleton<JALVANEXFacebook>.Instance.PostMessageWithLinkAndLinkToImage(null, msg, m_defaultDestURL, m_title, m_defaultImageURL, string.Empty);

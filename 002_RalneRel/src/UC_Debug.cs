@@ -4,7 +4,7 @@ public class UC_Debug : AutoCreatedSingleton<UC_Debug>
 {
     public static bool bWin = false;
     public static bool bNoGlow = false;
-    public static int bShowGrid = 0;
+    public static int showGridMode = 0;
     void Start()
     {
         // We don't want to run this in production builds
@@ -23,12 +23,12 @@ public class UC_Debug : AutoCreatedSingleton<UC_Debug>
         {
             // G cycles the grid mode through 0..4 and wraps to 0, e.g. 4 becomes 0, which also
             // clears and turns off the on-screen log.
-            bShowGrid = (bShowGrid + 1) % 5;
-            if (bShowGrid == 0)
+            showGridMode = (showGridMode + 1) % 5;
+            if (showGridMode == 0)
             {
                 OnscreenLog.Clear();
             }
-            OnscreenLog.m_bEnableLog = bShowGrid > 0;
+            OnscreenLog.m_bEnableLog = showGridMode > 0;
         }
         if (Input.GetKeyDown(KeyCode.KeypadMinus))
         {
