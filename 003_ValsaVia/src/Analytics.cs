@@ -38,11 +38,9 @@ namespace ValsaVia
             if (data == null)
                 return null;
             var res = new List<Parameter>();
-            Parameter par;
             foreach (var kvp in data)
             {
-                par = new Parameter(kvp.Key, kvp.Value);
-                res.Add(par);
+                res.Add(new Parameter(kvp.Key, kvp.Value));
             }
             return res;
         }

@@ -13,7 +13,7 @@ namespace ValsaVia
         #region FB Stuff
 
         /// <summary>
-        /// FB app id (issued upon app registation).
+        /// FB app id (issued upon app registration).
         /// </summary>
         private string _facebookAppId = "";
 
@@ -65,7 +65,7 @@ namespace ValsaVia
                         var token = fba.AccessToken;
                         var expireTime = fba.Expires;
 
-                        LoginSucceded( token );
+                        LoginSucceeded( token );
                         JALVANEXMetroBridge.CloseWebFrame();
                         return;
                     }
@@ -92,10 +92,9 @@ namespace ValsaVia
 
         public void SignIn( string permissions, string inRedirectURL )
         {
-            FacebookPlugin fb = this;
             WindowsPlugin.RunOnUIThread( delegate
             {
-                fb.SignInImpl( permissions, inRedirectURL );
+                SignInImpl( permissions, inRedirectURL );
             } );
         }
 
@@ -144,22 +143,16 @@ namespace ValsaVia
 
         void CheckShowDialogRedirect( bool bSuccess, Uri uri )
         {
-            UIThreadDelegate res = null;
             if ( uri.AbsoluteUri.StartsWith(_redirectUri))
             {
                 WebViewModel.Instance.m_onWebViewLoaded -= this.CheckShowDialogRedirect;
                 WebViewModel.Instance.m_onWebViewManualClose -= this.OnDialogClose;
                 JALVANEXMetroBridge.CloseWebFrame();
 
-                if( res == null )
+                WindowsPlugin.RunOnAppThread( delegate()
                 {
-                    res = delegate()
-                    {
-                        JALVANEXFacebook._metroOnDialogResult( true, uri.AbsoluteUri );
-                    };
-                }
-
-                WindowsPlugin.RunOnAppThread( res );
+                    JALVANEXFacebook._metroOnDialogResult( true, uri.AbsoluteUri );
+                } );
             }
         }
 
@@ -194,22 +187,16 @@ namespace ValsaVia
 
         void LoginFailed( string err )
         {
-            UIThreadDelegate fail = null;
             if ( JALVANEXFacebook._metroOnSignInFailDelegate != null )
             {
-                if( fail == null )
+                WindowsPlugin.RunOnAppThread( delegate()
                 {
-                    fail = delegate()
-                    {
-                        JALVANEXFacebook._metroOnSignInFailDelegate( err );
-                    };
-                }
-
-                WindowsPlugin.RunOnAppThread( fail );
+                    JALVANEXFacebook._metroOnSignInFailDelegate( err );
+                } );
             }
         }
 
-        void LoginSucceded( string accessToken )
+        void LoginSucceeded( string accessToken )
         {
             m_token = accessToken;
 

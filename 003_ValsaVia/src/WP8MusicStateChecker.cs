@@ -13,10 +13,10 @@ namespace ValsaVia
             // 333333 ticks is about 33.3 ms (a tick is 100 ns), so the framework is pumped roughly
             // 30 times a second.
             this.frameworkDispatcherTimer.Interval = TimeSpan.FromTicks(333333L);
-            this.frameworkDispatcherTimer.Tick += new EventHandler(this.FrameworkDispatcherTimer_Tick);
+            this.frameworkDispatcherTimer.Tick += this.FrameworkDispatcherTimer_Tick;
             // The handler is attached in the constructor and never detached, so it stays
             // subscribed for the object's lifetime.
-            Microsoft.Xna.Framework.Media.MediaPlayer.MediaStateChanged += new EventHandler<EventArgs>(this.OnMusicStateChanged);
+            Microsoft.Xna.Framework.Media.MediaPlayer.MediaStateChanged += this.OnMusicStateChanged;
         }
         private void FrameworkDispatcherTimer_Tick(object sender, EventArgs e)
         {
