@@ -136,8 +136,7 @@ namespace UglyCastle
 
             XBLivePlugin.Leaderboards.AddLeaderboard( "Overall", 1 );
 
-            string xbox_note = "WP8 N/A";
-            XBLivePlugin.LivePlugin.Initialize(xbox_note);
+            XBLivePlugin.LivePlugin.Initialize("WP8 N/A");
         }
 
         private void PhoneApplicationPage_BackKeyPress(object sender, System.ComponentModel.CancelEventArgs e)

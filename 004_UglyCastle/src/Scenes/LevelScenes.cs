@@ -20,8 +20,7 @@ namespace UglyCastle.Scenes
         {
             foreach (LevelRow row in LevelTable.Rows)
             {
-                LevelRow level = row;
-                Application.RegisterLevel(level.Scene, () => Build(level));
+                Application.RegisterLevel(row.Scene, () => Build(row));
             }
             if (!ScreenText.Sections.Contains(BoardText.Print))
             {

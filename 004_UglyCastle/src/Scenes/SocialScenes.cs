@@ -12,9 +12,9 @@ namespace UglyCastle.Scenes
         private const int kScoreRows = 5;
         private const int kMessageRows = 6;
 
-        public static void AddToMap(Transform map, ViewModel viewModel)
+        public static void AddToMap(Transform root, ViewModel viewModel)
         {
-            Transform mapPanel = map.Find("Map/MapPanel");
+            Transform mapPanel = root.Find("Map/MapPanel");
             // A friend's portrait on each level, shown while a friend stopped there.
             foreach (MapLevel level in mapPanel.GetComponentsInChildren<MapLevel>(true))
             {
@@ -29,7 +29,7 @@ namespace UglyCastle.Scenes
                 });
             }
 
-            Transform menu = map.Find("Menu");
+            Transform menu = root.Find("Menu");
             GameObject messages = SceneKit.Button("MessagesButton", menu, menu.gameObject, "MessagesButtonPressed");
             messages.transform.localPosition = new Vector3(-540f, 200f, 0f);
             SceneKit.Text("MessagesCount", messages.transform, "Requests.ActiveRequests.Count");

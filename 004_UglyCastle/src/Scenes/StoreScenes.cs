@@ -24,9 +24,9 @@ namespace UglyCastle.Scenes
         }
 
         /// <summary>The lives button's countdown to the next life; the store's buttons under the menu.</summary>
-        public static void AddToMap(Transform map, ViewModel viewModel)
+        public static void AddToMap(Transform root, ViewModel viewModel)
         {
-            Transform menu = map.Find("Menu");
+            Transform menu = root.Find("Menu");
             SceneKit.Text("NextLife", menu.Find("LivesButton"), "PlayerInfo.NextLifeTime");
             Transform store = SceneKit.Obj("Store", menu).transform;
             store.localPosition = new Vector3(-480f, -160f, 0f);
