@@ -124,8 +124,7 @@ namespace XBLivePlugin
 
                                 for (int j = 0; j < row.Attributes.Count; ++j)
                                 {
-                                    LeaderboardAttribute attribute = row.Attributes[j];
-                                    unityRow.scoresData[j] = attribute.Value;
+                                    unityRow.scoresData[j] = row.Attributes[j].Value;
                                 }
                                 rows[i] = unityRow;
                             }

@@ -65,8 +65,8 @@ namespace XBLivePlugin
             Player.OnSignInEvent += handler;
         }
 
-        static OnAchievmentUnlockedDel ms_OnAchievementUnlocked;
-        public static void AddAchievementUnlockedDel(OnAchievmentUnlockedDel del)
+        static OnAchievementUnlockedDel ms_OnAchievementUnlocked;
+        public static void AddAchievementUnlockedDel(OnAchievementUnlockedDel del)
         {
             ms_OnAchievementUnlocked += del;
         }
@@ -96,8 +96,8 @@ namespace XBLivePlugin
             // and write hooks are not.
             RRGXBoxLiveBridge._LiveSignin = WindowsPlugin.CreateRunOnUIThreadDelegate(LivePlugin.Instance.SignIn).Invoke;
             RRGXBoxLiveBridge._LiveSignout = WindowsPlugin.CreateRunOnUIThreadDelegate(LivePlugin.Instance.SignOut).Invoke;
-            RRGXBoxLiveBridge._ReadFileDictionary = new RRGXBoxLiveBridge.ReadFileDictionaryDel(LivePlugin.Instance.ReadFileDictionaryFromUnity);
-            RRGXBoxLiveBridge._WriteFileDictionary = new RRGXBoxLiveBridge.WriteFileDictionaryDel(LivePlugin.Instance.WriteFileDictionaryFromUnity);
+            RRGXBoxLiveBridge._ReadFileDictionary = LivePlugin.Instance.ReadFileDictionaryFromUnity;
+            RRGXBoxLiveBridge._WriteFileDictionary = LivePlugin.Instance.WriteFileDictionaryFromUnity;
             RRGXBoxLiveBridge._LaunchGamesApp = WindowsPlugin.CreateRunOnUIThreadDelegate(LivePlugin.Instance.LaunchGamesApp).Invoke;
 
             LivePlugin.Instance.leaderboards = new Leaderboards();
@@ -152,17 +152,16 @@ namespace XBLivePlugin
 
         void ReadFileDictionary(string fn, bool bGlobal, Action<object> onComplete)
         {
-            ValsaVia.OnReadDictionaryComplete wrapper = null;
             if (!bGlobal)
             {
                 // This lambda runs on whatever thread the Serialization layer completes on. The
                 // app-thread hop happens in the caller's wrapper.
-                ValsaVia.Serialization.Instance.ReadFileDictionary(fn, ValsaVia.eStorageClass.XBLive, wrapper ?? (wrapper = (object dict) => {
+                ValsaVia.Serialization.Instance.ReadFileDictionary(fn, ValsaVia.eStorageClass.XBLive, (object dict) => {
                     if (onComplete != null)
                     {
                         onComplete(dict);
                     }
-                }));
+                });
             } else
             {
                 // Global files are not read from this storage. The callback gets null straight
@@ -187,14 +186,12 @@ namespace XBLivePlugin
 
         string WriteFileDictionary(string fn, object inDictObj, Action<int> onComplete)
         {
-            string fp = ValsaVia.Serialization.Instance.WriteFileDictionary(fn, inDictObj, ValsaVia.eStorageClass.XBLive, (int res) => {
+            return ValsaVia.Serialization.Instance.WriteFileDictionary(fn, inDictObj, ValsaVia.eStorageClass.XBLive, (int res) => {
                 if (onComplete != null)
                 {
                     onComplete(res);
                 }
             });
-
-            return fp;
         }
 
         /// <summary>

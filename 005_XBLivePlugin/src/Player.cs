@@ -35,8 +35,8 @@ namespace XBLivePlugin
 
 		public Player()
 		{
-			RRGXBoxLiveBridge._GetFriends = new JALVANEXMetroBridge.MetroFuncNoArg(GetFriends);
-			RRGXBoxLiveBridge._UnlockAchievement = new JALVANEXMetroBridge.MetroFuncUIntArg(UnlockAchievement);
+			RRGXBoxLiveBridge._GetFriends = GetFriends;
+			RRGXBoxLiveBridge._UnlockAchievement = UnlockAchievement;
 		}
 
         public bool IsSignedIn
@@ -80,9 +80,7 @@ namespace XBLivePlugin
             HashAlgorithm hashAlgorithm = new SHA256Managed();
             byte[] bytValue = System.Text.Encoding.UTF8.GetBytes(inString + salt2.ToString() + salt3.ToString() + salt1.ToString());
             byte[] bytHash = hashAlgorithm.ComputeHash(bytValue);
-            string str = BitConverter.ToString(bytHash).Replace("-", string.Empty);
-
-            return str;
+            return BitConverter.ToString(bytHash).Replace("-", string.Empty);
         }
 		/// <summary>
 		/// Raw XUIDs never leave this class. An invalid XUID (0 or ulong.MaxValue) returns the last
@@ -358,10 +356,9 @@ namespace XBLivePlugin
 							case Windows.Foundation.AsyncStatus.Completed:
 								friends = op.GetResults();
 								List<RRGXBoxLiveBridge.UserProfile> lstFriends = new List<RRGXBoxLiveBridge.UserProfile>();
-                                RRGXBoxLiveBridge.UserProfile result;
 								foreach (User f in friends.Items)
 								{
-                                    result = new RRGXBoxLiveBridge.UserProfile();
+                                    RRGXBoxLiveBridge.UserProfile result = new RRGXBoxLiveBridge.UserProfile();
 									result.Gamertag = f.Identity.Gamertag;
 									// Friends get the same salted hash as the player, so the two
 									// can be compared.
@@ -417,10 +414,9 @@ namespace XBLivePlugin
 								if(achievements != null)
 								{
                                     List<RRGXBoxLiveBridge.Achievement> lstAchievements = new List<RRGXBoxLiveBridge.Achievement>(achievements.Items.Count);
-                                    RRGXBoxLiveBridge.Achievement result;
 									foreach (Achievement achieve in achievements.Items)
                                     {
-                                        result = new RRGXBoxLiveBridge.Achievement();
+                                        RRGXBoxLiveBridge.Achievement result = new RRGXBoxLiveBridge.Achievement();
                                         result.name = achieve.Name;
                                         result.bSecret = achieve.IsSecret;
                                         result.bEarned = achieve.IsEarned;
@@ -435,9 +431,9 @@ namespace XBLivePlugin
                                     // Earned achievements come first, then each group is ordered
                                     // by ascending id.
                                     lstAchievements.Sort(delegate(RRGXBoxLiveBridge.Achievement x, RRGXBoxLiveBridge.Achievement y){
-                                        int bEarnedCompare = y.bEarned.CompareTo(x.bEarned);
-                                        if(bEarnedCompare != 0)
-                                            return bEarnedCompare;
+                                        int earnedCompare = y.bEarned.CompareTo(x.bEarned);
+                                        if(earnedCompare != 0)
+                                            return earnedCompare;
                                         return x.id.CompareTo(y.id);
                                     });
 
@@ -651,7 +647,7 @@ namespace XBLivePlugin
     }
 
 
-    public delegate void OnAchievmentUnlockedDel(uint id, int score);
+    public delegate void OnAchievementUnlockedDel(uint id, int score);
     public delegate void OnFileDownloaded(IRandomAccessStream stream, string eTag);
     public delegate void OnFileUploaded(Int32 err);
     public delegate void XBLGenericDelegate();
