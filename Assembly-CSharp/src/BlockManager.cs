@@ -421,8 +421,7 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     /// <summary>
     /// An empty subset keeps the full array. A leading "-" gives an empty array. Otherwise the
     /// comma-separated indices pick entries in list order, and out-of-range or non-numeric ones are
-    /// skipped. The listed pieces are kept, and "1,1" lists
-    /// piece 1 twice, which doubles its odds.
+    /// skipped. The listed pieces are kept, and "1,1" lists piece 1 twice, which doubles its odds.
     /// </summary>
     private BlockPiece[] ConstructLimitedSet( BlockPiece[] inPieces, string subSet, bool isSpecial ) {
         if ( subSet.StartsWith( "-" ) ) {
@@ -1868,8 +1867,8 @@ public class BlockManager : MonoSingleton<BlockManager>, JALVANEXNotifyReset {
     }
 
     /// <summary>
-    /// Overwrites in place and appends only past the end. castleCount is the running count of castle blocks,
-    /// and the caller has already cleared the list.
+    /// Overwrites in place and appends only past the end. castleCount is the running count of castle
+    /// blocks, and the caller has already cleared the list.
     /// </summary>
     private void MarkAsCastleBlock( Block b, ref int castleCount ) {
         if ( castleCount >= m_liveBlocksLargestGroup.Count ) {
